@@ -91,7 +91,7 @@ public static partial class GlobalFunctions
     }
 
 
-    public static ImageSource ToImageSource(System.Drawing.Icon icon)
+    public static ImageSource ToImageSource(this System.Drawing.Icon icon)
     {
         IntPtr hBitmap = icon.ToBitmap().GetHbitmap();
         ImageSource imageSource =

@@ -374,7 +374,7 @@ namespace LightningNexGen
                     Globals.ProgressBox.WriteLine(e.Message);
                 }
 
-                if (GlobalFunctions.GetMinMaxZFromMultipleSurfaces(Globals.SurfaceList.Where(x => x.DrawInProfile).ToList(), out MinValue, out MaxValue))
+                if (GlobalFunctions.GetMinMaxZFromMultipleSurfaces(Globals.SurfaceList.Where(x => x.DrawInProfile).ToList(), ref MinValue, ref MaxValue))
                 {
                     try
                     {

@@ -1,53 +1,31 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Data.OleDb;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ArcGIS.Core.CIM;
-using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Core.Internal.CIM;
 using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Editing;
-using ArcGIS.Desktop.Extensions;
-using ArcGIS.Desktop.Framework;
-using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Mapping.Symbology.Editing;
-using ArcGIS.Desktop.Mapping.UI;
 using LightningNexGen;
-using LightningNexGen.Modules;
-using LightningNexGen.Modules.PDFSheetRotationModule;
-using LightningNexGen.Modules.PDFSheetRotationModule.LayoutExtension;
-using LightningNexGen.Modules.ServerLayout;
 using Microsoft.VisualBasic.CompilerServices;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
-using Geometry = ArcGIS.Core.Geometry.Geometry;
-using ProjectionTransformation = ArcGIS.Core.Geometry.ProjectionTransformation;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Element = ArcGIS.Desktop.Layouts.Element;
-using PdfSheets = LightningNexGen.Modules.PDFSheetRotationModule.PdfSheets;
 using ProgressBar = System.Windows.Controls.ProgressBar;
 using MessageBox = System.Windows.MessageBox;
 using HorizontalAlignment = ArcGIS.Core.CIM.HorizontalAlignment;
 using VerticalAlignment = ArcGIS.Core.CIM.VerticalAlignment;
-using ArcGIS.Core.Internal.Geometry;
-using Alignment = ArcGIS.Core.CIM.Alignment;
-using ArcGIS.Core.Data.Raster;
-using LightningNexGen.Extensions;
 
 namespace LightningNexGen
 {
     public partial class SheetGeneration
     {
-        public bool Completed = false;
 
         public void DrawCrossSections(Tile pTile, CrossSectionBandGeneration genCrossSection, int iDecPlaces,
              Layout pPageLayout, Map map, Polyline pRouteH, Polyline pRouteS, Polyline pRouteE, int AID,
@@ -399,7 +377,7 @@ namespace LightningNexGen
 
         private void DrawNorthArrow(Layout pPageLayout, MapFrame mapframe, string sNorthArrowName, int iNorthArrowSize,
             double iNorthArrowHaloSize, Coordinate2D coords, System.Windows.Media.Color colorNA, System.Windows.Media.Color haloNA,
-             StyleProjectItem Styles, MyNorthArrowItem myna)
+             StyleProjectItem Styles, SymbolBox myna)
         {
             try
             {

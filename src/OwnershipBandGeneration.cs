@@ -3,13 +3,10 @@ using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
-using LightningNexGen.Module1;
-using LightningNexGen.Views;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static LightningNexGen.LightningScriptsNexGen;
 
 namespace LightningNexGen
 {

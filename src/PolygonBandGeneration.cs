@@ -3,9 +3,6 @@ using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
-using ObviVex.BusinessObjects;
-using ObviVex.FileIO;
-using DaltaRex.GeoprocessingExtension.Reporting;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -19,7 +16,7 @@ using MessageBox = System.Windows.MessageBox;
 using Polyline = ArcGIS.Core.Geometry.Polyline;
 using VerticalAlignment = ArcGIS.Core.CIM.VerticalAlignment;
 
-namespace DaltaRex
+namespace LightningNexGen
 {
 
     public class PolygonBandGeneration

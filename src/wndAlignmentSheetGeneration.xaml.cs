@@ -21,7 +21,7 @@ namespace LightningNexGen
     /// </summary>
     public partial class wndAlignmentSheetGeneration : ThemedWindow
     {
-        public void AddNewMaterialEventBandX(bool bVisible, string sHeaderName, Int32 iLinearEventTS, Int32 iPointEventTS, Int32 iDimensionTS, Int32 iPointPlacement, Int32 iLinearPlacement, bool bBubble, bool bLeaderToBubble, Int32 iPointOffset, Int32 iLineOffset, bool bShowStationsImmediatelyBelowLine, bool bShowStations, bool bShowBreakLines, bool bDimensions, Int32 iStationPlacement, Int32 iStationAlignment, bool bDrawBOM, bool bAppendUOM, string sBOMTable, string sItemNoCol, string sDescCol, string sQuantityCol, string sUOMCol, DataTable RowsBAND)
+        public void AddNewMaterialEventBandX(bool bVisible, string sHeaderName, Int32 iLinearEventTS, Int32 iPointEventTS, Int32 iDimensionTS, Int32 iPointPlacement, Int32 iLinearPlacement, bool bBubble, bool bLeaderToBubble, Int32 iPointOffset, Int32 iLineOffset, bool bShowStationsImmediatelyBelowLine, bool bShowStations, bool bShowBreakLines, bool bDimensions, Int32 iStationPlacement, Int32 iStationAlignment, bool bDrawBOM, bool bAppendUOM, string sBOMTable = "", string sItemNoCol = "", string sDescCol = "", string sQuantityCol = "", string sUOMCol = "", DataTable RowsBAND = null)
         {
             try
             {

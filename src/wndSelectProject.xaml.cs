@@ -1,11 +1,9 @@
 using ADODB;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
-using GarriVel.LightningNexGen.Ext;
 using bsd_database_updates;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
 using LightningNexGen.Properties;
 using System;
 using System.Collections.ObjectModel;
@@ -14,9 +12,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using static GarriVel.LightningNexGen.Ext.Globals;
+using static LightningNexGen.Globals;
 using static LightningNexGen.GlobalFunctions;
-using TextAlignment = ArcGIS.Core.CIM.TextAlignment;
 
 namespace LightningNexGen
 {

@@ -1,13 +1,7 @@
-using ArcGIS.Core.Internal.CIM;
-using ArcGIS.Desktop.Core.Geoprocessing;
-using ArcGIS.Desktop.Framework.Threading.Tasks;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.ConditionalFormatting;
 using DevExpress.Xpf.Editors;
-using LightningNexGen.AGSClasses;
 using System;
-using ArcGIS.Desktop.Core;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
@@ -17,11 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using ArcGIS.Desktop.Framework.Dialogs;
-using ADODB;
-using System.Data.SqlClient;
-using System.Data.OleDb;
 using Microsoft.Win32;
-using LightningNexGen.ConnectionStrings;
 
 
 

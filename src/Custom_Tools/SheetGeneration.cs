@@ -11,44 +11,22 @@ using System.Windows.Media.Media3D;
 using Microsoft.VisualBasic;
 using System.Windows.Controls;
 using System.Security.Cryptography;
-using DevExpress.Mvvm.DataAnnotations;
 using System.Xml.Serialization;
 using static LightningNexGen.SheetGeneration;
-using WinForms = System.Windows.Forms;
 
 using ArcGIS.Core.CIM;
-using ArcGIS.Core.Data;
-using ArcGIS.Core.Data.Raster;
-using ArcGIS.Core.Events;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Core.Internal.CIM;
-using ArcGIS.Desktop.Core.Geoprocessing;
-using ArcGIS.Desktop.Editing;
-using ArcGIS.Desktop.Extensions;
-using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Desktop.Framework.Controls;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Mapping.Events;
 
-using DevExpress.Map.Drawing;
-using DevExpress.Mvvm;
-using DevExpress.Pdf.Localization;
-using DevExpress.Printing.Core;
-using DevExpress.Utils.Drawing;
-using DevExpress.Utils.Flatbuffers;
-using DevExpress.XtraExport.Helpers;
-using DevExpress.XtraExport.ReportPdfExport;
-using DevExpress.XtraPrinting;
 using DevExpress.Xpf.Editors;
-using Authorization;
 
 namespace LightningNexGen
 {
-    public class SheetGeneration
+    public partial class SheetGeneration
     {
         public string sUnits { get; set; } = "US";
 
@@ -289,6 +267,10 @@ namespace LightningNexGen
     {
         protected override void OnClick()
         {
+            wndSelectProject frmWin = new wndSelectProject { SentFromTool = Globals.SelectAlignmentSenderType.EditTilesTool };
+            frmWin.Owner = Application.Current.MainWindow;
+            frmWin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            frmWin.Show();
         }
     }
 

@@ -1,15 +1,12 @@
 using System;
 using System.Windows;
-using System.Data.OleDb;
 
 using System.Security.Cryptography;
 using System.Windows.Input;
 
 using ADODB;
 using System.Windows.Media.Media3D;
-using DevExpress.Utils;
 using System.Windows.Controls;
-using DevExpress.Xpf.Bars;
 
 
 namespace LightningNexGen

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Editors;
 using System.Windows;
-using DevExpress.Xpf.WindowsUI;
 
 namespace LightningNexGen
 {

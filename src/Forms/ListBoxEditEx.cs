@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.WindowsUI.Base;
-using DevExpress.Xpf.Grid;
 
 namespace LightningNexGen
 {

@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Editors;
 using System.Windows;
 using ArcGIS.Desktop.Mapping;
 using System;

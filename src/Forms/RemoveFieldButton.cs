@@ -1,10 +1,7 @@
 using DevExpress.Xpf.Editors;
 using System.Windows;
-using ArcGIS.Desktop.Mapping;
-using DevExpress.Xpf.WindowsUI.Base;
 using System.Windows.Controls;
 using System;
-using DevExpress.Xpf.Docking;
 
 namespace LightningNexGen
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ArcGIS.Core.CIM;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Xpf.Editors;
 using System.Windows;

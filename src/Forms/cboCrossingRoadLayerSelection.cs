@@ -1,12 +1,10 @@
 using System;
 using ArcGIS.Desktop.Mapping;
-using DevExpress.Xpf;
 using DevExpress.Xpf.Editors;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.WindowsUI;
 using System.Collections.Generic;
-using DevExpress.XtraEditors.DXErrorProvider;
 
 namespace LightningNexGen
 {

@@ -1,30 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Core.Internal.CIM;
-using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
-using LightningNexGen.Application_Dialogs;
 using System.Diagnostics;
 using System.Windows.Controls;
-using DevExpress.Mvvm.Native;
-using ArcGIS.Core.Scene;
-using ArcGIS.Core.Data.Raster;
 using System.Windows.Controls.Primitives;
 using DateTime = System.DateTime;
 using System.Text.Json;
 using ArcGIS.Core.CIM;
-using ArcGIS.Desktop.Editing;
 using System.Windows.Media;
-using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Desktop.Framework.Controls;
-using DevExpress.Xpf.Core.Serialization;
-using ArcGIS.Core.Internal.Geometry;
-using ArcGIS.Desktop.Framework;
 using System.IO.Pipes;
-using ArcGIS.Core.Hosting;
 using DevExpress.Xpf.Dialogs;
 using RectangleF = System.Drawing.RectangleF;
-using DevExpress.Xpf.Grid;
+using LineSegment = ArcGIS.Core.Geometry.LineSegment;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using System.Data.OleDb;
 using MessageBox = System.Windows.MessageBox;
@@ -443,7 +433,7 @@ public static partial class GlobalFunctions
     public static TextElement MakeTextElement(Coordinate2D pPoint
         , Layout pLayout, string strText, TextStyle txtStyle
         , int iRotationAngle = 0
-        , HorizontalAlignment HAL = HorizontalAlignment.Left
+        , HorizontalAlignment hAlignment = HorizontalAlignment.Left
         , VerticalAlignment VAL = VerticalAlignment.Bottom
         , Polyline pPolylineCurve = null
         , Anchor anch = Anchor.CenterPoint
@@ -477,7 +467,7 @@ public static partial class GlobalFunctions
             }
 
             CIMTextSymbol txtSym = MakeTextSymbol(txtStyle, clr);
-            txtSym.HorizontalAlignment = HAL;
+            txtSym.HorizontalAlignment = hAlignment;
             txtSym.VerticalAlignment = VAL;
 
             if (pPolylineCurve != null)

@@ -1,18 +1,8 @@
 using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Layouts;
-using ArcGIS.Desktop.Layouts.Events;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Mapping.Events;
-using DevExpress.Mvvm.Native;
-using DevExpress.XtraEditors.Popup;
-using LandXMLToLNX;
 using LightningNexGen;
-using LightningNexGen.ArrowheadGlobalSettings;
-using LightningNexGen.Functions;
-using LightningNexGen.Model;
 using LightningNexGen.Properties;
-using LightningNexGen.UserControls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -840,7 +830,7 @@ namespace LightningNexGen
                 {
                     return;
                 }
-                var item = ((ObservableCollection<MyNorthArrowItem>)cbo.ItemsSource).FirstOrDefault(x => (x.Name ?? "") == (NorthArrowName ?? ""));
+                var item = ((ObservableCollection<SymbolBox>)cbo.ItemsSource).FirstOrDefault(x => (x.Name ?? "") == (NorthArrowName ?? ""));
                 {
                     if (item != null)
                     {

@@ -1,14 +1,8 @@
 using ADODB;
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Data;
-using ArcGIS.Core.Data.UtilityNetwork;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Editing;
-using ArcGIS.Desktop.Extensions;
-using ArcGIS.Desktop.Framework;
-using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Editors;
@@ -30,6 +24,8 @@ using Button = System.Windows.Controls.Button;
 using Color = System.Windows.Media.Color;
 using Field = ArcGIS.Core.Data.Field;
 using TextBox = System.Windows.Controls.TextBox;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace LightningNexGen
 {

@@ -11,32 +11,17 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
-using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Grid;
-using ObviVex;
 using Application = System.Windows.Forms.Application;
 using ArcGISMapping = ArcGIS.Desktop.Mapping;
-using CheckEdit = DevExpress.Xpf.Editors.CheckEdit;
-using ColorPicker = DevExpress.Xpf.Editors.ColorPicker.ColorPicker;
-using ComboBoxEdit = DevExpress.Xpf.Editors.ComboBoxEdit;
-using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Helpers;
-using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Editors.Validation.Native;
-using FieldType = ArcGIS.Core.Data.FieldType;
 using MessageBox = System.Windows.MessageBox;
-using Polyline = ArcGIS.Core.Geometry.Polyline;
 using TextBox = System.Windows.Controls.TextBox;
 using ToolTip = System.Windows.Controls.ToolTip;
-using ArcGIS.Desktop.Core;
-using DevExpress.Xpf.Editors.ColorPicker;
-using static ObviVex.GlobalFunctions;
+using static LightningNexGen.GlobalFunctions;
 
 namespace LightningNexGen
 {

@@ -135,7 +135,7 @@ namespace LightningNexGen
                 }
                 catch (Exception ex)
                 {
-                    Globals.ProgressBox.WriteLine("Error creating constant line:  " + ex.Message, pShowProgressBox: false);
+                    Globals.ProgressBox.WriteLine("Error creating constant line:  " + ex.Message, false);
                 }
 
                 return sorted;
@@ -143,7 +143,7 @@ namespace LightningNexGen
             catch(Exception ex)
             {
                 MessageBox.Show("Error building automated surface.  " + ex.Message, "Lightning NexGen", MessageBoxButton.OK,MessageBoxImage.Error);
-                Globals.ProgressBox.WriteLine("Error building automated surface.  " + ex.Message, pShowProgressBox: false);
+                Globals.ProgressBox.WriteLine("Error building automated surface.  " + ex.Message, false);
                 return null;
             }
         }

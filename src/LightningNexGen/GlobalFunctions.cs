@@ -1,9 +1,6 @@
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Extensions;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Mapping.Controls;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -87,7 +84,7 @@ namespace LightningNexGen {
             double dMin = -1;
             double dMax = -1;
             try {
-                _ = GeometryEngine.Instance.GetMinMaxM(pRouteLine, out dMin, out dMax);
+                GeometryEngine.Instance.GetMinMaxM(pRouteLine, out dMin, out dMax);
                 if (M >= dMax) {  //return the max value on the line if we are past the end.
                     return dMax;
                 } else if (M <= dMin) {  //return the min value on the line if we are past the start.
@@ -116,7 +113,7 @@ namespace LightningNexGen {
             double dMin = double.NaN;
             double dMax = double.NaN;
             try {
-                _ = GeometryEngine.Instance.GetMinMaxM(polyline, out dMin, out dMax);
+                GeometryEngine.Instance.GetMinMaxM(polyline, out dMin, out dMax);
                 double round_dMin = Math.Round(dMin, 2);
                 double round_dMax = Math.Round(dMax, 2);
 
@@ -153,7 +150,7 @@ namespace LightningNexGen {
                 double dMin = double.NaN;
                 double dMax = double.NaN;
                 double dResult = double.NaN;
-                _ = GeometryEngine.Instance.GetMinMaxM(pRouteLine, out dMin, out dMax);
+                GeometryEngine.Instance.GetMinMaxM(pRouteLine, out dMin, out dMax);
                 GeometryEngine.Instance.QueryPointAndDistance(pRouteLine, SegmentExtensionType.NoExtension, pInPoint, AsRatioOrLength.AsLength, out dDistance, out _, out _);
 
                 dResult = GetMeasureAtDistance(dDistance, pRouteLine);
@@ -189,7 +186,7 @@ namespace LightningNexGen {
         public static double GetMeasureAtDistance(double dDistance, Polyline pRouteLine) {
             double dResult = 0, min = 0, max = 0;
             try {
-                _ = GeometryEngine.Instance.GetMinMaxM(pRouteLine, out min, out max);
+                GeometryEngine.Instance.GetMinMaxM(pRouteLine, out min, out max);
 
                 if (dDistance >= pRouteLine.Length) {  //return the max value on the line if we are past the end.
                     return max;
@@ -217,21 +214,21 @@ namespace LightningNexGen {
                 }
 
                 double dHMin = 0, dHMax = 0, dSMin = 0, dSMax = 0, dEMin = 0, dEMax = 0;
-                _ = GeometryEngine.Instance.GetMinMaxM(pRouteHorizontal, out dHMin, out dHMax);
-                _ = GeometryEngine.Instance.GetMinMaxM(pRouteSlope, out dSMin, out dSMax);
-                _ = GeometryEngine.Instance.GetMinMaxM(pRouteEquation, out dEMin, out dEMax);
+                GeometryEngine.Instance.GetMinMaxM(pRouteHorizontal, out dHMin, out dHMax);
+                GeometryEngine.Instance.GetMinMaxM(pRouteSlope, out dSMin, out dSMax);
+                GeometryEngine.Instance.GetMinMaxM(pRouteEquation, out dEMin, out dEMax);
 
                 dStationCalculated = -1;
                 try {
-                    _ = GeometryEngine.Instance.GetMsAtDistance(pRouteHorizontal, dDistanceOnLine, AsRatioOrLength.AsLength, out dStationH, out _);
+                    GeometryEngine.Instance.GetMsAtDistance(pRouteHorizontal, dDistanceOnLine, AsRatioOrLength.AsLength, out dStationH, out _);
                 } catch (Exception) { }
 
                 try {
-                    _ = GeometryEngine.Instance.GetMsAtDistance(pRouteSlope, dDistanceOnLine, AsRatioOrLength.AsLength, out dStationS, out _);
+                    GeometryEngine.Instance.GetMsAtDistance(pRouteSlope, dDistanceOnLine, AsRatioOrLength.AsLength, out dStationS, out _);
                 } catch (Exception) { }
 
                 try {
-                    _ = GeometryEngine.Instance.GetMsAtDistance(pRouteEquation, dDistanceOnLine, AsRatioOrLength.AsLength, out dStationE, out _);
+                    GeometryEngine.Instance.GetMsAtDistance(pRouteEquation, dDistanceOnLine, AsRatioOrLength.AsLength, out dStationE, out _);
                 } catch (Exception) { }
 
                 if (dDistanceOnLine >= pRouteHorizontal.Length) {  //return the max value on the line if we are past the end.

@@ -1,32 +1,18 @@
 using ArcGIS.Core.Geometry;
-using ArcGIS.Core.Internal.Geometry;
-using ArcGIS.Desktop.Catalog;
-using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Extensions;
-using ArcGIS.Desktop.Framework;
-using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Core.CIM;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Editing;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Runtime;
 using System.Xml.Linq;
-using ADODB;
 using System.Windows.Media;
-using Microsoft.VisualBasic.Logging;
-using ArcGIS.Desktop.Layouts.Events;
 using System.Windows.Documents;
-using ArcGIS.Core.Internal.CIM;
 using static System.Collections.Specialized.BitVector32;
-using ZALVITROLicenseManagement;
 using System.Text.Encodings.Web;
-using DevExpress.XtraEditors.Repository;
 
 namespace LightningNexGen
 {

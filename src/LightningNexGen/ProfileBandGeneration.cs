@@ -1,28 +1,12 @@
-using ADODB;
 using ArcGIS.Core.CIM;
-using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Catalog;
-using ArcGIS.Desktop.Extensions;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
-using LightningNexGen.BSEGEDatabase;
-using LightningNexGen.BSEGEDatabase.Surface;
-using LightningNexGen.BSEGEDatabase.SurfaceFeatures;
-using LightningNexGen.LNTable;
-using LightningNexGen.SiteManagement;
-using LightningNexGen.Views;
-using LightningNexGen.Views.Dockpane;
-using LightningNexGen.Views.MapTools;
-using LightningNexGen.Views.Panels;
-using LightningNexGen.Views.ProfileSheetImport;
-using LightningNexGen.Views.TableDialog;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Utilities;
 
 namespace LightningNexGen
 {
@@ -248,7 +232,7 @@ namespace LightningNexGen
 
                     if (bLabelsOnLeft == true)
                     {
-                        ageElevationTextLabel = Views.ProfileSheetImport.GlobalFunctions.MakeTextElement(pLabelPtBeginPoint, pageLayout, sElevationLabelText.ToString(),
+                        ageElevationTextLabel = GlobalFunctions.MakeTextElement(pLabelPtBeginPoint, pageLayout, sElevationLabelText.ToString(),
                             ElevationTS, ElevationRotation, HorizontalAlignment.Right, VerticalAlignment.Top, null, Anchor.BottomLeftCorner);
 
 
@@ -259,7 +243,7 @@ namespace LightningNexGen
                     }
                     if (bLabelsOnRight == true)
                     {
-                        rageElevationTextLabel = Views.ProfileSheetImport.GlobalFunctions.MakeTextElement(pLabelPtEndPoint, pageLayout, sElevationLabelText.ToString(),
+                        rageElevationTextLabel = GlobalFunctions.MakeTextElement(pLabelPtEndPoint, pageLayout, sElevationLabelText.ToString(),
                             ElevationTS, ElevationRotation, HorizontalAlignment.Left, VerticalAlignment.Top, null, Anchor.BottomLeftCorner);
 
 
@@ -445,13 +429,13 @@ namespace LightningNexGen
                         var t = tile.dBeginEquationStation.ToString(formatStation).Replace("·", ".");
                         if (bStationsOnTop == true)
                         {
-                            stationElement_top = Views.ProfileSheetImport.GlobalFunctions.MakeTextElement(pBeginLabel, pageLayout, t,
+                            stationElement_top = GlobalFunctions.MakeTextElement(pBeginLabel, pageLayout, t,
                                 pStationsTextStyle, StationRotation, halignment_left, valignment_top, null, Anchor.BottomLeftCorner);
                             lstTextElements.Add(stationElement_top);
                         }
                         if (bStationsOnBottom == true)
                         {
-                            stationElement_bottom = Views.ProfileSheetImport.GlobalFunctions.MakeTextElement(pEndLabel, pageLayout, t,
+                            stationElement_bottom = GlobalFunctions.MakeTextElement(pEndLabel, pageLayout, t,
                                 pStationsTextStyle, StationRotation, halignment_right, valignment_bottom, null, Anchor.BottomLeftCorner);
                             lstTextElements.Add(stationElement_bottom);
                         }
@@ -463,13 +447,13 @@ namespace LightningNexGen
 
                         if (bStationsOnTop == true)
                         {
-                            stationElement_top = Views.ProfileSheetImport.GlobalFunctions.MakeTextElement(pBeginLabel, pageLayout, sStation,
+                            stationElement_top = GlobalFunctions.MakeTextElement(pBeginLabel, pageLayout, sStation,
                                 pStationsTextStyle, StationRotation, halignment_left, valignment_top, null, Anchor.BottomLeftCorner);
                             lstTextElements.Add(stationElement_top);
                         }
                         if (bStationsOnBottom == true)
                         {
-                            stationElement_bottom = Views.ProfileSheetImport.GlobalFunctions.MakeTextElement(pEndLabel, pageLayout, sStation,
+                            stationElement_bottom = GlobalFunctions.MakeTextElement(pEndLabel, pageLayout, sStation,
                                 pStationsTextStyle, StationRotation, halignment_right, valignment_bottom, null, Anchor.BottomLeftCorner);
                             lstTextElements.Add(stationElement_bottom);
                         }

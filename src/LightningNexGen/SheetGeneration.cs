@@ -272,10 +272,10 @@ namespace LightningNexGen
                         }
                     }
                 }
-                MyNorthArrowItem MyNorthArrowStyle = null;
+                SymbolBox MyNorthArrowStyle = null;
                 if(MainForm.cboNorthArrowItem.SelectedIndex > -1)
                 {
-                    MyNorthArrowStyle = (MyNorthArrowItem)MainForm.cboNorthArrowItem.SelectedItem;
+                    MyNorthArrowStyle = (SymbolBox)MainForm.cboNorthArrowItem.SelectedItem;
                 }
                 else
                 {
@@ -1563,7 +1563,7 @@ namespace LightningNexGen
 
                                             cps.Progressor.Status = "Drawing Profile Band...";
                                             //  Keep the surface order, but remove graph features and features that are set to not be drawn in the profile.
-                                            List<Surface> lstSurfacesToDraw = Globals.SurfaceList.Where(x => x.Type != Globals.SurfaceType.GraphFeature).ToList().Where(x => x.DrawInProfile == true).OrderBy(y => y.Priority).ToList();
+                                            List<Surface> lstSurfacesToDraw = Globals.SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).ToList().Where(x => x.DrawInProfile == true).OrderBy(y => y.Priority).ToList();
 
                                             genProfileBand.EnvBand = genProfileBand.BandRectangle.GetBounds(false);
                                             genProfileBand.ATYPE = ATYPE;
@@ -1735,7 +1735,7 @@ namespace LightningNexGen
                                                 {
                                                     PolygonGen.Decompress(tile, newlyt, upperCase, cps, formatStation, rightToLeft);
                                                 }
-                                                else if (PolygonGen.aCrossingLayer.thisDogLegType == DogLegType.Normal)
+                                                else if (PolygonGen.aCrossingLayer.thisDogLegType == DogLegType.Standard)
                                                 {
                                                     if(rightToLeft)
                                                     {
@@ -1812,7 +1812,7 @@ namespace LightningNexGen
                                                 {
                                                     LinearGen.Compress(tile, newlyt, upperCase, true, cps, formatStation, rightToLeft);
                                                 }
-                                                else if (LinearGen.aCrossingLayer.thisDogLegType == DogLegType.Normal)
+                                                else if (LinearGen.aCrossingLayer.thisDogLegType == DogLegType.Standard)
                                                 {
                                                     if (rightToLeft)
                                                     {

@@ -103,6 +103,22 @@ namespace LightningNexGen
             return true;
         }
 
+        public static T ClosestBy<T>(this IEnumerable<T> src, double target, Func<T, double> key)
+        {
+            T closest = default(T);
+            double closestDistance = double.MaxValue;
+            foreach (T item in src)
+            {
+                double distance = Math.Abs(key(item) - target);
+                if (distance < closestDistance)
+                {
+                    closestDistance = distance;
+                    closest = item;
+                }
+            }
+            return closest;
+        }
+
 
     }
 }

@@ -1,4 +1,3 @@
-using ADODB;
 using DevExpress.Xpf.Editors;
 using System;
 using System.Windows;

@@ -1,21 +1,10 @@
 using ADODB;
 
-using ArcGIS.Core.Data;
-using ArcGIS.Core.Data.Relational;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Core.Internal;
-using ArcGIS.Desktop.Catalog;
-using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Editing;
-using ArcGIS.Desktop.Extensions;
-using ArcGIS.Desktop.Framework;
-using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
 
 using Microsoft.VisualBasic;
 using Microsoft.Win32;
@@ -33,9 +22,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using DataTable = System.Data.DataTable;
-using EditBase = DevExpress.Xpf.Editors.EditBase;
-using Envelope = ArcGIS.Core.Geometry.Envelope;
-using GridControl = DevExpress.Xpf.Grid.GridControl;
 using MessageBox = System.Windows.MessageBox;
 using TextBox = System.Windows.Controls.TextBox;
 using Polyline = ArcGIS.Core.Geometry.Polyline;

@@ -1,5 +1,3 @@
-using ArcGIS.Desktop.Layouts;
-using ArcGIS.Desktop.Mapping;
 
 namespace LightningNexGen
 {

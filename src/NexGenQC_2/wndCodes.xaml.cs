@@ -14,8 +14,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Dialogs;
 using DevExpress.Xpf.Grid;
 
-using ADODB;
-using System.Windows.Forms;
 using LightningNexGen.Properties;
 using MessageBox = System.Windows.MessageBox;
 using DataRow = System.Data.DataRow;

@@ -1,10 +1,7 @@
 using Microsoft.Win32;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.FileIO;
-using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Layouts;
-using ArcGIS.Desktop.Mapping;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,15 +10,10 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using ArcGIS.Desktop.Framework.Contracts;
 using System.Windows.Controls.Primitives;
-using ComboBox = DevExpress.Xpf.Editors.ComboBoxEdit;
 using ListBoxItem = System.Windows.Controls.ListBoxItem;
 using ListBox = System.Windows.Controls.ListBox;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Core.ConditionalFormatting;
-using DevExpress.Data.Filtering;
-using DevExpress.XtraExport;
 namespace LightningNexGen
 {
     /// <summary>
@@ -29,7 +21,7 @@ namespace LightningNexGen
     /// </summary>
     public partial class wndAlignmentSheetGeneration : DevExpress.Xpf.Core.ThemedWindow
     {
-        public void AddRevision(Revision? r)
+        public void AddRevision(Revision? r = null)
         {
             try
             {
@@ -90,7 +82,7 @@ namespace LightningNexGen
 
 
 		//Creates a ListBoxItem with controls to map a sheet field to a Layout Element. Optionally populates the item with an existing TaggedElement instance.
-		public void AddTaggedElement(TaggedElement? t)
+		public void AddTaggedElement(TaggedElement? t = null)
         {
             try
             {

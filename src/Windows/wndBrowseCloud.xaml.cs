@@ -1,5 +1,4 @@
 using ADODB;
-using BCrypt.Net;
 using Microsoft.VisualBasic;
 using System;
 using System.Net;

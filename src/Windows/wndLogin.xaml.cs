@@ -1,5 +1,4 @@
 using ZALVITROLicenseManagement;
-using DevExpress.Xpf.Editors;
 using System;
 using System.Net;
 using System.Security.Cryptography;

@@ -1,7 +1,6 @@
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using System;
 using System.Data;
@@ -221,7 +220,7 @@ namespace LightningNexGen
             catch (Exception) { }
 
 
-            if (SentFromTool == Globals.SelectAlignmentSenderType.AlignmentSheetTool)
+            if (SentFromTool == Globals.SelectAlignmentSenderType.AlignmentSheetTool || SentFromTool == Globals.SelectAlignmentSenderType.EditTilesTool)
             {
                 this.Close();
                 wndAlignmentSheetGeneration wndASG = new wndAlignmentSheetGeneration();
@@ -354,6 +353,21 @@ namespace LightningNexGen
 
                 wndASG.Show();
 
+            }
+            else if (SentFromTool == Globals.SelectAlignmentSenderType.ImportMaterialsTool)
+            {
+                this.Close();
+                wndImportMaterials wndIM = new wndImportMaterials();
+                wndIM.AID = AID;
+                wndIM.pRouteHorizontal = this.pRouteHorizontal;
+                wndIM.pRouteSlope = this.pRouteSlope;
+                wndIM.pRouteEquation = this.pRouteEquation;
+                wndIM.map = MapView.Active.Map;
+                wndIM.iDefaultMaterial = iMatKey;
+                wndIM.PIPELINEID = PipelineID;
+                wndIM.Owner = Application.Current.MainWindow;
+                wndIM.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                wndIM.Show();
             }
             else if (SentFromTool == Globals.SelectAlignmentSenderType.FTTablesTool)
             {

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using ADODB;
 using bsd_database_updates;
 using DevExpress.Xpf.Dialogs;
-using DevExpress.Xpf.Editors;
 using Microsoft.Win32;
 
 namespace LightningNexGen
@@ -18,7 +15,7 @@ namespace LightningNexGen
     /// </summary>
     public partial class wndSetSeedFile : Window
     {
-        private List<Projects> lstProjects = new List<Projects>();
+        private List<LightningProject> lstProjects = new List<LightningProject>();
 
         private string sProjectFolder = "";
         private string sProjectName = "";
@@ -197,7 +194,7 @@ namespace LightningNexGen
                         Globals.ProgressBox.WriteLine("Error updating the database: " + ex.Message);
                     }
 
-                    lstProjects = new List<Projects>();
+                    lstProjects = new List<LightningProject>();
                     foreach (DataRow dr in dtProject.Rows)
                     {
                         if (dr["MXD"] is DBNull == false) sMXD = dr["MXD"].ToString();
@@ -211,12 +208,12 @@ namespace LightningNexGen
                             iProjectID = int.Parse(dr["ProjID"].ToString());
                         if (dr["Active"] is DBNull == false) bActive = GlobalFunctions.boolfromstr(dr["Active"].ToString());
 
-                        var p = new Projects
+                        var p = new LightningProject(true)
                         {
-                            ProjectMXD = sMXD,
+                            MXD = sMXD,
                             ProjectAlias = sAlias,
                             ProjectDescription = sDescription,
-                            ProjectLocation = sProjectFolder,
+                            ProjectPath = sProjectFolder,
                             ProjectName = sProjectName,
                             ProjID = iProjectID,
                             Active = bActive
@@ -258,24 +255,12 @@ namespace LightningNexGen
             txtConnectionString.Text = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + txtSeedFile.Text;
         }
 
-        private Projects GetProjectFromName(string sProjectName)
+        private LightningProject GetProjectFromName(string sProjectName)
         {
             foreach (var p in lstProjects)
                 if ((p.ProjectName ?? "") == (sProjectName ?? ""))
                     return p;
             return null;
         }
-    }
-
-    internal class Projects
-    {
-        public string MDBFile { get; set; }
-        public string ProjectName { get; set; }
-        public string ProjectAlias { get; set; }
-        public string ProjectDescription { get; set; }
-        public string ProjectLocation { get; set; }
-        public string ProjectMXD { get; set; }
-        public int ProjID { get; set; }
-        public bool Active { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using ArcGIS.Core.Geometry;
 
 namespace LightningNexGen
 {

@@ -7,7 +7,7 @@ namespace LightningNexGen
         public Coordinate2D OnlineCoords { get; set; }
         public Coordinate2D BubbleCoords { get; set; }
         public string Label { get; set; }
-        public PointLineType BubbleType { get; set; }
+        public Globals.PointOrLineMatEVENT BubbleType { get; set; }
         public BubbleLocationLeaderLine() { }
     }
 }

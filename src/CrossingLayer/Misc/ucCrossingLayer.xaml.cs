@@ -1,11 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Core.Data;
-using ArcGIS.Core.CIM;
-using ArcGIS.Desktop.Editing.Templates;
-using ArcGIS.Desktop.Layouts;
 
 namespace LightningNexGen
 {

@@ -4,54 +4,25 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Excel = Microsoft.Office.Interop.Excel;
-using _Excel = Microsoft.Office.Interop.Excel;
-using ArcGIS.Core.CIM;
-using ArcGIS.Core.Data;
-using ArcGIS.Desktop.Framework;
-using ArcGIS.Desktop.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.WindowsUI;
-using ArcGIS.Core.Geometry;
-using DevExpress.Xpf.Core;
 using Effects = System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using System.Windows.Media;
-using ArcGIS.Desktop.Internal.Layouts.Views;
 using System.Security.AccessControl;
-using ArcGIS.Desktop.Layouts;
-using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Layouts.Symbols;
-using MapView = ArcGIS.Desktop.Mapping.MapView;
 using System.Linq;
-using System.Data.SqlClient;
 using System.IO.Compression;
 using System.Reflection.Metadata;
-using System.Data.OleDb;
-using static ArcGIS.Desktop.Core.ItemFactory;
-using LightningNexGen.GP;
-using System.Windows.Controls.DataVisualization.Charting;
-using ArcGIS.Desktop.Extensions;
 using System.Net.NetworkInformation;
-using DevExpress.Pdf;
-using MapPoint = ArcGIS.Core.Geometry.MapPoint;
-using Polygon = ArcGIS.Core.Geometry.Polygon;
-using Polyline = ArcGIS.Core.Geometry.Polyline;
 using bsd_database_updates;
-using DevExpress.Xpf.Charts;
-using DevExpress.XtraCharts;
-using static DevExpress.Utils.HashCodeHelper.Primitives;
-using static DevExpress.CodeParser.CodeStyle.Modifiers;
 using System.Security.Authentication;
 using System.Net.Http.Json;
 using System.Net.Http;
-using DevExpress.XtraSpreadsheet.Model.History;
 
 namespace LightningNexGen
 {
-    public class clsDatabase
+    public partial class clsDatabase
     {
-        public wndAlignmentSheetGeneration MainForm { get; set; }
 
         public void InsertCrossingLayers(bool bIsSeed)
         {

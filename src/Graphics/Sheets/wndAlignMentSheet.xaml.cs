@@ -19,7 +19,7 @@ namespace LightningNexGen
             double dSpacingVerticalLines, int iMinorVerticalLines,
             bool bUseSettingsFromProfile, bool bInvertYAxis, bool bStationValuesOnTop,
             bool bStationValuesOnBottom, bool bGraphValuesOnLeft, bool bGraphValuesOnRight,
-            DataTable RowsBAND)
+            DataTable RowsBAND = null)
         {
             try
             {

@@ -3,22 +3,15 @@
 using ADODB;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Core.Geoprocessing;
-using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Xpf.Core;
 using Microsoft.VisualBasic.FileIO;
 using Microsoft.VisualBasic;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Windows;
 using System.Security.Cryptography;
-using Newtonsoft.Json;
-using ArcGIS.Desktop.Framework.Events;
 using System.Linq;
 using MessageBox = ArcGIS.Desktop.Framework.Dialogs.MessageBox;
 
@@ -155,7 +148,7 @@ namespace LightningNexGen
                     // Now count the number of points.
                     await QueuedTask.Run(() =>
                     {
-                        iTotal = ScanModule.CountLineFeatureCrossings(parameters);
+                        iTotal = flayer.GetTable().GetCount(pQF);
                     });
 
                     
@@ -176,7 +169,7 @@ namespace LightningNexGen
                         // Now make the items.
                         await QueuedTask.Run(() =>
                         {
-                            ScanModule.MakeLineFeatureCrossings(cps.Progressor, AID, parameters);
+                            DoWorkLines(this, parameters, cps);
                         });
                     }
                     catch (System.Exception ex)
@@ -232,7 +225,7 @@ namespace LightningNexGen
                         // Now count the number of points.
                         await QueuedTask.Run(() =>
                         {
-                            iTotal = ScanModule.CountPointFeaturesNearPolyline(parameters);
+                            iTotal = flayer.GetTable().GetCount(pQF);
 
                         });
 
@@ -251,7 +244,7 @@ namespace LightningNexGen
                             // Now make the items.
                             await QueuedTask.Run(() =>
                             {
-                                ScanModule.MakePointFeaturesNearPolyline(cps.Progressor, AID, parameters);
+                                DoWorkPoints(this, parameters, cps);
                             });
                         }
                         catch (System.Exception ex)
@@ -323,7 +316,7 @@ namespace LightningNexGen
                     // Now count the number of polygons.
                     await QueuedTask.Run(() =>
                     {
-                        iTotal = ScanModule.CountPolygonFeaturesIntersectedByLine(parameters);
+                        iTotal = flayer.GetTable().GetCount(pQF);
                     });
 
 
@@ -345,7 +338,7 @@ namespace LightningNexGen
                         // Now make the items.
                         await QueuedTask.Run(() =>
                         {
-                            ScanModule.MakePolygonFeaturesIntersectedByLine(cps.Progressor, AID, parameters);
+                            DoWorkPolygons(this, parameters, cps);
                         });
                         if (ProjectDBC.State == (int)ADODB.ObjectStateEnum.adStateOpen)
                         {
@@ -442,7 +435,7 @@ namespace LightningNexGen
                             {
                                 await QueuedTask.Run(() =>
                                 {
-                                    iTotal = ScanModule.CountPointEventLayer(parameters);
+                                    iTotal = flayer.GetTable().GetCount(pQF);
                                 });
                             }
                             catch (System.Exception)
@@ -465,7 +458,7 @@ namespace LightningNexGen
                                 // Now make the items.
                                 await QueuedTask.Run(() =>
                                 {
-                                    ScanModule.MakePointEventLayer(cps.Progressor, AID, pRouteHorizontal, parameters);
+                                    DoWorkPointEvents(this, parameters, cps);
                                 });
                             }
                             catch (System.Exception)
@@ -566,7 +559,7 @@ namespace LightningNexGen
                                 // Now count the number of points.
                                 await QueuedTask.Run(() =>
                                 {
-                                    iTotal = ScanModule.CountLineEventLayer2(parameters);
+                                    iTotal = flayer.GetTable().GetCount(pQF);
                                 });
 
                                 ProgressDialog pProgress;
@@ -585,7 +578,7 @@ namespace LightningNexGen
                                     // Now make the items.
                                     await QueuedTask.Run(() =>
                                     {
-                                        ScanModule.MakeLineEventLayer2(cps.Progressor, ProjID, pRouteHorizontal, parameters);
+                                        DoWorkLineEvents(this, parameters, cps);
                                     });
                                 }
                                 catch (System.Exception ex)

@@ -17,6 +17,20 @@ namespace LightningNexGen
             InitializeComponent();
 
             cmdClose.Click += cmdClose_Click;
+            cmdProjectCodes.Click += cmdProjectCodes_Click;
+            cmdImportCodes.Click += cmdImportCodes_Click;
+        }
+
+        private void cmdProjectCodes_Click(object sender, RoutedEventArgs e)
+        {
+            wndCodes wnd = new wndCodes { mainform = this, Owner = this, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+            wnd.ShowDialog();
+        }
+
+        private void cmdImportCodes_Click(object sender, RoutedEventArgs e)
+        {
+            wndSelectProject wnd = new wndSelectProject { SentFromTool = Globals.SelectAlignmentSenderType.ImportCodesTool, Owner = this, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+            wnd.Show();
         }
 
         private void cmdOK_Click(object sender, RoutedEventArgs e)

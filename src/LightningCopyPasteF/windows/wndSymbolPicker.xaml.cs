@@ -1,5 +1,4 @@
 using ArcGIS.Desktop.Mapping;
-using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,6 +1,3 @@
-using ArcGIS.Desktop.Layouts;
-using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using ArcGIS.Core.CIM;
-using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Mapping;
 
@@ -17,7 +15,8 @@ public static class Globals
     {
         HorizontalGroup = 0,
         SlopeGroup = 1,
-        EquationGroup = 2
+        EquationGroup = 2,
+        Horizontal = HorizontalGroup
     }
 
     public enum LeaderPlacement
@@ -44,6 +43,7 @@ public static class Globals
         ImportCodesTool = 4,
         FTTablesTool = 5,
         LabelStationTool = 21,
+        CreateTilesTool = AlignmentSheetTool,
         LoadLayerTool = 6,
         LoadFTLayerTool = 7,
         NewWorkspace = 8,
@@ -67,7 +67,14 @@ public static class Globals
     {
         Horizontal,
         Slope,
-        Equations
+        Equations,
+        None = -1
+    }
+
+    // [Surface].[Type] values (15 = a surface read from a feature table, drawn in graph bands, not in the profile).
+    public enum SurfaceType
+    {
+        GraphFeature = 15
     }
 
     public enum ProgressEnum
@@ -151,4 +158,12 @@ public static class Globals
     public static ObservableCollection<CrossSection> CrossSections { get; set; }
 
     #endregion
+
+    /// <summary>
+    ///     Writes an exception, with the class and method it was caught in, to the progress box.
+    /// </summary>
+    public static void TraceException(string typeName, string methodName, Exception ex)
+    {
+        ProgressBox.WriteLine("Exception in " + typeName + "." + methodName + ": " + ex.Message, false);
+    }
 }

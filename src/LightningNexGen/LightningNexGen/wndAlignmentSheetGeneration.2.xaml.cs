@@ -1,15 +1,9 @@
-using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Editors;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using ADODB;
 using ArcGIS.Core.CIM;
-using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Catalog;
-using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using System.Windows.Controls;
@@ -17,10 +11,7 @@ using Microsoft.VisualBasic;
 using System.Reflection.PortableExecutable;
 using DevExpress.Xpf.WindowsUI;
 using System.ComponentModel.Design;
-using ArcGIS.Core.Data;
-using ArcGIS.Core.Data.UtilityNetwork.Trace;
 using System.Threading;
-using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 
 

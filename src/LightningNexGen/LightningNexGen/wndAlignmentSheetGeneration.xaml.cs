@@ -1,18 +1,7 @@
-using ArcGIS.Core.Data;
-using ArcGIS.Core.Geometry;
-using ArcGIS.Core.Internal.Geometry;
-using ArcGIS.Desktop.Catalog;
-using ArcGIS.Desktop.Editing;
-using ArcGIS.Desktop.Framework;
-using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Desktop.Framework.Controls;
 using ArcGIS.Desktop.Framework.Dialogs;
-using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Data.Filtering;
-using DevExpress.Printing.Utils;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.WindowsUI;
 using System;
 using System.Collections.ObjectModel;
@@ -22,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml.Linq;
-using ADODB;
 using System.Windows.Threading;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
@@ -36,14 +24,6 @@ namespace LightningNexGen
     /// </summary>
     public partial class wndAlignmentSheetGeneration : ThemedWindow
     {
-        public clsDatabase clsDB { get; set; }
-
-        public bool bMetricProjectUnits { get; set; }
-
-        public StyleProjectItem Styles { get; set; }
-
-        private ObservableCollection<typeScale> lstScales { get; set; }
-
         #region Events Handlers
 
         private void cmdSetPIAngle_Click(object sender, RoutedEventArgs e)
@@ -616,7 +596,7 @@ namespace LightningNexGen
 
             if (cl.LayerName.ToUpper() != "NEW CROSSING LAYER" & cl.thisLayerType != CrossingLayerType.Polygon & cl.thisLayerType != CrossingLayerType.LineEvent)
             {
-                System.Data.DataTable dt = GlobalFunctions.QueryDataTable($"SELECT * FROM [Point] WHERE [AID] = {AID} And [CODE] = '{cl.LayerName.Replace("'", "''")}'", Global.projectConnectionString);
+                System.Data.DataTable dt = GlobalFunctions.QueryDataTable($"SELECT * FROM [Point] WHERE [AID] = {AID} And [CODE] = '{cl.LayerName.Replace("'", "''")}'", Properties.Settings.Default.ProjectConnectionString);
 
                 if (oCon.State == 0)
                 {

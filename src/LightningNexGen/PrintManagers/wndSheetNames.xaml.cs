@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Grid;
 using Microsoft.VisualBasic;
 using System;
 using System.Collections.Generic;

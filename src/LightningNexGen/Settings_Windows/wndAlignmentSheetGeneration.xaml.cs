@@ -1,20 +1,13 @@
-using ADODB;
-using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
-using LightningNexGen.Functions;
-using LightningNexGen.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using System.Data.OleDb;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -31,7 +24,6 @@ namespace LightningNexGen
     {
         #region Class Variables
         #region TextStyles
-        public StyleProjectItem Styles { get; set; }
         public bool UpdateTextStyleRecord(TextStyle pTextStyle)
         {
             pTextStyle.Bold = chkIsBold.IsChecked.Value;
@@ -185,12 +177,12 @@ namespace LightningNexGen
                 #region North Arrows
                 try
                 {
-                    ObservableCollection<MyNorthArrowItem> lstNAI = new ObservableCollection<MyNorthArrowItem>();
+                    ObservableCollection<SymbolBox> lstNAI = new ObservableCollection<SymbolBox>();
                     IList<NorthArrowStyleItem> lstNorthArrows = null;
                     await QueuedTask.Run(() => { lstNorthArrows = Styles.GetNorthArrows(); });
                     foreach (var item in lstNorthArrows)
                     {
-                        lstNAI.Add(new MyNorthArrowItem { Image = item.PreviewImage, Name = item.Name, SymbolKey = item.Key });
+                        lstNAI.Add(new SymbolBox { Image = item.PreviewImage, Name = item.Name, SymbolKey = item.Key });
                     }
                     lstbxPSYM.ItemTemplate = (DataTemplate)TryFindResource("SymbolBox");
                     cboNorthArrowItem.ItemsSource = lstNAI;

@@ -7,8 +7,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 
-using LightningNexGen.Dialogs;
-using LightningNexGen.Utilities;
 
 using System;
 using System.Collections.ObjectModel;

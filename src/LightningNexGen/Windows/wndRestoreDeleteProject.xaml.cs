@@ -3,8 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using ADODB;
-using DevExpress.Xpf.Editors.Filtering;
-using Field = ADODB.Field;
 using Window = System.Windows.Window;
 
 namespace LightningNexGen

@@ -3,17 +3,13 @@ using LightningNexGen.Properties;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Data;
-using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Framework.Controls;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Xpf.Grid;
 using Field = ArcGIS.Core.Data.Field;
@@ -699,7 +695,7 @@ namespace LightningNexGen
                     {
                         if (tbl == null)
                             return;
-                        List<string> listitems = await GlobalFunctions.getfieldnamesStandaloneTable(tbl);
+                        var listitems = await GlobalFunctions.getfieldnamesStandaloneTable(tbl);
                         foreach (string item in listitems)
                         {
                             this.cboFromField.Items.Add(item);
@@ -830,7 +826,7 @@ namespace LightningNexGen
                 if (pTable != null)
                 {
                     lst.Items.Clear();
-                    List<string> listitems = await GlobalFunctions.getfieldnamesFromTable(pTable);
+                    var listitems = await GlobalFunctions.getfieldnamesFromTable(pTable);
                     foreach (string item in listitems)
                     {
                         try

@@ -1,4 +1,3 @@
-using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
@@ -12,11 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.WindowsUI;
-using ArcGIS.Core.Data;
-using DevExpress.Mvvm.Native;
 using System.Xml.Linq;
-using ArcGIS.Desktop.Framework.Contracts;
-using static LightningNexGen.modMain;
 
 namespace LightningNexGen
 {

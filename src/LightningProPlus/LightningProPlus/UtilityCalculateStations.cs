@@ -1,5 +1,4 @@
 using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Desktop.Framework.Dialogs;
 using System;
 using System.Windows;
 using static LightningNexGen.Globals;

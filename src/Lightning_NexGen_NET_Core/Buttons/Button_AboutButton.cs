@@ -1,15 +1,7 @@
-using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
-using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Layouts;
-using ArcGIS.Desktop.Core;
-using ArcGIS.Core.Internal.CIM;
 using System.Windows;
-using Newtonsoft.Json;
 using System.Security.Cryptography.X509Certificates;
-using ArcGIS.Core.CIM;
-using ADODB;
 
 namespace LightningNexGen
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using System.Data.OleDb;
 using System.Diagnostics.Eventing;
 using System.Drawing;
 using System.Linq.Expressions;
@@ -10,27 +9,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using System.Windows.Shapes;
-using ArcGIS.Core.CIM;
-using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Core.Geoprocessing;
-using ArcGIS.Desktop.Editing;
-using ArcGIS.Desktop.Editing.Templates;
-using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraRichEdit.Model;
-using DevExpress.XtraScheduler.Native;
-using LightningNexGen.Data;
-using Newtonsoft.Json;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using Color = System.Drawing.Color;
@@ -42,11 +24,6 @@ using Point = System.Windows.Point;
 using RadioButton = System.Windows.Controls.RadioButton;
 using MessageBox = System.Windows.MessageBox;
 using TextBox = System.Windows.Controls.TextBox;
-using System.Windows.Forms.Design;
-using ArcGIS.Desktop.Layouts.ElementFactory;
-using ArcGIS.Desktop.Mapping.Events;
-using ZstdSharp.Unsafe;
-using ArcGIS.Desktop.Internal.Mapping.Exports.MPK;
 using System.Windows.Media.Media3D;
 
 namespace LightningNexGen;
@@ -108,8 +85,8 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow, System.Windows.
     public string sAlignmentDesignator { get; set; } = "";
     public string sAlignmentDescription { get; set; } = "";
     public string sDBGroupName { get; set; } = "";
-    public ObservableCollection<RequirementEntry> RequirementEntries { get; set; }
-    public ObservableCollection<WarningEntry> WarningEntries { get; set; }
+    public ObservableCollection<LogEntry> RequirementEntries { get; set; }
+    public ObservableCollection<LogEntry> WarningEntries { get; set; }
     public string PIPELINEID { get; set; } = "";
     public double dPreferredHorizontalSpacingPageUnits { get; set; } = .15;
     public string stylesname { get; set; } = "ArcGIS 2D";
@@ -132,8 +109,8 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow, System.Windows.
         this.InitializeComponent();
         this.Icon = GlobalFunctions.ToImageSource(LightningNexGen.Properties.Resources.Lightning_Icon);
 
-        WarningEntries = new ObservableCollection<WarningEntry>();
-        RequirementEntries = new ObservableCollection<RequirementEntry>();
+        WarningEntries = new ObservableCollection<LogEntry>();
+        RequirementEntries = new ObservableCollection<LogEntry>();
         MyRequirements.DataContext = RequirementEntries;
         MyWarnings.DataContext = WarningEntries;
         this.Loaded += wndAlignmentSheetGeneration_Loaded;

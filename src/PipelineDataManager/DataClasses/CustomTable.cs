@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ArcGIS.Core.Data;
-using DevExpress.Xpf.Editors;
 
 namespace LightningNexGen
 {

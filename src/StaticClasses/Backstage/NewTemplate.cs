@@ -1,7 +1,5 @@
 using System.Windows;
-using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Desktop.Layouts;
 
 namespace LightningNexGen;
 

@@ -1,6 +1,5 @@
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Core.Internal.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
@@ -561,7 +560,7 @@ namespace LightningNexGen
                                             TextElement val2;
                                             Anchor anchorBottom = rightToLeft ? Anchor.BottomRightCorner : Anchor.BottomLeftCorner;
                                             val2 = GlobalFunctions.MakeTextElement(mpCS.Coordinate2D, pageLayout, crossSect.Station.ToString(formatStation), StationsTS,
-                                                StationRotation, HorizontalAlignment.Right, yOffset, anchor: anchorBottom);
+                                                StationRotation, HorizontalAlignment.Right, yOffset, anch: anchorBottom);
                                             lstStations.Add(val2);
                                             lstStations2.Add(csBottomLine);
                                             if (TempCSDCollection.Count != 0)

@@ -1,6 +1,3 @@
-using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Layouts;
-using ArcGIS.Desktop.Mapping;
 using DevExpress.Xpf.Core;
 
 namespace LightningNexGen

@@ -1,54 +1,29 @@
-using ArcGIS.Desktop.Catalog;
-using ArcGIS.Desktop.Extensions;
-using ArcGIS.Desktop.Framework;
-using ArcGIS.Desktop.Framework.Contracts;
-using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Mapping.Events;
-using BSE;
-using DevExpress.Mvvm.Native;
-using DevExpress.Utils;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Dialogs;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Utils.Extensions;
-using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.WindowsUI;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using ArcGIS.Core.Data;
-using ArcGIS.Core.Data.Raster;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Core;
 using System.Linq;
-using DevExpress.Xpf.Core.Native;
 using System.Runtime.CompilerServices;
 using System.Security;
-using Map = ArcGIS.Desktop.Mapping.Map;
-using MapView = ArcGIS.Desktop.Mapping.MapView;
-using Newtonsoft.Json;
-using DevExpress.Xpf.Bars;
 using System.Text.RegularExpressions;
 using System.Data.Common;
-using ADODB;
 using Microsoft.VisualBasic;
 using System.Text.Json;
-using BSELicenseManagement;
-using ArcGIS.Desktop.Mapping.Controls;
+using static LightningNexGen.GlobalFunctions;
 
 namespace LightningNexGen {
     /// <summary>
     /// Interaction logic for wndAlignmentSheetGeneration.xaml
     /// </summary>
     public partial class wndAlignmentSheetGeneration : DevExpress.Xpf.Core.ThemedWindow {
-        public ArcGIS.Desktop.Layouts.Layout ThisLayout { get; set; }
-        public ArcGIS.Desktop.Mapping.StyleProjectItem Styles { get; set; }
 
         // Sub to get the surface optimize button in the properties
         public System.Windows.Controls.Button GetOptimizeButton_From_lstbxSurfaces(ListBoxEdit lstbx) {

@@ -5,39 +5,19 @@
 #region NameSpaces
 
 
-using ADODB;
 using ArcGIS.Core.CIM;
-using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Catalog;
-using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Core.Geoprocessing;
-using ArcGIS.Desktop.Framework;
-using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
-using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
-using ArcGIS.Desktop.Mapping;
-using DevExpress.CodeParser;
-using DevExpress.Internal;
-using DevExpress.Mvvm.Native;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Popups.Calculator;
-using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Utils.Themes;
-using LightningNexGen.Core.Deserialization;
-using LightningNexGen.Core.Deserialization.UIFramework;
-using LightningNexGen.Core.GenerationClasses;
-using LightningNexGen.Core.GenerationClasses.GraphGenerationEngine;
-using LightningNexGen.Core.GenerationClasses.SheetGenerationEngine;
-using LightningNexGen.Core.Primitives;
-using LightningNexGen.Core.UIClasses;
-using LightningNexGen.Core.UIClasses.GraphBandOptions;
-using Microsoft.VisualBasic.Logging;
+using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxImage = System.Windows.MessageBoxImage;
 using Exception = System.Exception;
 using File = System.IO.File;
 using Path = System.IO.Path;

@@ -15,7 +15,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Threading;
 
@@ -50,7 +49,7 @@ namespace LightningNexGen
     public wndFTSubcodes()
     {
       InitializeComponent();
-      Icon = GlobalFunctions.ToImageSource(Resources.Lightning_Icon);
+      Icon = GlobalFunctions.ToImageSource(Properties.Resources.Lightning_Icon);
       Loaded += wndFTSubCodes_Loaded;
       ContentRendered += Codes_ContentRendered;
       GridSubCodesV.CellValueChanged += GridSubCodesV_CellValueChanged;

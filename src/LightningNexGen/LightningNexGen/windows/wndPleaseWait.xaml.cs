@@ -1,4 +1,3 @@
-using ArcGIS.Desktop.Layouts;
 using System.Windows;
 using System.Windows.Controls;
 

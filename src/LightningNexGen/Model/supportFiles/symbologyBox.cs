@@ -1,4 +1,3 @@
-using ArcGIS.Desktop.Framework;
 using System.Windows;
 using System.Windows.Media;
 

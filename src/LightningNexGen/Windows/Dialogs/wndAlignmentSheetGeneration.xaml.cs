@@ -8,16 +8,12 @@ using ADODB;
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
-using ArcGIS.Core.Internal.Geometry;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
-using Config = ArcGIS.Desktop.Framework.Configuration;
 using Connection = ADODB.Connection;
 using DataGrid = System.Windows.Controls.DataGrid;
-using Field = ArcGIS.Core.Data.Field;
 using Feature = ArcGIS.Core.Data.Feature;
-using Field2 = ADODB.Field;
 using MessageBox = ArcGIS.Desktop.Framework.Dialogs.MessageBox;
 using Polygon = ArcGIS.Core.Geometry.Polygon;
 using Row = ArcGIS.Core.Data.Row;
@@ -29,9 +25,6 @@ namespace LightningNexGen
     /// </summary>
     public partial class wndAlignmentSheetGeneration
     {
-        public Polyline pRouteHorizontal { get; set; }
-        public Polyline pRouteSlope { get; set; }
-        public Polyline pRouteEquation { get; set; }
 
         public void DoWorkPolygons(object sender, object[] parameters, CancelableProgressorSource cps)
         {

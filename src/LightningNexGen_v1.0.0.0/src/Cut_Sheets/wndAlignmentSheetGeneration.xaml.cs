@@ -29,22 +29,22 @@ namespace LightningNexGen
 
                 if (this.ShtGen == null)
                 {
-                    RequirementEntries.Add(new RequirementEntry { Message = "THERE IS NO SHEET GROUP.  IMPORT OR GENERATE TILES. (Sheet Group)" });
+                    RequirementEntries.Add(new LogEntry { Message = "THERE IS NO SHEET GROUP.  IMPORT OR GENERATE TILES. (Sheet Group)" });
                 }
                 else if (this.ShtGen.MyGroup == null)
                 {
-                    RequirementEntries.Add(new RequirementEntry { Message = "THERE IS NO SHEET GROUP.  IMPORT OR GENERATE TILES. (Sheet Group)" });
+                    RequirementEntries.Add(new LogEntry { Message = "THERE IS NO SHEET GROUP.  IMPORT OR GENERATE TILES. (Sheet Group)" });
                 }
                 else
                 {
                     if (cboOwnershipBand.SelectedIndex == -1 & chkDrawOwnership.IsChecked == true)
-                        RequirementEntries.Add(new RequirementEntry { Message = "THE OWNERSHIP BAND HAS NOT BEEN SET. (Ownership)" }); //Key
+                        RequirementEntries.Add(new LogEntry { Message = "THE OWNERSHIP BAND HAS NOT BEEN SET. (Ownership)" }); //Key
                     if (cboDOCBand.SelectedIndex == -1 & chkShowDOC.IsChecked == true)
-                        RequirementEntries.Add(new RequirementEntry { Message = "THE DEPTH OF COVER BAND HAS NOT BEEN SET. (Depth of Cover Band)" }); //Key
+                        RequirementEntries.Add(new LogEntry { Message = "THE DEPTH OF COVER BAND HAS NOT BEEN SET. (Depth of Cover Band)" }); //Key
                     if (chkDrawPIs.IsChecked == true)
                     {
                         if (cboStationBand.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "THE STATIONING BAND HAS NOT BEEN SET. UNCHECK DRAW STATION TABLE OR CHOOSE A BAND (PI Options and Key Map)"
@@ -53,33 +53,33 @@ namespace LightningNexGen
 
                     if (chkDrawMaterials.IsChecked == true)
                         if (cboMaterialsBand.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry { Message = "THE MATERIALS BAND HAS NOT BEEN SET. (Materials Band)" }); //Key
+                            RequirementEntries.Add(new LogEntry { Message = "THE MATERIALS BAND HAS NOT BEEN SET. (Materials Band)" }); //Key
                     if (chkProfDrawProfile.IsChecked == true)
                         if (cboProfileBand.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry { Message = "THE PROFILE BAND HAS NOT BEEN SET. (Profile Band)" }); //Key
+                            RequirementEntries.Add(new LogEntry { Message = "THE PROFILE BAND HAS NOT BEEN SET. (Profile Band)" }); //Key
                     if (chkShowDOC.IsChecked == true)
                         if (cboTextStyleDOC.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry { Message = "THE TEXT STYLE FOR THE DEPTH OF COVER BAND HAS NOT BEEN SET. (Depth of Cover)" }); //Key
+                            RequirementEntries.Add(new LogEntry { Message = "THE TEXT STYLE FOR THE DEPTH OF COVER BAND HAS NOT BEEN SET. (Depth of Cover)" }); //Key
                     if (chkDrawOwnership.IsChecked == true)
                         if (cboTextStyleOwnershipDistance.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry { Message = "THE TEXT STYLE FOR THE OWNERSHIP BAND HAS NOT BEEN SET. (Ownership)" }); //Key
+                            RequirementEntries.Add(new LogEntry { Message = "THE TEXT STYLE FOR THE OWNERSHIP BAND HAS NOT BEEN SET. (Ownership)" }); //Key
                     if (cboTextStyleMatchLines.SelectedIndex == -1)
-                        RequirementEntries.Add(new RequirementEntry { Message = "THE TEXT STYLE FOR THE MATCH LINES IS NOT SET. (North Arrow & Match Lines)" }); //Key
+                        RequirementEntries.Add(new LogEntry { Message = "THE TEXT STYLE FOR THE MATCH LINES IS NOT SET. (North Arrow & Match Lines)" }); //Key
                     if (chkDrawPIs.IsChecked == true)
                         if (cboTextStyleStations.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry { Message = "THE TEXT STYLE FOR ALL STATIONS HAS NOT BEEN SET. (Text Styles)" }); //Key
+                            RequirementEntries.Add(new LogEntry { Message = "THE TEXT STYLE FOR ALL STATIONS HAS NOT BEEN SET. (Text Styles)" }); //Key
                     if (chkShowDOC.IsChecked == true)
                     {
                         if (cboTopSurface.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry { Message = "THE TOP OF PIPE SURFACE FOR THE DOC HAS NOT BEEN SET. (Depth of Cover)" }); //Key
+                            RequirementEntries.Add(new LogEntry { Message = "THE TOP OF PIPE SURFACE FOR THE DOC HAS NOT BEEN SET. (Depth of Cover)" }); //Key
                         if (cboBottomSurface.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             { Message = "THE BOTTOM OF PIPE SURFACE FOR THE DOC BAND HAS NOT BEEN SET. (Depth of Cover)" }); //Key
                     }
                     if (chkDrawOwnership.IsChecked == true)
                     {
                         if (lstbxOwnershipBand.Items.Count == 0)
-                            WarningEntries.Add(new WarningEntry { Message = "THE OWNERSHIP BAND HAS NO CONTENT. (Ownership)" });
+                            WarningEntries.Add(new LogEntry { Message = "THE OWNERSHIP BAND HAS NO CONTENT. (Ownership)" });
                     }
 
 
@@ -92,19 +92,19 @@ namespace LightningNexGen
                             ucCrossingLayer uc = (ucCrossingLayer)pve.Content;
 
                             if (uc.cboBand.SelectedIndex == -1)
-                                RequirementEntries.Add(new RequirementEntry
+                                RequirementEntries.Add(new LogEntry
                                 {
                                     Message = "THE BAND FOR THE CROSSINGS/EVENT LAYER \"" + sCLName +
                                     "\" IS NOT SET. (Crossings / Events)"
                                 });
                             if (uc.cboLayer.SelectedIndex == -1) //Crossing Layer
-                                RequirementEntries.Add(new RequirementEntry
+                                RequirementEntries.Add(new LogEntry
                                 {
                                     Message = "THE LAYER FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                     "\" IS NOT SET. (Crossings / Events)"
                                 });
                             if (uc.cboTextStyle.SelectedIndex == -1)
-                                RequirementEntries.Add(new RequirementEntry
+                                RequirementEntries.Add(new LogEntry
                                 {
                                     Message = "THE TEXT STYLE FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                     "\" IS NOT SET. (Crossings / Events)"
@@ -119,7 +119,7 @@ namespace LightningNexGen
                             if (symbolType == SymbolType.UseFromKey)
                             {
                                 if (uc.cboSymbol.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE CROSSING/EVENT LAYER \"" + sCLName + "\" MUST HAVE A SYMBOL SELECTED. (Crossings / Events)"
                                     });
@@ -129,7 +129,7 @@ namespace LightningNexGen
                                 thisType == CrossingLayerType.PointEvent)
                             {
                                 if (uc.cboRouteEventID.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" MUST HAVE A ROUTE ID FIELD SELECTED. (Crossings / Events)"
@@ -159,7 +159,7 @@ namespace LightningNexGen
                             }
 
                             if (lstDescriptionFields.Count == 0)
-                                RequirementEntries.Add(new RequirementEntry
+                                RequirementEntries.Add(new LogEntry
                                 {
                                     Message = "THE CROSSING/EVENT LAYER \"" + sCLName + "\" HAS NO DESCRIPTIONS. (Crossings / Events)"
                                 });
@@ -173,7 +173,7 @@ namespace LightningNexGen
                                         if (symbolType == SymbolType.UseFromKey)
                                         {
                                             if (uc.cboSymbol.SelectedIndex == -1)
-                                                RequirementEntries.Add(new RequirementEntry
+                                                RequirementEntries.Add(new LogEntry
                                                 {
                                                     Message = "THE CROSSING/EVENT LAYER \"" + sCLName + "\" MUST HAVE A SYMBOL SELECTED. (Crossings / Events)"
                                                 });
@@ -185,37 +185,37 @@ namespace LightningNexGen
                             if (thisType == CrossingLayerType.LineEvent)
                             {
                                 if (uc.cboBeginStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE BEGIN STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
                                     });
                                 if (uc.cboEndStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE END STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
                                     });
                                 if (uc.cboBeginSlopeStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE BEGIN SLOPE STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
                                     });
                                 if (uc.cboEndSlopeStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE END SLOPE STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
                                     });
                                 if (uc.cboBeginEQStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE BEGIN EQ STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
                                     });
                                 if (uc.cboEndEQStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE END EQ STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
@@ -224,19 +224,19 @@ namespace LightningNexGen
                             else if (thisType == CrossingLayerType.PointEvent)
                             {
                                 if (uc.cboBeginStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
                                     });
                                 if (uc.cboBeginSlopeStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE SLOPE STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
                                     });
                                 if (uc.cboBeginEQStation.SelectedIndex == -1)
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     {
                                         Message = "THE EQ STATION FIELD FOR THE CROSSING/EVENT LAYER \"" + sCLName +
                                         "\" IS NOT SET. (Crossings / Events)"
@@ -251,7 +251,7 @@ namespace LightningNexGen
                     {
                         if (Globals.SurfaceList.Count == 0)
                         {
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                                 {
                                     Message = "THERE IS NO PROFILE DATA.  UNCHECK \"DRAW PROFILE\" OR ADD SURFACE DATA. (Profile Band)"
                                 });
@@ -264,7 +264,7 @@ namespace LightningNexGen
 
                             if (cnt == 0)
                             {
-                                RequirementEntries.Add(new RequirementEntry
+                                RequirementEntries.Add(new LogEntry
                                         {
                                             Message = "THERE ARE NO SURFACES.  UNCHECK \"DRAW PROFILE\" OR ADD AT LEAST ONE SURFACE. (Surfaces and Cross-Sections / Profile Band)"
                                         });
@@ -276,29 +276,29 @@ namespace LightningNexGen
                     {
                         if (chkDrawDimensionText.IsChecked == true)
                             if (cboTextStyleDimensionText.SelectedIndex == -1)
-                                RequirementEntries.Add(new RequirementEntry
+                                RequirementEntries.Add(new LogEntry
                                 {
                                     Message =
                                         "THE TEXT STYLE FOR THE DIMENSION TEXT HAS NOT BEEN SET.  UNCHECK \"DRAW DIMENSION LINES\" OR SELECT A TEXT STYLE. (Materials Band)"
                                 });
                         if (cboTextStyleLinearMaterialText.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             { Message = "THE TEXT STYLE FOR THE LINEAR MATERIALS HAS NOT BEEN SET. (Materials Band)" }); //Key
                         if (cboTextStylePointMaterialText.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             { Message = "THE TEXT STYLE FOR THE POINT MATERIALS HAS NOT BEEN SET. (Materials Band)" }); //Key
                     }
 
                     if (chkDrawPITable.IsChecked == true)
                     {
                         if (cboTablePI.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "THE STATION TABLE HAS NOT BEEN SET. UNCHECK \"DRAW STATION TABLE\" OR PROVIDE THE TABLE NAME (PI Options and Key Map)"
                             });
                         if (cboPITableStationField.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "THE STATION FIELD HAS NOT BEEN SET. UNCHECK \"DRAW STATION FIELD\" OR PROVIDE THE TABLE NAME (Stationing Band)"
@@ -309,7 +309,7 @@ namespace LightningNexGen
                     if (chkDrawRevisionsTable.IsChecked == true)
                     {
                         if (cboTableRevisions.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "YOU MUST SELECT A REVISIONS TABLE. UNCHECK \"DRAW REVISIONS TABLE\" OR SELECT A TABLE. (Title Block / Revisions)"
@@ -324,7 +324,7 @@ namespace LightningNexGen
 
                         if (iRevNumFields == -1 && iRevFields == -1 && iChkDateFields == -1 && iChkByFields == -1) //User didn't select any.
                         {
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "THE REVISION TABLE HAS NOT BEEN PROPERLY SET UP.  SELECT AT LEAST 1 OF THE REVISION FIELDS OR UNCHECK \"DRAW REVISIONS TABLE\"  (Title Block / Revisions)"
@@ -335,25 +335,25 @@ namespace LightningNexGen
                     if (chkBOMTable.IsChecked == true)
                     {
                         if (cboTableBOM.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "THE BILL OF MATERIALS TABLE HAS NOT BEEN SET. UNCHECK \"DRAW BILL OF MATERIALS TABLE\" OR PROVIDE THE TABLE NAME (Materials Band / Bill of Materials)"
                             });
                         if (cboBOMDescription.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "THE MATERIAL DESCRIPTION FIELD HAS NOT BEEN SET. UNCHECK \"DRAW BILL OF MATERIALS TABLE\" OR PROVIDE THE FIELD NAME (Materials Band / Bill of Materials)"
                             });
                         if (cboBOMItemNum.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "THE ITEM NUMBER FIELD HAS NOT BEEN SET. UNCHECK \"DRAW BILL OF MATERIALS TABLE\" OR PROVIDE THE FIELD NAME (Materials Band / Bill of Materials)"
                             });
                         if (cboBOMQty.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             {
                                 Message =
                                     "THE QUANTITY FIELD HAS NOT BEEN SET. UNCHECK \"DRAW BILL OF MATERIALS TABLE\" OR PROVIDE THE FIELD NAME (Materials Band / Bill of Materials)"
@@ -361,15 +361,15 @@ namespace LightningNexGen
 
                         if (cboBOMUOM.SelectedIndex == -1)
                             if (chkAppendUOMToQuantity.IsChecked != true)
-                                WarningEntries.Add(new WarningEntry { Message = "THERE IS NO UNIT OF MEASURE FIELD SELECTED FOR THE BOM TABLE. (Materials Band / Bill of Materials Table)" });
+                                WarningEntries.Add(new LogEntry { Message = "THERE IS NO UNIT OF MEASURE FIELD SELECTED FOR THE BOM TABLE. (Materials Band / Bill of Materials Table)" });
                     }
 
                     if (this.cboMatchLinesSymbol.SelectedIndex == -1)
-                        RequirementEntries.Add(new RequirementEntry { Message = "THE MATCH LINES SYMBOL HAS NOT BEEN SET. (North Arrow & Match Lines)" }); //Key
+                        RequirementEntries.Add(new LogEntry { Message = "THE MATCH LINES SYMBOL HAS NOT BEEN SET. (North Arrow & Match Lines)" }); //Key
                     if (this.cboBreakLinesSymbol.SelectedIndex == -1)
-                        RequirementEntries.Add(new RequirementEntry { Message = "THE BREAK LINES SYMBOL HAS NOT BEEN SET. (Symbols)" }); //Key
+                        RequirementEntries.Add(new LogEntry { Message = "THE BREAK LINES SYMBOL HAS NOT BEEN SET. (Symbols)" }); //Key
                     if (this.cboDimensionsLinesSymbol.SelectedIndex == -1 && chkDrawDimensionLines.IsChecked == true && chkDrawMaterials.IsChecked == true)
-                        RequirementEntries.Add(new RequirementEntry { Message = "THE DIMENSION LINES SYMBOL HAS NOT BEEN SET. (Symbols)" }); //Key
+                        RequirementEntries.Add(new LogEntry { Message = "THE DIMENSION LINES SYMBOL HAS NOT BEEN SET. (Symbols)" }); //Key
                     
 
                     if (cboLeadersLinesSymbol.SelectedIndex == -1)
@@ -380,27 +380,27 @@ namespace LightningNexGen
                             {
                                 if (surfColl.Label == true)
                                 {
-                                    RequirementEntries.Add(new RequirementEntry
+                                    RequirementEntries.Add(new LogEntry
                                     { Message = "THE LEADER LINE SYMBOL HAS NOT BEEN SET. (Symbols)" }); //Key
                                     break;
                                 }
                             }
                         }
                         else if (chkSurfaceFeaturesDrawTextLeaders.IsChecked == true && chkDrawSurfaceFeatures.IsChecked == true)
-                            RequirementEntries.Add(new RequirementEntry { Message = "THE LEADER LINE SYMBOL HAS NOT BEEN SET. (Symbols)" }); 
+                            RequirementEntries.Add(new LogEntry { Message = "THE LEADER LINE SYMBOL HAS NOT BEEN SET. (Symbols)" }); 
                     }
 
                     if (this.chkProfDrawProfile.IsChecked == true)
                     {
                         if (this.cboProfileMajorLinesSymbol.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry { Message = "YOU MUST SELECT THE MAJOR GRAPH LINES SYMBOL. (Symbols)" }); //Key
+                            RequirementEntries.Add(new LogEntry { Message = "YOU MUST SELECT THE MAJOR GRAPH LINES SYMBOL. (Symbols)" }); //Key
 
                         if (this.cboProfileMinorLinesSymbol.SelectedIndex == -1)
-                            RequirementEntries.Add(new RequirementEntry { Message = "YOU MUST SELECT THE MINOR GRAPH LINES SYMBOL. (Symbols)" }); //Key
+                            RequirementEntries.Add(new LogEntry { Message = "YOU MUST SELECT THE MINOR GRAPH LINES SYMBOL. (Symbols)" }); //Key
                     }
 
                     if (this.chkExportPAGX.IsChecked == false && this.chkExportPDFs.IsChecked == false && this.chkSaveLayouts.IsChecked == false)
-                        RequirementEntries.Add(new RequirementEntry { Message = "NOTHING WILL BE EXPORTED USING THE CURRENT EXPORT SETTINGS. CHECK \"SAVE LAYOUTS\", \"EXPORT PAGX FILES\", OR \"EXPORT PDFs\" TO CONTINUE. (Export Options)" });
+                        RequirementEntries.Add(new LogEntry { Message = "NOTHING WILL BE EXPORTED USING THE CURRENT EXPORT SETTINGS. CHECK \"SAVE LAYOUTS\", \"EXPORT PAGX FILES\", OR \"EXPORT PDFs\" TO CONTINUE. (Export Options)" });
 
 
                     //Check Export Settings
@@ -515,20 +515,20 @@ namespace LightningNexGen
                         }
 
                         if (this.txtPages.Text.Length == 0 & !(bool)this.radAllPages.IsChecked | lstPages.Count == 0)
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             { Message = "THERE ARE NO PAGES IN THE PAGE(S) SETTING. PAGES MUST BE IN THE CORRECT FORMAT, OR SELECT \"ALL PAGES\" (Export Options)" }); //Key
 
                         string sOutFolder = this.txtOutputFolder.Text;
                         if (string.IsNullOrEmpty(sOutFolder) == true)
                         {
-                            RequirementEntries.Add(new RequirementEntry
+                            RequirementEntries.Add(new LogEntry
                             { Message = "THE OUTPUT FOLDER HAS NOT BEEN SET." }); //Key
                         }
                         else
                         {
                             if (Directory.Exists(sOutFolder) == false)
                             {
-                                RequirementEntries.Add(new RequirementEntry
+                                RequirementEntries.Add(new LogEntry
                                 { Message = "THE OUTPUT FOLDER \"" + sOutFolder + "\" DOES NOT EXIST OR CANNOT BE ACCESSED ON THIS PC. (Export Options)" }); //Key
                             }
                         }
@@ -542,18 +542,18 @@ namespace LightningNexGen
 
                                 if (chkExportPDFs.IsChecked == true && File.Exists(sOutFolder + "\\" + findTile.sFileName))
                                 {
-                                    WarningEntries.Add(new WarningEntry { Message = findTile.sFileName + " WILL BE OVERWRITTEN." });
+                                    WarningEntries.Add(new LogEntry { Message = findTile.sFileName + " WILL BE OVERWRITTEN." });
 
                                     if (GlobalFunctions.IsFileLocked(new FileInfo(sOutFolder + "\\" + findTile.sFileName)))
-                                        RequirementEntries.Add(new RequirementEntry { Message = findTile.sFileName + " IS IN USE.  YOU MUST CLOSE IT TO CONTINUE."});
+                                        RequirementEntries.Add(new LogEntry { Message = findTile.sFileName + " IS IN USE.  YOU MUST CLOSE IT TO CONTINUE."});
                                 }
 
                                 if (chkExportPAGX.IsChecked == true && File.Exists(sOutFolder + "\\" + findTile.sDrawingName + ".pagx"))
                                 {
-                                    WarningEntries.Add(new WarningEntry { Message = sOutFolder + "\\" + findTile.sDrawingName + ".pagx WILL BE OVERWRITTEN." });
+                                    WarningEntries.Add(new LogEntry { Message = sOutFolder + "\\" + findTile.sDrawingName + ".pagx WILL BE OVERWRITTEN." });
 
                                     if (GlobalFunctions.IsFileLocked(new FileInfo(sOutFolder + "\\" + findTile.sFileName)))
-                                        RequirementEntries.Add(new RequirementEntry { Message = findTile.sFileName + " IS IN USE.  YOU MUST CLOSE IT TO CONTINUE." });
+                                        RequirementEntries.Add(new LogEntry { Message = findTile.sFileName + " IS IN USE.  YOU MUST CLOSE IT TO CONTINUE." });
                                 }
                             }
                         }

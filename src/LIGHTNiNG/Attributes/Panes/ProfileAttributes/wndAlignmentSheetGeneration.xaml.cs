@@ -8,8 +8,7 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using static Lightning.wndNewScheduleEntry;
-using static LightningNexGen.LightningElev;
+using static LightningNexGen.GlobalFunctions;
 
 namespace LightningNexGen
 {

@@ -1,9 +1,5 @@
 using ADODB;
-using ArcGIS.Core.CIM;
 using ArcGIS.Desktop.Mapping;
-using DevExpress.Mvvm.Native;
-using DevExpress.Xpf.Dialogs;
-using DevExpress.Xpf.Grid;
 using LightningNexGen.Properties;
 using System;
 using System.Reflection;
@@ -12,7 +8,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Input;
-using TableColumn = ADODB.Column;
 
 namespace LightningNexGen
 {
@@ -272,7 +267,7 @@ namespace LightningNexGen
                     , "Lightning NexGen", Environment.UserName, "TEXT", false, MainForm.ProjID, bIsSeed);
                 if (MainForm.cboNorthArrowItem.SelectedItem != null)
                 {
-                    GlobalFunctions.InsertDefault(rs, "NorthArrow", "NameNorthArrowItem", ((MyNorthArrowItem)MainForm.cboNorthArrowItem.SelectedItem).Name
+                    GlobalFunctions.InsertDefault(rs, "NorthArrow", "NameNorthArrowItem", ((SymbolBox)MainForm.cboNorthArrowItem.SelectedItem).Name
                         , "Lightning NexGen", Environment.UserName, "TEXT", false, MainForm.ProjID, bIsSeed);
                 }
                 GlobalFunctions.InsertDefault(rs, "NorthArrow", "bDrawNorthArrow", GlobalFunctions.booltostr(MainForm.chkDrawNorthArrow.IsChecked.Value)

@@ -1,9 +1,6 @@
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.Native;
-using DevExpress.Xpf.Core.MvvmSample.Helpers;
-using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.ConditionalAppearance;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,0 +1,8 @@
+namespace LightningNexGen
+{
+  public class FTTableItem
+  {
+    public string Name { get; set; } = "";
+    public int RecordCount { get; set; }
+  }
+}

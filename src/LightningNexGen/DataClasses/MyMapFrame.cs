@@ -1,0 +1,10 @@
+using ArcGIS.Desktop.Layouts;
+
+namespace LightningNexGen
+{
+  public class MyMapFrame
+  {
+    public string Name { get; set; } = "";
+    public MapFrame MapFrame { get; set; }
+  }
+}

@@ -1,0 +1,7 @@
+// Replaces DevExpress.Mvvm: ViewModelBase, the base the code's view models derive from.
+namespace DevExpress.Mvvm
+{
+    public class ViewModelBase
+    {
+    }
+}
