@@ -49,6 +49,7 @@ namespace LightningNexGen
 
         protected override bool Initialize()
         {
+            _this = this;
             CheckLicensing("LIGHTNINGNEXGEN");
             try
             {

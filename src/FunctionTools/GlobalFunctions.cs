@@ -68,7 +68,7 @@ public static partial class GlobalFunctions
         double decMinutes = (DecimalDegrees - degree) * 60;
         int minutes = (int)decMinutes;
 
-        double decSeconds = (decMinutes - Math.Floor(decMinutes)) * 60;
+        double decSeconds = (decMinutes - minutes) * 60;
         double seconds = decSeconds;
 
         string DMSString;

@@ -18,7 +18,7 @@ namespace DevExpress.Data.Filtering
             this.predicate = predicate;
         }
 
-        public bool Fit(object item)
+        internal bool Fit(object item)
         {
             return predicate(item);
         }

@@ -7,7 +7,7 @@ namespace DevExpress.Mvvm.UI.Interactivity
 {
     public abstract class Behavior : DependencyObject
     {
-        public DependencyObject AssociatedObject { get; private set; }
+        internal DependencyObject AssociatedObject { get; private set; }
 
         internal void Attach(DependencyObject owner)
         {
@@ -15,7 +15,7 @@ namespace DevExpress.Mvvm.UI.Interactivity
             OnAttached();
         }
 
-        protected abstract void OnAttached();
+        internal abstract void OnAttached();
     }
 
     public class BehaviorCollection : ObservableCollection<Behavior>

@@ -18,7 +18,7 @@ namespace DevExpress.Xpf.Charts
     [ContentProperty("Diagram")]
     public class ChartControl : ContentControl
     {
-        public static readonly RoutedEvent BoundDataChangedEvent = EventManager.RegisterRoutedEvent(
+        private static readonly RoutedEvent BoundDataChangedEvent = EventManager.RegisterRoutedEvent(
             "BoundDataChanged", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(ChartControl));
 
         public XYDiagram2D Diagram
@@ -75,8 +75,8 @@ namespace DevExpress.Xpf.Charts
             MaxLimit = maxLimit;
         }
 
-        public object MinLimit { get; }
-        public object MaxLimit { get; }
+        internal object MinLimit { get; }
+        internal object MaxLimit { get; }
         public Brush Brush { get; set; } = Brushes.LightGray;
     }
 
@@ -107,14 +107,14 @@ namespace DevExpress.Xpf.Charts
 
     public class SeriesPoint
     {
-        public SeriesPoint(object argument, double value)
+        internal SeriesPoint(object argument, double value)
         {
             Argument = argument;
             Value = value;
         }
 
-        public object Argument { get; }
-        public double Value { get; }
+        internal object Argument { get; }
+        internal double Value { get; }
     }
 
     public class Series : FrameworkElement
@@ -128,7 +128,7 @@ namespace DevExpress.Xpf.Charts
         public static readonly DependencyProperty ValueDataMemberProperty = DependencyProperty.Register(
             "ValueDataMember", typeof(string), typeof(Series), new FrameworkPropertyMetadata(null, (d, e) => ((Series)d).Bind()));
 
-        public static readonly DependencyProperty BrushProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty BrushProperty = DependencyProperty.Register(
             "Brush", typeof(Brush), typeof(Series), new FrameworkPropertyMetadata(Brushes.SteelBlue));
 
         internal XYDiagram2D Diagram;
@@ -151,7 +151,7 @@ namespace DevExpress.Xpf.Charts
             set { SetValue(ValueDataMemberProperty, value); }
         }
 
-        public Brush Brush
+        internal Brush Brush
         {
             get { return (Brush)GetValue(BrushProperty); }
             set { SetValue(BrushProperty, value); }

@@ -16,7 +16,7 @@ namespace DevExpress.Xpf.Core
 
     public class TabControlSelectionChangedEventArgs : EventArgs
     {
-        public TabControlSelectionChangedEventArgs(int newSelectedIndex, object newSelectedItem, object oldSelectedItem)
+        internal TabControlSelectionChangedEventArgs(int newSelectedIndex, object newSelectedItem, object oldSelectedItem)
         {
             NewSelectedIndex = newSelectedIndex;
             NewSelectedItem = newSelectedItem;

@@ -5,7 +5,6 @@
 // EditValueChanged routed event that the other editors share (AddOwner), so handlers added through
 // BaseEdit.EditValueChangedEvent see every editor.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -22,37 +21,27 @@ namespace DevExpress.Xpf.Editors
 {
     public class EditValueChangedEventArgs : RoutedEventArgs
     {
-        public EditValueChangedEventArgs(object oldValue, object newValue) : base(BaseEdit.EditValueChangedEvent)
+        internal EditValueChangedEventArgs() : base(BaseEdit.EditValueChangedEvent)
         {
-            OldValue = oldValue;
-            NewValue = newValue;
         }
-
-        public object OldValue { get; }
-        public object NewValue { get; }
     }
 
     public delegate void EditValueChangedEventHandler(object sender, EditValueChangedEventArgs e);
 
     public class EditValueChangingEventArgs : EditValueChangedEventArgs
     {
-        public EditValueChangingEventArgs(object oldValue, object newValue) : base(oldValue, newValue)
+        internal EditValueChangingEventArgs()
         {
         }
-
-        public bool IsCancel { get; set; }
     }
 
     public delegate void EditValueChangingEventHandler(object sender, EditValueChangingEventArgs e);
 
     public class SpinEventArgs : RoutedEventArgs
     {
-        public SpinEventArgs(bool isSpinUp)
+        internal SpinEventArgs()
         {
-            IsSpinUp = isSpinUp;
         }
-
-        public bool IsSpinUp { get; }
     }
 
     public delegate void SpinEventHandler(object sender, SpinEventArgs e);
@@ -116,25 +105,19 @@ namespace DevExpress.Xpf.Editors
 
         internal virtual void OnEditValueChanged(object oldValue, object newValue)
         {
-            RaiseEvent(new EditValueChangedEventArgs(oldValue, newValue));
+            RaiseEvent(new EditValueChangedEventArgs());
         }
 
-        public object EditValue
+        internal object EditValue
         {
             get { return GetValue(EditValueProperty); }
             set { SetValue(EditValueProperty, value); }
-        }
-
-        public event EditValueChangedEventHandler EditValueChanged
-        {
-            add { AddHandler(EditValueChangedEvent, value); }
-            remove { RemoveHandler(EditValueChangedEvent, value); }
         }
     }
 
     public class CheckEdit : BaseEdit
     {
-        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(
             "IsReadOnly", typeof(bool), typeof(CheckEdit), new FrameworkPropertyMetadata(false));
 
         private bool syncing;
@@ -197,12 +180,12 @@ namespace DevExpress.Xpf.Editors
 
     public class TextEdit : TextBox
     {
-        public static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty.AddOwner(typeof(TextEdit),
+        private static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty.AddOwner(typeof(TextEdit),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnEditValueChanged, CoerceEditValue));
 
         public static readonly RoutedEvent EditValueChangedEvent = BaseEdit.EditValueChangedEvent.AddOwner(typeof(TextEdit));
 
-        public static readonly DependencyProperty NullTextProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty NullTextProperty = DependencyProperty.Register(
             "NullText", typeof(string), typeof(TextEdit), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
 
         private bool fromText;
@@ -239,12 +222,7 @@ namespace DevExpress.Xpf.Editors
             object value = edit.CoerceEditValue(baseValue);
             object current = edit.EditValue;
             if (edit.EditValueChanging != null && !Equals(current, value))
-            {
-                var args = new EditValueChangingEventArgs(current, value);
-                edit.EditValueChanging(edit, args);
-                if (args.IsCancel)
-                    return current;
-            }
+                edit.EditValueChanging(edit, new EditValueChangingEventArgs());
             return value;
         }
 
@@ -258,7 +236,7 @@ namespace DevExpress.Xpf.Editors
                 edit.Text = edit.EditValueToText(e.NewValue);
                 edit.toText = false;
             }
-            edit.RaiseEvent(new EditValueChangedEventArgs(e.OldValue, e.NewValue));
+            edit.RaiseEvent(new EditValueChangedEventArgs());
         }
 
         internal virtual object CoerceEditValue(object value)
@@ -319,10 +297,10 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(
             "MinValue", typeof(decimal?), typeof(SpinEdit), new FrameworkPropertyMetadata(null, OnRangeChanged));
 
-        public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register(
             "MaxValue", typeof(decimal?), typeof(SpinEdit), new FrameworkPropertyMetadata(null, OnRangeChanged));
 
-        public static readonly DependencyProperty IncrementProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty IncrementProperty = DependencyProperty.Register(
             "Increment", typeof(decimal), typeof(SpinEdit), new FrameworkPropertyMetadata(1m));
 
         public static readonly DependencyProperty IsFloatValueProperty = DependencyProperty.Register(
@@ -436,18 +414,18 @@ namespace DevExpress.Xpf.Editors
 
     public class LookUpEditBase : ComboBox
     {
-        public static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty.AddOwner(typeof(LookUpEditBase),
+        private static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty.AddOwner(typeof(LookUpEditBase),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnEditValueChanged));
 
-        public static readonly RoutedEvent EditValueChangedEvent = BaseEdit.EditValueChangedEvent.AddOwner(typeof(LookUpEditBase));
+        private static readonly RoutedEvent EditValueChangedEvent = BaseEdit.EditValueChangedEvent.AddOwner(typeof(LookUpEditBase));
 
-        public static readonly DependencyProperty NullTextProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty NullTextProperty = DependencyProperty.Register(
             "NullText", typeof(string), typeof(LookUpEditBase), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
 
-        public static readonly DependencyProperty AllowSpinOnMouseWheelProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty AllowSpinOnMouseWheelProperty = DependencyProperty.Register(
             "AllowSpinOnMouseWheel", typeof(bool), typeof(LookUpEditBase), new FrameworkPropertyMetadata(true));
 
-        public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register(
             "FilterCriteria", typeof(CriteriaOperator), typeof(LookUpEditBase), new FrameworkPropertyMetadata(null, OnFilterCriteriaChanged));
 
         private bool fromSelection;
@@ -548,7 +526,7 @@ namespace DevExpress.Xpf.Editors
                         edit.Text = e.NewValue.ToString();
                 }
             }
-            edit.RaiseEvent(new EditValueChangedEventArgs(e.OldValue, e.NewValue));
+            edit.RaiseEvent(new EditValueChangedEventArgs());
         }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
@@ -565,7 +543,7 @@ namespace DevExpress.Xpf.Editors
         {
             if (AllowSpinOnMouseWheel && !IsDropDownOpen && !IsReadOnly && IsKeyboardFocusWithin)
             {
-                var args = new SpinEventArgs(e.Delta > 0);
+                var args = new SpinEventArgs();
                 Spin?.Invoke(this, args);
                 if (!args.Handled)
                 {
@@ -614,18 +592,18 @@ namespace DevExpress.Xpf.Editors
 
     public class ListBoxEdit : ListBox
     {
-        public static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty.AddOwner(typeof(ListBoxEdit),
+        private static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty.AddOwner(typeof(ListBoxEdit),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnEditValueChanged));
 
-        public static readonly RoutedEvent EditValueChangedEvent = BaseEdit.EditValueChangedEvent.AddOwner(typeof(ListBoxEdit));
+        private static readonly RoutedEvent EditValueChangedEvent = BaseEdit.EditValueChangedEvent.AddOwner(typeof(ListBoxEdit));
 
-        public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register(
             "FilterCriteria", typeof(CriteriaOperator), typeof(ListBoxEdit), new FrameworkPropertyMetadata(null, OnFilterCriteriaChanged));
 
         private bool fromSelection;
         private BaseEditStyleSettings styleSettings;
 
-        public object EditValue
+        private object EditValue
         {
             get { return GetValue(EditValueProperty); }
             set { SetValue(EditValueProperty, value); }
@@ -684,7 +662,7 @@ namespace DevExpress.Xpf.Editors
                 }
                 edit.fromSelection = false;
             }
-            edit.RaiseEvent(new EditValueChangedEventArgs(e.OldValue, e.NewValue));
+            edit.RaiseEvent(new EditValueChangedEventArgs());
         }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
@@ -727,11 +705,11 @@ namespace DevExpress.Xpf.Editors
     /// <summary>A drop-down of the named colours; Color is the chosen one.</summary>
     public class PopupColorEdit : ComboBox
     {
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty ColorProperty = DependencyProperty.Register(
             "Color", typeof(Color), typeof(PopupColorEdit),
             new FrameworkPropertyMetadata(Colors.Black, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnColorChanged));
 
-        public static readonly RoutedEvent EditValueChangedEvent = BaseEdit.EditValueChangedEvent.AddOwner(typeof(PopupColorEdit));
+        private static readonly RoutedEvent EditValueChangedEvent = BaseEdit.EditValueChangedEvent.AddOwner(typeof(PopupColorEdit));
 
         public PopupColorEdit()
         {
@@ -765,7 +743,7 @@ namespace DevExpress.Xpf.Editors
             if (!edit.Items.Contains(e.NewValue))
                 edit.Items.Add(e.NewValue);
             edit.SelectedItem = e.NewValue;
-            edit.RaiseEvent(new EditValueChangedEventArgs(e.OldValue, e.NewValue));
+            edit.RaiseEvent(new EditValueChangedEventArgs());
         }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
@@ -791,10 +769,10 @@ namespace DevExpress.Xpf.Editors
 
     public class DateEdit : DatePicker
     {
-        public static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty.AddOwner(typeof(DateEdit),
+        private static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty.AddOwner(typeof(DateEdit),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnEditValueChanged));
 
-        public static readonly DependencyProperty MaskProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty MaskProperty = DependencyProperty.Register(
             "Mask", typeof(string), typeof(DateEdit), new FrameworkPropertyMetadata(null));
 
         public object EditValue
@@ -844,13 +822,7 @@ namespace DevExpress.Xpf.Editors
         protected override void OnValueChanged(double oldValue, double newValue)
         {
             base.OnValueChanged(oldValue, newValue);
-            if (EditValueChanging != null)
-            {
-                var args = new EditValueChangingEventArgs(oldValue, newValue);
-                EditValueChanging(this, args);
-                if (args.IsCancel)
-                    Value = oldValue;
-            }
+            EditValueChanging?.Invoke(this, new EditValueChangingEventArgs());
         }
     }
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using System.Globalization;
@@ -15,7 +14,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using DevExpress.Data.Filtering;
@@ -26,46 +24,38 @@ namespace DevExpress.Xpf.Grid
     public enum AutoGenerateColumnsMode
     {
         None,
-        AddNew,
-        KeepOld,
-        RemoveOld
+        AddNew
     }
 
     public enum MultiSelectMode
     {
         None,
-        Row,
-        MultipleRow,
-        Cell
+        Row
     }
 
     public enum ScrollAnimationMode
     {
-        Linear,
         EaseOut,
-        EaseInOut,
         Custom
     }
 
     public class CellValueChangedEventArgs : RoutedEventArgs
     {
-        public CellValueChangedEventArgs(int rowHandle, GridColumn column, object value)
+        internal CellValueChangedEventArgs(int rowHandle, GridColumn column)
         {
             RowHandle = rowHandle;
             Column = column;
-            Value = value;
         }
 
         public int RowHandle { get; }
         public GridColumn Column { get; }
-        public object Value { get; }
     }
 
     public delegate void CellValueChangedEventHandler(object sender, CellValueChangedEventArgs e);
 
     public class CurrentItemChangedEventArgs : RoutedEventArgs
     {
-        public CurrentItemChangedEventArgs(object newItem)
+        internal CurrentItemChangedEventArgs(object newItem)
         {
             NewItem = newItem;
         }
@@ -83,7 +73,7 @@ namespace DevExpress.Xpf.Grid
 
     public class CustomColumnDisplayTextEventArgs : EventArgs
     {
-        public CustomColumnDisplayTextEventArgs(GridColumn column, object value, string displayText)
+        internal CustomColumnDisplayTextEventArgs(GridColumn column, object value, string displayText)
         {
             Column = column;
             Value = value;
@@ -99,7 +89,7 @@ namespace DevExpress.Xpf.Grid
 
     public class CustomScrollAnimationEventArgs : EventArgs
     {
-        public CustomScrollAnimationEventArgs(double oldOffset, double newOffset)
+        internal CustomScrollAnimationEventArgs(double oldOffset, double newOffset)
         {
             OldOffset = oldOffset;
             NewOffset = newOffset;
@@ -257,10 +247,10 @@ namespace DevExpress.Xpf.Grid
             "SelectionMode", typeof(MultiSelectMode), typeof(GridControl),
             new FrameworkPropertyMetadata(MultiSelectMode.None, OnSelectionModeChanged));
 
-        public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register(
             "FilterCriteria", typeof(CriteriaOperator), typeof(GridControl), new FrameworkPropertyMetadata(null, OnFilterCriteriaChanged));
 
-        public static readonly DependencyProperty ShowLoadingPanelProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty ShowLoadingPanelProperty = DependencyProperty.Register(
             "ShowLoadingPanel", typeof(bool), typeof(GridControl),
             new FrameworkPropertyMetadata(false, (d, e) => ((GridControl)d).Cursor = (bool)e.NewValue ? Cursors.Wait : null));
 
@@ -382,7 +372,6 @@ namespace DevExpress.Xpf.Grid
             GridControl grid = (GridControl)d;
             MultiSelectMode mode = (MultiSelectMode)e.NewValue;
             ((DataGrid)grid).SelectionMode = mode == MultiSelectMode.None ? DataGridSelectionMode.Single : DataGridSelectionMode.Extended;
-            grid.SelectionUnit = mode == MultiSelectMode.Cell ? DataGridSelectionUnit.Cell : DataGridSelectionUnit.FullRow;
         }
 
         private static void OnFilterCriteriaChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -405,15 +394,10 @@ namespace DevExpress.Xpf.Grid
             ReadOnlyCollection<ItemPropertyInfo> fields = ((IItemProperties)Items).ItemProperties;
             if (fields == null)
                 return;
-            if (AutoGenerateColumns != AutoGenerateColumnsMode.KeepOld)
-                foreach (GridColumn old in Columns.Where(c => c.IsGenerated).ToList())
-                    Columns.Remove(old);
+            foreach (GridColumn old in Columns.Where(c => c.IsGenerated).ToList())
+                Columns.Remove(old);
             foreach (ItemPropertyInfo field in fields)
-            {
-                if (AutoGenerateColumns == AutoGenerateColumnsMode.KeepOld && Columns.Any(c => c.FieldName == field.Name))
-                    continue;
                 Columns.Add(new GridColumn { FieldName = field.Name, Header = field.Name, IsGenerated = true });
-            }
         }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
@@ -479,7 +463,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty AllowPerPixelScrollingProperty = DependencyProperty.Register(
             "AllowPerPixelScrolling", typeof(bool), typeof(TableView), new FrameworkPropertyMetadata(false, (d, e) => ((TableView)d).Apply()));
 
-        public static readonly DependencyProperty IsRowCellMenuEnabledProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty IsRowCellMenuEnabledProperty = DependencyProperty.Register(
             "IsRowCellMenuEnabled", typeof(bool), typeof(TableView), new FrameworkPropertyMetadata(true));
 
         private GridControl grid;
@@ -646,12 +630,10 @@ namespace DevExpress.Xpf.Grid
             IsEditing = false;
             if (e.Cancel || e.EditAction != DataGridEditAction.Commit || !(e.Column is GridColumn column))
                 return;
-            object row = e.Row.Item;
-            int rowHandle = grid.Items.IndexOf(row);
-            object editing = e.EditingElement is TextBox box ? box.Text : null;
-            CellValueChanging?.Invoke(this, new CellValueChangedEventArgs(rowHandle, column, editing));
+            int rowHandle = grid.Items.IndexOf(e.Row.Item);
+            CellValueChanging?.Invoke(this, new CellValueChangedEventArgs(rowHandle, column));
             Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
-                CellValueChanged?.Invoke(this, new CellValueChangedEventArgs(rowHandle, column, GridControl.GetFieldValue(row, column.FieldName)))));
+                CellValueChanged?.Invoke(this, new CellValueChangedEventArgs(rowHandle, column))));
         }
 
         internal void OnScrolled(double oldOffset, double newOffset)
@@ -667,7 +649,7 @@ namespace DevExpress.Xpf.Grid
         private const string Format = "DevExpress.Xpf.Grid.ListBoxDragDropManager";
         private Point? start;
 
-        protected override void OnAttached()
+        internal override void OnAttached()
         {
             ListBox list = (ListBox)AssociatedObject;
             list.AllowDrop = true;

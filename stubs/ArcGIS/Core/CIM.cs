@@ -12,15 +12,14 @@ namespace ArcGIS.Core.CIM
         BottomLeftCorner, BottomMidPoint, BottomRightCorner, CenterPoint, LeftMidPoint, RightMidPoint, TopLeftCorner, TopMidPoint, TopRightCorner,
         MiddleLeftPoint, MiddleRightPoint, TopPoint
     }
-    public enum AngleAlignment { Display, Map }
+    public enum AngleAlignment { Map }
     public enum BalloonCalloutStyle { Rectangle, RoundedRectangle }
-    public enum ExtremityPlacement { Both, JustBegin, JustEnd }
+    public enum ExtremityPlacement { JustBegin, JustEnd }
     public enum HorizontalAlignment { Left, Right, Center }
     public enum VerticalAlignment { Top, Center, Baseline, Bottom }
     public enum LineCapStyle { Butt, Round, Square }
     public enum LineJoinStyle { Bevel, Round, Miter }
     public enum esriGeometryType { esriGeometryPoint, esriGeometryPolyline, esriGeometryPolygon }
-    public enum esriUnits { esriInches, esriCentimeters }
     public enum MapType { Map }
     public enum MapViewingMode { Map }
 
@@ -31,7 +30,7 @@ namespace ArcGIS.Core.CIM
         public static CIMColor CreateRGBColor(double r, double g, double b, double alpha = 100) => new CIMRGBColor { R = r, G = g, B = b, Alpha = alpha };
     }
 
-    public class CIMRGBColor : CIMColor
+    internal class CIMRGBColor : CIMColor
     {
         public double R { get; set; }
         public double G { get; set; }
@@ -65,7 +64,7 @@ namespace ArcGIS.Core.CIM
 
     public class CIMSolidFill : CIMFill
     {
-        public CIMColor Color { get; set; }
+        internal CIMColor Color { get; set; }
     }
 
     public abstract class CIMMarker : CIMSymbolLayer
@@ -77,7 +76,7 @@ namespace ArcGIS.Core.CIM
 
     public class CIMMarkerGraphic
     {
-        public CIMSymbol Symbol { get; set; }
+        internal CIMSymbol Symbol { get; set; }
     }
 
     public class CIMVectorMarker : CIMMarker
@@ -188,14 +187,14 @@ namespace ArcGIS.Core.CIM
     {
         public double Angle { get; set; }
         public CIMCallout Callout { get; set; }
-        public string FontFamilyName { get; set; }
-        public string FontStyleName { get; set; }
-        public double Height { get; set; }
+        internal string FontFamilyName { get; set; }
+        internal string FontStyleName { get; set; }
+        internal double Height { get; set; }
         public double HaloSize { get; set; }
         public CIMPolygonSymbol HaloSymbol { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
-        public CIMSymbol Symbol { get; set; }
+        internal CIMSymbol Symbol { get; set; }
         public bool Underline { get; set; }
     }
 
@@ -245,11 +244,9 @@ namespace ArcGIS.Core.CIM
 
     public abstract class CIMElement { }
 
-    public abstract class CIMNorthArrow : CIMElement { }
-
-    public class CIMMarkerNorthArrow : CIMNorthArrow
+    public class CIMMarkerNorthArrow : CIMElement
     {
-        public CIMSymbolReference PointSymbol { get; set; }
+        public CIMSymbolReference PointSymbol { get; internal set; }
     }
 
     // ------------------------------------------------------------ renderers and data connections

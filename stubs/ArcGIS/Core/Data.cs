@@ -19,7 +19,7 @@ namespace ArcGIS.Core.Data
 
     public abstract class Domain : CoreObjectsBase
     {
-        protected Domain(string name) { _name = name; }
+        internal Domain(string name) { _name = name; }
         private readonly string _name;
         public string GetName() => _name;
     }
@@ -160,11 +160,7 @@ namespace ArcGIS.Core.Data
             _table = table; _stored = stored; _values = (object[])stored.Clone(); _oid = oid;
         }
 
-        public object this[int index]
-        {
-            get => _values[index];
-            set => _values[index] = value;
-        }
+        public object this[int index] => _values[index];
 
         public object this[string fieldName]
         {

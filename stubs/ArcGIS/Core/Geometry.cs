@@ -9,7 +9,7 @@ using System.Xml.Linq;
 
 namespace ArcGIS.Core.Geometry
 {
-    public enum GeometryType { Unknown, Point, Envelope, Multipoint, Polyline, Polygon }
+    public enum GeometryType { Point, Envelope, Multipoint, Polyline, Polygon }
     public enum SegmentType { Line, Bezier, EllipticArc, Ellipse }
     public enum ArcOrientation { ArcClockwise, ArcCounterClockwise }
     public enum AsRatioOrLength { AsLength, AsRatio }
@@ -49,13 +49,13 @@ namespace ArcGIS.Core.Geometry
 
     public class Datum
     {
-        public Datum(string name) { Name = name; }
+        internal Datum(string name) { Name = name; }
         public string Name { get; }
     }
 
     public class SpatialReference
     {
-        public SpatialReference(int wkid, string name, bool isProjected, Unit unit, string datumName, SpatialReference gcs)
+        internal SpatialReference(int wkid, string name, bool isProjected, Unit unit, string datumName, SpatialReference gcs)
         {
             Wkid = wkid; Name = name; IsProjected = isProjected; Unit = unit; Datum = new Datum(datumName); Gcs = gcs ?? (isProjected ? null : this);
         }
@@ -96,7 +96,7 @@ namespace ArcGIS.Core.Geometry
 
     public abstract class Geometry
     {
-        protected Geometry(SpatialReference sr, bool hasZ, bool hasM) { SpatialReference = sr; HasZ = hasZ; HasM = hasM; }
+        internal Geometry(SpatialReference sr, bool hasZ, bool hasM) { SpatialReference = sr; HasZ = hasZ; HasM = hasM; }
         public SpatialReference SpatialReference { get; internal set; }
         public bool HasZ { get; internal set; }
         public bool HasM { get; internal set; }
@@ -191,12 +191,12 @@ namespace ArcGIS.Core.Geometry
 
     public abstract class Segment
     {
-        protected Segment(MapPoint start, MapPoint end, SpatialReference sr) { StartPoint = start; EndPoint = end; SpatialReference = sr; }
+        internal Segment(MapPoint start, MapPoint end, SpatialReference sr) { StartPoint = start; EndPoint = end; SpatialReference = sr; }
         public MapPoint StartPoint { get; }
         public MapPoint EndPoint { get; }
         public Coordinate2D StartCoordinate => StartPoint.Coordinate2D;
         public Coordinate2D EndCoordinate => EndPoint.Coordinate2D;
-        public SpatialReference SpatialReference { get; }
+        internal SpatialReference SpatialReference { get; }
         public abstract SegmentType SegmentType { get; }
         public bool IsCurve => SegmentType != SegmentType.Line;
         public abstract double Length { get; }
@@ -469,7 +469,7 @@ namespace ArcGIS.Core.Geometry
         {
             Point = point; Distance = distance; SegmentIndex = segmentIndex; IsRightSide = isRightSide;
         }
-        public MapPoint Point { get; }
+        internal MapPoint Point { get; }
         public double Distance { get; }
         public int? SegmentIndex { get; }
         public bool IsRightSide { get; }
@@ -511,25 +511,17 @@ namespace ArcGIS.Core.Geometry
 
         public static MapPoint CreateMapPoint(double x, double y, SpatialReference spatialReference = null) =>
             new MapPoint(x, y, double.NaN, double.NaN, false, false, spatialReference);
-        public static MapPoint CreateMapPoint(double x, double y, double z, SpatialReference spatialReference = null) =>
-            new MapPoint(x, y, z, double.NaN, true, false, spatialReference);
         public static MapPoint CreateMapPoint(double x, double y, double z, double m, SpatialReference spatialReference = null) =>
             new MapPoint(x, y, z, m, true, true, spatialReference);
-        public static MapPoint CreateMapPoint(Coordinate2D coordinate, SpatialReference spatialReference = null) =>
-            new MapPoint(coordinate.X, coordinate.Y, double.NaN, double.NaN, false, false, spatialReference);
-        public static MapPoint CreateMapPoint(MapPoint point, SpatialReference spatialReference = null) =>
-            new MapPoint(point.X, point.Y, point.Z, point.M, point.HasZ, point.HasM, spatialReference ?? point.SpatialReference);
     }
 
     public static class EnvelopeBuilderEx
     {
         public static Envelope CreateEnvelope(Coordinate2D corner1, Coordinate2D corner2, SpatialReference spatialReference = null) =>
             new Envelope(corner1.X, corner1.Y, corner2.X, corner2.Y, spatialReference);
-        public static Envelope CreateEnvelope(MapPoint corner1, MapPoint corner2, SpatialReference spatialReference = null) =>
-            new Envelope(corner1.X, corner1.Y, corner2.X, corner2.Y, spatialReference ?? corner1.SpatialReference);
-        public static Envelope CreateEnvelope(double xMin, double yMin, double xMax, double yMax, SpatialReference spatialReference = null) =>
+        internal static Envelope CreateEnvelope(double xMin, double yMin, double xMax, double yMax, SpatialReference spatialReference = null) =>
             new Envelope(xMin, yMin, xMax, yMax, spatialReference);
-        public static Envelope CreateEnvelope(Envelope envelope, SpatialReference spatialReference = null) =>
+        internal static Envelope CreateEnvelope(Envelope envelope, SpatialReference spatialReference = null) =>
             new Envelope(envelope.XMin, envelope.YMin, envelope.XMax, envelope.YMax, spatialReference ?? envelope.SpatialReference);
     }
 
@@ -573,11 +565,6 @@ namespace ArcGIS.Core.Geometry
             var pts = points.ToList(); var sr = spatialReference ?? pts.FirstOrDefault()?.SpatialReference;
             return new Polygon(new[] { Build.Lines(pts, sr) }, sr, Build.AnyZ(pts), Build.AnyM(pts));
         }
-        public static Polygon CreatePolygon(IEnumerable<Segment> segments, SpatialReference spatialReference = null)
-        {
-            var segs = segments.ToList();
-            return new Polygon(new[] { segs }, spatialReference ?? segs.FirstOrDefault()?.SpatialReference, false, false);
-        }
         public static Polygon CreatePolygon(Envelope envelope, SpatialReference spatialReference = null)
         {
             var sr = spatialReference ?? envelope.SpatialReference;
@@ -590,42 +577,30 @@ namespace ArcGIS.Core.Geometry
 
     public static class MultipointBuilderEx
     {
-        public static Multipoint CreateMultipoint(IEnumerable<MapPoint> points, SpatialReference spatialReference = null)
-        {
-            var pts = points.ToList();
-            return new Multipoint(pts, spatialReference ?? pts.FirstOrDefault()?.SpatialReference, Build.AnyZ(pts), Build.AnyM(pts));
-        }
-        public static Multipoint CreateMultipoint(IEnumerable<Coordinate2D> coordinates, SpatialReference spatialReference = null) =>
-            new Multipoint(coordinates.Select(c => Build.P(c, spatialReference)), spatialReference, false, false);
         public static Multipoint CreateMultipoint(Multipart multipart, SpatialReference spatialReference = null) =>
             new Multipoint(multipart.Points, spatialReference ?? multipart.SpatialReference, multipart.HasZ, multipart.HasM);
     }
 
     public static class MultipointBuilder
     {
-        public static Multipoint CreateMultipoint(IEnumerable<MapPoint> points, SpatialReference spatialReference = null) => MultipointBuilderEx.CreateMultipoint(points, spatialReference);
         public static Multipoint CreateMultipoint(Multipart multipart, SpatialReference spatialReference = null) => MultipointBuilderEx.CreateMultipoint(multipart, spatialReference);
     }
 
     public static class PolylineBuilder
     {
         public static Polyline CreatePolyline(IEnumerable<Coordinate2D> coordinates, SpatialReference spatialReference = null) => PolylineBuilderEx.CreatePolyline(coordinates, spatialReference);
-        public static Polyline CreatePolyline(IEnumerable<MapPoint> points, SpatialReference spatialReference = null) => PolylineBuilderEx.CreatePolyline(points, spatialReference);
         public static Polyline CreatePolyline(IEnumerable<Segment> segments, SpatialReference spatialReference = null) => PolylineBuilderEx.CreatePolyline(segments, spatialReference);
-        public static Polyline CreatePolyline(Segment segment, SpatialReference spatialReference = null) => PolylineBuilderEx.CreatePolyline(segment, spatialReference);
         public static Polyline CreatePolyline(Multipoint multipoint, SpatialReference spatialReference = null) => PolylineBuilderEx.CreatePolyline(multipoint.PointList, spatialReference ?? multipoint.SpatialReference);
     }
 
     public static class PolygonBuilder
     {
         public static Polygon CreatePolygon(IEnumerable<Coordinate2D> coordinates, SpatialReference spatialReference = null) => PolygonBuilderEx.CreatePolygon(coordinates, spatialReference);
-        public static Polygon CreatePolygon(IEnumerable<MapPoint> points, SpatialReference spatialReference = null) => PolygonBuilderEx.CreatePolygon(points, spatialReference);
-        public static Polygon CreatePolygon(Envelope envelope, SpatialReference spatialReference = null) => PolygonBuilderEx.CreatePolygon(envelope, spatialReference);
     }
 
     public abstract class SegmentBuilderEx
     {
-        protected SegmentBuilderEx(Segment segment)
+        internal SegmentBuilderEx(Segment segment)
         {
             StartPoint = segment.StartPoint; EndPoint = segment.EndPoint; _segment = segment;
         }
@@ -673,7 +648,5 @@ namespace ArcGIS.Core.Geometry
         public CubicBezierBuilderEx(CubicBezierSegment segment) : base(segment) { }
         public CubicBezierBuilderEx(Coordinate2D startPoint, Coordinate2D controlPoint1, Coordinate2D controlPoint2, Coordinate2D endPoint, SpatialReference spatialReference = null)
             : base(new CubicBezierSegment(Build.P(startPoint, spatialReference), controlPoint1, controlPoint2, Build.P(endPoint, spatialReference), spatialReference)) { }
-        public CubicBezierBuilderEx(MapPoint startPoint, MapPoint controlPoint1, MapPoint controlPoint2, MapPoint endPoint, SpatialReference spatialReference = null)
-            : base(new CubicBezierSegment(startPoint, controlPoint1.Coordinate2D, controlPoint2.Coordinate2D, endPoint, spatialReference)) { }
     }
 }

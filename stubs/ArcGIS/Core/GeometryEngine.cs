@@ -483,17 +483,6 @@ namespace ArcGIS.Core.Geometry
             return new Polyline(Enumerable.Empty<IEnumerable<Segment>>(), sr, false, false);
         }
 
-        public Geometry Intersection(Geometry geometry1, Geometry geometry2)
-        {
-            if (geometry1 is Envelope e1 && geometry2 is Envelope e2)
-            {
-                if (!e1.Overlaps(e2)) return new Envelope(double.NaN, double.NaN, double.NaN, double.NaN, e1.SpatialReference);
-                return new Envelope(Math.Max(e1.XMin, e2.XMin), Math.Max(e1.YMin, e2.YMin), Math.Min(e1.XMax, e2.XMax), Math.Min(e1.YMax, e2.YMax), e1.SpatialReference);
-            }
-            bool isLine1 = geometry1 is Polyline, isLine2 = geometry2 is Polyline;
-            return Intersection(geometry1, geometry2, isLine1 && isLine2 ? GeometryDimensionType.EsriGeometry0Dimension : GeometryDimensionType.EsriGeometry1Dimension);
-        }
-
         // the pieces of each segment between its crossings with the area's boundary whose middle lies inside the area
         private static Polyline ClipLine(Multipart line, Geometry area)
         {

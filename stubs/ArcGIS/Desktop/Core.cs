@@ -8,7 +8,7 @@ namespace ArcGIS.Desktop.Core
     /// <summary>An item of the project (a map, a layout, a style...).</summary>
     public class Item
     {
-        public Item(string name, string path)
+        internal Item(string name, string path)
         {
             Name = name;
             Path = path;

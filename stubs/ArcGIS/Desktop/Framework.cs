@@ -1,7 +1,7 @@
 // Stand-in for the ArcGIS Pro SDK (ArcGIS.Desktop.Framework, .Framework.Contracts, .Framework.Dialogs,
 // .Framework.Threading.Tasks, and the tool bases ArcGIS.Desktop.Mapping.MapTool and ArcGIS.Desktop.Layouts.LayoutTool):
 // only the types and members the add-in uses. The host's work is done plainly: the application keeps the current tool,
-// the states and the modules; QueuedTask.Run runs the delegate; MessageBox.Show writes to standard output.
+// and the modules; QueuedTask.Run runs the delegate; MessageBox.Show writes to standard output.
 // The plug-in bases hold no WPF fields and derive from no WPF type, so they load without WPF.
 using System;
 using System.Collections.Generic;
@@ -12,15 +12,13 @@ using ArcGIS.Desktop.Framework.Contracts;
 
 namespace ArcGIS.Desktop.Framework
 {
-    /// <summary>The host application: the current tool, the active states and the loaded modules.</summary>
+    /// <summary>The host application: the current tool and the loaded modules.</summary>
     public static class FrameworkApplication
     {
         private static readonly List<Module> _modules = new List<Module>();
 
         /// <summary>DAML id of the current tool (null when none).</summary>
         public static string CurrentTool { get; private set; }
-
-        public static State State { get; } = new State();
 
         public static Task SetCurrentToolAsync(string id)
         {
@@ -45,29 +43,6 @@ namespace ArcGIS.Desktop.Framework
         }
     }
 
-    /// <summary>The application's set of active states (DAML conditions are built on them).</summary>
-    public class State
-    {
-        private readonly HashSet<string> _active = new HashSet<string>();
-
-        public void Activate(string id)
-        {
-            lock (_active)
-                _active.Add(id);
-        }
-
-        public void Deactivate(string id)
-        {
-            lock (_active)
-                _active.Remove(id);
-        }
-
-        public bool Contains(string id)
-        {
-            lock (_active)
-                return _active.Contains(id);
-        }
-    }
 }
 
 namespace ArcGIS.Desktop.Framework.Contracts
@@ -204,11 +179,6 @@ namespace ArcGIS.Desktop.Framework.Dialogs
             return Show(messageText, caption, MessageBoxButton.OK, MessageBoxImage.None);
         }
 
-        public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button)
-        {
-            return Show(messageText, caption, button, MessageBoxImage.None);
-        }
-
         public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
             return Show(messageText, caption, button, icon, DefaultResult(button));
@@ -243,7 +213,6 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
         public static Task Run(Action action, TaskCreationOptions creationFlags = TaskCreationOptions.None) => Run(action, null, creationFlags);
         public static Task<T> Run<T>(Func<T> function, TaskCreationOptions creationFlags = TaskCreationOptions.None) => Run(function, null, creationFlags);
         public static Task Run(Func<Task> function, TaskCreationOptions creationFlags = TaskCreationOptions.None) => Run(function, null, creationFlags);
-        public static Task<T> Run<T>(Func<Task<T>> function, TaskCreationOptions creationFlags = TaskCreationOptions.None) => Run(function, null, creationFlags);
 
         public static Task Run(Action action, Progressor progressor, TaskCreationOptions creationFlags = TaskCreationOptions.None)
         {
@@ -258,7 +227,7 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
             }
         }
 
-        public static Task<T> Run<T>(Func<T> function, Progressor progressor, TaskCreationOptions creationFlags = TaskCreationOptions.None)
+        internal static Task<T> Run<T>(Func<T> function, Progressor progressor, TaskCreationOptions creationFlags = TaskCreationOptions.None)
         {
             try
             {
@@ -270,7 +239,7 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
             }
         }
 
-        public static Task Run(Func<Task> function, Progressor progressor, TaskCreationOptions creationFlags = TaskCreationOptions.None)
+        internal static Task Run(Func<Task> function, Progressor progressor, TaskCreationOptions creationFlags = TaskCreationOptions.None)
         {
             try
             {
@@ -279,18 +248,6 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
             catch (Exception ex)
             {
                 return Task.FromException(ex);
-            }
-        }
-
-        public static Task<T> Run<T>(Func<Task<T>> function, Progressor progressor, TaskCreationOptions creationFlags = TaskCreationOptions.None)
-        {
-            try
-            {
-                return function();
-            }
-            catch (Exception ex)
-            {
-                return Task.FromException<T>(ex);
             }
         }
     }

@@ -15,7 +15,6 @@ namespace ArcGIS.Desktop.Layouts
     /// <summary>Something that holds elements: a layout, a group element or a graphics layer.</summary>
     public interface IElementContainer
     {
-        IReadOnlyList<Element> Elements { get; }
         void SelectElements(Geometry geometry);
         IReadOnlyList<Element> GetSelectedElements();
     }
@@ -82,7 +81,7 @@ namespace ArcGIS.Desktop.Layouts
 
     public class TextProperties
     {
-        public TextProperties(string text)
+        internal TextProperties(string text)
         {
             Text = text;
         }
@@ -232,7 +231,7 @@ namespace ArcGIS.Desktop.Layouts
         {
         }
 
-        public IReadOnlyList<Element> Elements => Containers.ListOf(this).ToList();
+        internal IReadOnlyList<Element> Elements => Containers.ListOf(this).ToList();
 
         public void SelectElements(Geometry geometry) => Containers.SelectUnder(this, geometry);
         public IReadOnlyList<Element> GetSelectedElements() => Containers.SelectedOf(this).ToList();
@@ -268,7 +267,7 @@ namespace ArcGIS.Desktop.Layouts
             Map = map;
         }
 
-        public Map Map { get; private set; }
+        internal Map Map { get; private set; }
         public Camera Camera { get; private set; }
         internal bool IsLocked { get; private set; }
 
@@ -340,7 +339,7 @@ namespace ArcGIS.Desktop.Layouts
         public string Name { get; private set; }
 
         /// <summary>What was exported (the formats asked for) and the files it was asked to save to.</summary>
-        public List<object> Exports { get; } = new List<object>();
+        internal List<object> Exports { get; } = new List<object>();
 
         public IReadOnlyList<Element> Elements => Containers.ListOf(this).ToList();
 

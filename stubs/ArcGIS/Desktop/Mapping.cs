@@ -16,7 +16,7 @@ namespace ArcGIS.Desktop.Mapping
     /// <summary>A layer or a standalone table of a map.</summary>
     public abstract class MapMember
     {
-        protected MapMember(string name)
+        internal MapMember(string name)
         {
             Name = name;
         }
@@ -26,7 +26,7 @@ namespace ArcGIS.Desktop.Mapping
 
     public class Layer : MapMember
     {
-        public Layer(string name) : base(name)
+        internal Layer(string name) : base(name)
         {
         }
 
@@ -50,7 +50,7 @@ namespace ArcGIS.Desktop.Mapping
     {
         private readonly Table _table;
 
-        public BasicFeatureLayer(string name, Table table) : base(name)
+        internal BasicFeatureLayer(string name, Table table) : base(name)
         {
             _table = table;
         }
@@ -108,11 +108,9 @@ namespace ArcGIS.Desktop.Mapping
     /// <summary>A layer of graphic elements.</summary>
     public class GraphicsLayer : Layer, IElementContainer
     {
-        public GraphicsLayer(string name) : base(name)
+        internal GraphicsLayer(string name) : base(name)
         {
         }
-
-        public IReadOnlyList<Element> Elements => Containers.ListOf(this).ToList();
 
         public void SelectElements(Geometry geometry) => Containers.SelectUnder(this, geometry);
         public IReadOnlyList<Element> GetSelectedElements() => Containers.SelectedOf(this).ToList();
@@ -207,7 +205,6 @@ namespace ArcGIS.Desktop.Mapping
         }
 
         // Graphics put on the map itself (the add-in passes the map as an element container).
-        IReadOnlyList<Element> IElementContainer.Elements => Containers.ListOf(this).ToList();
         void IElementContainer.SelectElements(Geometry geometry) => Containers.SelectUnder(this, geometry);
         IReadOnlyList<Element> IElementContainer.GetSelectedElements() => Containers.SelectedOf(this).ToList();
 
@@ -282,7 +279,7 @@ namespace ArcGIS.Desktop.Mapping
         public MapViewingMode ViewingMode { get; }
 
         /// <summary>What was asked to be drawn: flashed features ("layer:oid") and overlays (the geometry).</summary>
-        public List<object> Drawn { get; } = new List<object>();
+        internal List<object> Drawn { get; } = new List<object>();
 
         public IReadOnlyList<Layer> GetSelectedLayers() => _selectedLayers;
 
@@ -432,7 +429,7 @@ namespace ArcGIS.Desktop.Mapping
     /// <summary>An item of a style: its key, name and preview.</summary>
     public class StyleItem
     {
-        public StyleItem(string key, string name, System.Windows.Media.ImageSource previewImage)
+        internal StyleItem(string key, string name, System.Windows.Media.ImageSource previewImage)
         {
             Key = key;
             Name = name;
