@@ -36,39 +36,21 @@ namespace LightningNexGen
                 bool bStaDisplay = (bool) parameters[6];
 
                 var pRenderer = pFLyr.GetRenderer();
-                using (var pcsrCrossings = pFLyr.GetTable().Search(pQF, false))
+                ScanRows(pFLyr, pQF, cps, cl.LayerName, MethodInfo.GetCurrentMethod(), crRow =>
                 {
-                    while (pcsrCrossings.MoveNext())
+                    var sText = GetCrossingText(crRow, cl);
+                    var sCatNum = GetCategoryValue(crRow, pRenderer);
+                    var pLine = (Polyline) GeometryEngine.Instance.Project(((Feature) crRow).GetShape(), pRouteHorizontal.SpatialReference);
+                    var pCrossings = (Multipoint) GeometryEngine.Instance.Intersection(pRouteHorizontal, pLine, GeometryDimensionType.EsriGeometry0Dimension);
+
+                    foreach (var pPt in pCrossings.Points)
                     {
-                        Row crRow = pcsrCrossings.Current;
-                        try
-                        {
-                            var sText = GetCrossingText(crRow, cl);
-                            var sCatNum = GetCategoryValue(crRow, pRenderer);
-                            var pLine = (Polyline) GeometryEngine.Instance.Project(((Feature) crRow).GetShape(), pRouteHorizontal.SpatialReference);
-                            var pCrossings = (Multipoint) GeometryEngine.Instance.Intersection(pRouteHorizontal, pLine, GeometryDimensionType.EsriGeometry0Dimension);
-
-                            foreach (var pPt in pCrossings.Points)
-                            {
-                                double[] dStations = GetStationsAtPoint(pPt);
-                                InsertCrossingPoint(recPoint, pPt, dStations[0], dStations[1], dStations[2], pPt.HasZ ? pPt.Z : 0, 0, 2,
-                                    sText, cl.LayerName, bStaDisplay, sCatNum);
-                                iCount += 1;
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            Globals.ProgressBox.WriteLine("Exception in " + GlobalFunctions.GetInfoFromException(MethodInfo.GetCurrentMethod()) + ": " + ex.Message, false);
-                        }
-
-                        if (cps.CancellationTokenSource.IsCancellationRequested)
-                        {
-                            Globals.ProgressBox.WriteLine($"Cancelled Writing \"{cl.LayerName}\" to Project Database.", false);
-                            break;
-                        }
-                        cps.Value += 1;
+                        double[] dStations = GetStationsAtPoint(pPt);
+                        InsertCrossingPoint(recPoint, pPt, dStations[0], dStations[1], dStations[2], pPt.HasZ ? pPt.Z : 0, 0, 2,
+                            sText, cl.LayerName, bStaDisplay, sCatNum);
+                        iCount += 1;
                     }
-                }
+                });
 
                 MessageBox.Show($"{iCount} Total Line Crossings Scanned for Crossing Layer \"{cl.LayerName}\"", "Lightning NexGen",
                     MessageBoxButton.OK, MessageBoxImage.Information);
@@ -97,34 +79,16 @@ namespace LightningNexGen
                 bool bStaDisplay = (bool) parameters[6];
 
                 var pRenderer = pFLyr.GetRenderer();
-                using (var pcsrCrossings = pFLyr.GetTable().Search(pQF, false))
+                ScanRows(pFLyr, pQF, cps, cl.LayerName, MethodInfo.GetCurrentMethod(), crRow =>
                 {
-                    while (pcsrCrossings.MoveNext())
-                    {
-                        Row crRow = pcsrCrossings.Current;
-                        try
-                        {
-                            var pPt = (MapPoint) GeometryEngine.Instance.Project(((Feature) crRow).GetShape(), pRouteHorizontal.SpatialReference);
-                            GeometryEngine.Instance.QueryPointAndDistance(pRouteHorizontal, SegmentExtensionType.NoExtension, pPt,
-                                AsRatioOrLength.AsLength, out _, out double dOffset, out _);
-                            double[] dStations = GetStationsAtPoint(pPt);
-                            InsertCrossingPoint(recPoint, pPt, dStations[0], dStations[1], dStations[2], pPt.HasZ ? pPt.Z : 0, dOffset, 1,
-                                GetCrossingText(crRow, cl), cl.LayerName, bStaDisplay, GetCategoryValue(crRow, pRenderer));
-                            iCount += 1;
-                        }
-                        catch (Exception ex)
-                        {
-                            Globals.ProgressBox.WriteLine("Exception in " + GlobalFunctions.GetInfoFromException(MethodInfo.GetCurrentMethod()) + ": " + ex.Message, false);
-                        }
-
-                        if (cps.CancellationTokenSource.IsCancellationRequested)
-                        {
-                            Globals.ProgressBox.WriteLine($"Cancelled Writing \"{cl.LayerName}\" to Project Database.", false);
-                            break;
-                        }
-                        cps.Value += 1;
-                    }
-                }
+                    var pPt = (MapPoint) GeometryEngine.Instance.Project(((Feature) crRow).GetShape(), pRouteHorizontal.SpatialReference);
+                    GeometryEngine.Instance.QueryPointAndDistance(pRouteHorizontal, SegmentExtensionType.NoExtension, pPt,
+                        AsRatioOrLength.AsLength, out _, out double dOffset, out _);
+                    double[] dStations = GetStationsAtPoint(pPt);
+                    InsertCrossingPoint(recPoint, pPt, dStations[0], dStations[1], dStations[2], pPt.HasZ ? pPt.Z : 0, dOffset, 1,
+                        GetCrossingText(crRow, cl), cl.LayerName, bStaDisplay, GetCategoryValue(crRow, pRenderer));
+                    iCount += 1;
+                });
 
                 MessageBox.Show($"{iCount} Total Points Scanned for Crossing Layer \"{cl.LayerName}\"", "Lightning NexGen",
                     MessageBoxButton.OK, MessageBoxImage.Information);
@@ -158,62 +122,75 @@ namespace LightningNexGen
             bool bInsertGeo = (bool) args[12];
 
             // lstFields order: Owner, Tract, UOM, Area, Description, County, State, City, Section, Township, Range, Survey, Volume, Linked Document, Abstract, Custom 1-15
-            using (var pcsrParcels = pFLyr.GetTable().Search(pQF, false))
+            ScanRows(pFLyr, pQF, prog, pFLyr.Name, MethodInfo.GetCurrentMethod(), crRow =>
             {
-                while (pcsrParcels.MoveNext())
+                var v = lstFields.Select(f => f.Length > 0 && crRow.FindField(f) > -1 && crRow[crRow.FindField(f)] is not DBNull
+                    ? crRow[crRow.FindField(f)].ToString() : string.Empty).ToList();
+                double.TryParse(v[3], out double dArea);
+                InsertProperty(proprst, v[1], v[0], v[2], dArea, v[4], v[5], v[6], v[7], v[8], v[9], v[10], v[11], v[14], v[12], v[13],
+                    v[15], v[16], v[17], v[18], v[19], v[20], v[21], v[22], v[23], v[24], v[25], v[26], v[27], v[28], v[29]);
+                int iPARCEL_ID = Convert.ToInt32(proprst.Fields["PARCEL_ID"].Value);
+
+                var pParcel = (Polygon) GeometryEngine.Instance.Project(((Feature) crRow).GetShape(), pSR);
+                var pInRoute = (Polyline) GeometryEngine.Instance.Intersection(pRouteHorizontal, pParcel, GeometryDimensionType.EsriGeometry1Dimension);
+                foreach (var part in pInRoute.Parts)
                 {
-                    Row crRow = pcsrParcels.Current;
-                    try
-                    {
-                        var v = lstFields.Select(f => f.Length > 0 && crRow.FindField(f) > -1 && crRow[crRow.FindField(f)] is not DBNull
-                            ? crRow[crRow.FindField(f)].ToString() : string.Empty).ToList();
-                        double.TryParse(v[3], out double dArea);
-                        InsertProperty(proprst, v[1], v[0], v[2], dArea, v[4], v[5], v[6], v[7], v[8], v[9], v[10], v[11], v[14], v[12], v[13],
-                            v[15], v[16], v[17], v[18], v[19], v[20], v[21], v[22], v[23], v[24], v[25], v[26], v[27], v[28], v[29]);
-                        int iPARCEL_ID = Convert.ToInt32(proprst.Fields["PARCEL_ID"].Value);
-
-                        var pParcel = (Polygon) GeometryEngine.Instance.Project(((Feature) crRow).GetShape(), pSR);
-                        var pInRoute = (Polyline) GeometryEngine.Instance.Intersection(pRouteHorizontal, pParcel, GeometryDimensionType.EsriGeometry1Dimension);
-                        foreach (var part in pInRoute.Parts)
-                        {
-                            double[] dBegin = GetStationsAtPoint(part.First().StartPoint);
-                            double[] dEnd = GetStationsAtPoint(part.Last().EndPoint);
-                            double dRods = bMetric ? 0.198838782 : 1 / 16.5;
-                            InsertPropLocation(proplocrst, iPARCEL_ID.ToString(), dBegin[0], dBegin[2], dBegin[1], dEnd[0], dEnd[2], dEnd[1],
-                                (dEnd[0] - dBegin[0]) * dRods, (dEnd[1] - dBegin[1]) * dRods, (dEnd[0] - dBegin[0]) * dRods);
-                        }
-
-                        if (bInsertGeo)
-                        {
-                            var lOID = (int) crRow.GetObjectID();
-                            InsertEntity(entityrst, pFLyr.Name, lOID.ToString());
-                            int iEntity_ID = Convert.ToInt32(entityrst.Fields["Entity_ID"].Value);
-                            var iEvent = 0;
-                            foreach (var pPt in pParcel.Points)
-                            {
-                                MapPoint geoPoint = GlobalFunctions.ProjectPointToGCS(pPt);
-                                InsertEntDef(entdefrst, pPt.X, pPt.Y, pPt.HasZ ? pPt.Z : 0, geoPoint.X, geoPoint.Y, iEntity_ID, iEvent++);
-                            }
-                            InsertEventCrossing(eventcrossingrst, pFLyr.Name, lOID.ToString(), iPARCEL_ID, iEntity_ID, lOID, AID);
-                        }
-                        iCount += 1;
-                    }
-                    catch (Exception ex)
-                    {
-                        Globals.ProgressBox.WriteLine("Exception in " + GlobalFunctions.GetInfoFromException(MethodInfo.GetCurrentMethod()) + ": " + ex.Message, false);
-                    }
-
-                    if (prog.CancellationTokenSource.IsCancellationRequested)
-                    {
-                        Globals.ProgressBox.WriteLine($"Cancelled Writing \"{pFLyr.Name}\" to Project Database.", false);
-                        break;
-                    }
-                    prog.Value += 1;
+                    double[] dBegin = GetStationsAtPoint(part.First().StartPoint);
+                    double[] dEnd = GetStationsAtPoint(part.Last().EndPoint);
+                    double dRods = bMetric ? 0.198838782 : 1 / 16.5;
+                    InsertPropLocation(proplocrst, iPARCEL_ID.ToString(), dBegin[0], dBegin[2], dBegin[1], dEnd[0], dEnd[2], dEnd[1],
+                        (dEnd[0] - dBegin[0]) * dRods, (dEnd[1] - dBegin[1]) * dRods, (dEnd[0] - dBegin[0]) * dRods);
                 }
-            }
+
+                if (bInsertGeo)
+                {
+                    var lOID = (int) crRow.GetObjectID();
+                    InsertEntity(entityrst, pFLyr.Name, lOID.ToString());
+                    int iEntity_ID = Convert.ToInt32(entityrst.Fields["Entity_ID"].Value);
+                    var iEvent = 0;
+                    foreach (var pPt in pParcel.Points)
+                    {
+                        MapPoint geoPoint = GlobalFunctions.ProjectPointToGCS(pPt);
+                        InsertEntDef(entdefrst, pPt.X, pPt.Y, pPt.HasZ ? pPt.Z : 0, geoPoint.X, geoPoint.Y, iEntity_ID, iEvent++);
+                    }
+                    InsertEventCrossing(eventcrossingrst, pFLyr.Name, lOID.ToString(), iPARCEL_ID, iEntity_ID, lOID, AID);
+                }
+                iCount += 1;
+            });
 
             Globals.ProgressBox.WriteLine($"{iCount} Total Properties Scanned for Ownership Layer \"{pFLyr.Name}\".", false);
             return iCount;
+        }
+
+        /// <summary>
+        /// Runs writeRow on every row of the layer that the filter selects, logging the exception of a row it could not write,
+        /// and moves the progressor on a row at a time until it is cancelled.
+        /// </summary>
+        private static void ScanRows(FeatureLayer pFLyr, QueryFilter pQF, CancelableProgressorSource cps, string sLayerName, MethodBase method,
+            Action<Row> writeRow)
+        {
+            using (var pcsrRows = pFLyr.GetTable().Search(pQF, false))
+            {
+                while (pcsrRows.MoveNext())
+                {
+                    Row crRow = pcsrRows.Current;
+                    try
+                    {
+                        writeRow(crRow);
+                    }
+                    catch (Exception ex)
+                    {
+                        Globals.ProgressBox.WriteLine("Exception in " + GlobalFunctions.GetInfoFromException(method) + ": " + ex.Message, false);
+                    }
+
+                    if (cps.CancellationTokenSource.IsCancellationRequested)
+                    {
+                        Globals.ProgressBox.WriteLine($"Cancelled Writing \"{sLayerName}\" to Project Database.", false);
+                        break;
+                    }
+                    cps.Value += 1;
+                }
+            }
         }
 
         /// <summary>

@@ -4,8 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using ADODB;
-using ArcGIS.Core.Data;
-using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Xpf.Core;
 
@@ -129,25 +127,11 @@ namespace LightningNexGen
             bool bFT = radFTTable.IsChecked == true;
 
             // Station/elevation points of a surface read from a table of the map
-            var lstPoints = new List<Tuple<double, double>>();
+            var lstPoints = new List<Tuple<double, double, string>>();
             if (!bFT)
             {
                 StandaloneTable tbl = MapView.Active.Map.StandaloneTables.FirstOrDefault(x => x.Name == sSource);
-                await QueuedTask.Run(() =>
-                {
-                    using (RowCursor rowCursor = tbl.GetTable().Search())
-                    {
-                        while (rowCursor.MoveNext())
-                        {
-                            using (Row row = rowCursor.Current)
-                            {
-                                if (row[sStationField] == null || row[sStationField] is DBNull || row[sElevationField] == null || row[sElevationField] is DBNull)
-                                    continue;
-                                lstPoints.Add(Tuple.Create(Convert.ToDouble(row[sStationField]), Convert.ToDouble(row[sElevationField])));
-                            }
-                        }
-                    }
-                });
+                await wndImportMaterials.ReadTableRows(tbl, sStationField, sElevationField, null, lstPoints);
             }
 
             Connection cnn = new Connection();

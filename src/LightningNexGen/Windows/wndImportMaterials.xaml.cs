@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
@@ -85,22 +86,7 @@ namespace LightningNexGen
             Cursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                await QueuedTask.Run(() =>
-                {
-                    using (RowCursor rowCursor = tbl.GetTable().Search())
-                    {
-                        while (rowCursor.MoveNext())
-                        {
-                            using (Row row = rowCursor.Current)
-                            {
-                                if (row[sBeginField] == null || row[sBeginField] is DBNull || row[sEndField] == null || row[sEndField] is DBNull)
-                                    continue;
-                                string sDesc = sDescField == null ? "" : row[sDescField]?.ToString();
-                                lstRows.Add(Tuple.Create(Convert.ToDouble(row[sBeginField]), Convert.ToDouble(row[sEndField]), sDesc));
-                            }
-                        }
-                    }
-                });
+                await ReadTableRows(tbl, sBeginField, sEndField, sDescField, lstRows);
 
                 foreach (var r in lstRows)
                 {
@@ -122,6 +108,30 @@ namespace LightningNexGen
 
             RefreshMaterials(Owner);
             MessageBox.Show(lstRows.Count + " materials imported.", "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+
+        /// <summary>
+        /// Adds to lstRows the values of the two number fields of every row of the map table that holds both, with the text
+        /// of the text field ("" with no text field).
+        /// </summary>
+        internal static Task ReadTableRows(StandaloneTable tbl, string sField1, string sField2, string sTextField, List<Tuple<double, double, string>> lstRows)
+        {
+            return QueuedTask.Run(() =>
+            {
+                using (RowCursor rowCursor = tbl.GetTable().Search())
+                {
+                    while (rowCursor.MoveNext())
+                    {
+                        using (Row row = rowCursor.Current)
+                        {
+                            if (row[sField1] == null || row[sField1] is DBNull || row[sField2] == null || row[sField2] is DBNull)
+                                continue;
+                            string sText = sTextField == null ? "" : row[sTextField]?.ToString();
+                            lstRows.Add(Tuple.Create(Convert.ToDouble(row[sField1]), Convert.ToDouble(row[sField2]), sText));
+                        }
+                    }
+                }
+            });
         }
 
         /// <summary>
