@@ -50,7 +50,6 @@ namespace LightningNexGen
         protected override bool Initialize()
         {
             _this = this;
-            CheckLicensing("LIGHTNINGNEXGEN");
             try
             {
                 CreateProgressBox();
@@ -59,6 +58,7 @@ namespace LightningNexGen
             {
                 Message = "Error loading the progress log: " + ex.Message;
             }
+            CheckLicensing("LIGHTNINGNEXGEN");
             return true;
         }
 

@@ -83,6 +83,7 @@ namespace LightningNexGen
             this.GridSubCodesV.CellValueChanging += GridSubCodesV_CellValueChanging;
             this.cmdDeleteAtt.Click += cmdDeleteAtt_Click;
             this.cmdAddAtt.Click += cmdAddAtt_Click;
+            this.GridViewCodes.CurrentItemChanged += GridViewCodes_CurrentItemChanged;
             this.GridSubcodes.SelectedItemChanged += GridSubcodes_SelectedItemChanged;
             this.cmdmnuItems.Click += cmdmnuItems_Click;
             this.myTabControl1.SelectionChanged += myTabControl1_SelectionChanged;
@@ -1189,6 +1190,11 @@ namespace LightningNexGen
             {
                 return iGetNextColumnNumber;
             }
+        }
+
+        private void GridViewCodes_CurrentItemChanged(object sender, CurrentItemChangedEventArgs e)
+        {
+            RowSelection();
         }
 
         private void RowSelection()

@@ -157,7 +157,7 @@ namespace LightningNexGen.Properties
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1.0")]
         public string VersionString
         {
             get { return ((string)(this["VersionString"])); }

@@ -354,21 +354,6 @@ namespace LightningNexGen
                 wndASG.Show();
 
             }
-            else if (SentFromTool == Globals.SelectAlignmentSenderType.ImportMaterialsTool)
-            {
-                this.Close();
-                wndImportMaterials wndIM = new wndImportMaterials();
-                wndIM.AID = AID;
-                wndIM.pRouteHorizontal = this.pRouteHorizontal;
-                wndIM.pRouteSlope = this.pRouteSlope;
-                wndIM.pRouteEquation = this.pRouteEquation;
-                wndIM.map = MapView.Active.Map;
-                wndIM.iDefaultMaterial = iMatKey;
-                wndIM.PIPELINEID = PipelineID;
-                wndIM.Owner = Application.Current.MainWindow;
-                wndIM.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                wndIM.Show();
-            }
             else if (SentFromTool == Globals.SelectAlignmentSenderType.FTTablesTool)
             {
                 this.Close();
@@ -429,10 +414,10 @@ namespace LightningNexGen
                                    double offSet = 0;
                                    GeometryEngine.Instance.QueryPointAndDistance(this.pRouteHorizontal, SegmentExtensionType.NoExtension, this.labelPt, AsRatioOrLength.AsLength, out routePosition, out offSet, out LeftOrRightSide whichSide);
                                    MapPoint pPointOnClose = GeometryEngine.Instance.QueryPoint(this.pRouteHorizontal, SegmentExtensionType.NoExtension, routePosition, AsRatioOrLength.AsLength);
-                                   MapPoint pPointCalloutEnd = GeometryEngine.Instance.ConstructPointFromAngleDistance(pPointOnClose, Rotation, 200, this.pRouteHorizontal.SpatialReference);
+                                   MapPoint pPointCalloutEnd = GeometryEngine.Instance.ConstructPointFromAngleDistance(pPointOnClose, Rotation * Math.PI / 180.0, 200, this.pRouteHorizontal.SpatialReference);
                                    double Horizpos, Horizstation, Vertpos, Equationpos;
                                    Horizpos = Horizstation = Vertpos = Equationpos = 0;
-                                   GlobalFunctions.GetMeasureAtDistance(routePosition, this.pRouteHorizontal, this.pRouteSlope, this.pRouteEquation, ref Horizpos, ref Horizstation, ref Vertpos, ref Equationpos, AID, ATYPE);
+                                   GlobalFunctions.GetMeasureAtDistance(routePosition, this.pRouteHorizontal, this.pRouteSlope, this.pRouteEquation, ref Horizstation, ref Vertpos, ref Equationpos, ref Horizpos, AID, ATYPE);
                                    string strHText = Horizstation.ToString(this.project.StationFormat);
                                    string strSText = Vertpos.ToString(this.project.StationFormat);
                                    string strEText = Equationpos.ToString(this.project.StationFormat);

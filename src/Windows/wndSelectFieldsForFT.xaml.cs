@@ -502,7 +502,7 @@ public partial class wndSelectFieldsForFT
 
         if (typename.ToLower().StartsWith("text"))
         {
-            return typename.ToLower().Replace("text", "nvarchar");
+            return typename.ToLower() == "text" ? "nvarchar(255)" : typename.ToLower().Replace("text", "nvarchar");
         }
 
         switch (typename.ToLower() ?? "")

@@ -263,4 +263,16 @@ namespace LightningNexGen
             return null;
         }
     }
+
+    internal class Projects
+    {
+        public string MDBFile { get; set; }
+        public string ProjectName { get; set; }
+        public string ProjectAlias { get; set; }
+        public string ProjectDescription { get; set; }
+        public string ProjectLocation { get; set; }
+        public string ProjectMXD { get; set; }
+        public int ProjID { get; set; }
+        public bool Active { get; set; }
+    }
 }

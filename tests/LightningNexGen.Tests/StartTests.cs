@@ -36,7 +36,7 @@ namespace LightningNexGen.Tests
                     count++;
                 }
             }
-            Assert.Equal(18, count);
+            Assert.Equal(19, count);
         }
     }
 }

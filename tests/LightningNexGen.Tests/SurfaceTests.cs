@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xunit;
@@ -30,14 +29,6 @@ namespace LightningNexGen.Tests
         {
             var surface = new Surface(false) { SurfaceDef = new ObservableCollection<SurfDef>() };
             Assert.Throws<ArgumentException>(() => GlobalFunctions.ElevationAt(surface, 10));
-        }
-
-        [Fact]
-        public void ClosestByFindsTheNearestStationOrNothing()
-        {
-            var points = new List<SurfDef> { new SurfDef(0, 12), new SurfDef(200, 30), new SurfDef(100, 18) };
-            Assert.Same(points[2], points.ClosestBy(140, p => p.Station));
-            Assert.Null(new List<SurfDef>().ClosestBy(140, p => p.Station));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -10,7 +11,8 @@ namespace LightningNexGen
 {
     /// <summary>
     /// Interaction logic for wndRestoreProject.xaml ("Update Project Information"):
-    /// restores the path information of a project in the Access seed file.
+    /// restores the path information of a project in the Access seed file and in the project database, and adds the
+    /// project database's own [Project] row to the seed when the seed has none.
     /// </summary>
     public partial class wndRestoreProject : ThemedWindow
     {
@@ -85,6 +87,7 @@ namespace LightningNexGen
                 {
                     txtProjectFolder.Text = Path.GetDirectoryName(openFilter.FileName) + "\\";
                     txtMDBFile.Text = Path.GetFileName(openFilter.FileName);
+                    cmdUpdate.IsEnabled = true;
                 }
             }
             catch (Exception ex)
@@ -96,8 +99,6 @@ namespace LightningNexGen
         private void cmdUpdate_Click(object sender, RoutedEventArgs e)
         {
             var selectedproject = cboProject.SelectedItem as LightningProject;
-            if (selectedproject == null) return;
-
             string folder = txtProjectFolder.Text;
             if (!folder.EndsWith("\\"))
                 folder += "\\";
@@ -109,13 +110,29 @@ namespace LightningNexGen
                 return;
             }
 
-            GlobalFunctions.ExecuteCommand(
-                $"UPDATE [Project] SET [Path] = '{folder.Replace("'", "''")}', [MDBFile] = '{mdbFile.Replace("'", "''")}' WHERE [ProjID] = {selectedproject.ProjID}",
-                Properties.Settings.Default.SeedConnectionString);
+            // The project database is a copy of the seed made when its [Project] row was added, so both rows share the ProjID.
+            long iProjID = selectedproject?.ProjID ?? -1;
+            string projectConnection = Properties.Settings.Default.SeedConnectionString.Replace(Properties.Settings.Default.LastSeedFileLocation, folder + mdbFile);
+            DataTable dtOwn = GlobalFunctions.QueryDataTable($"SELECT [ProjID] FROM [Project] WHERE [ProjID] = {iProjID}", projectConnection);
+            if (dtOwn != null && dtOwn.Rows.Count == 0)
+            {
+                // The seed has no row for this database: add its own row, the newest of its [Project] table.
+                dtOwn = GlobalFunctions.QueryDataTable("SELECT TOP 1 [ProjID] FROM [Project] ORDER BY [ProjID] DESC", projectConnection);
+                if (dtOwn != null && dtOwn.Rows.Count == 1)
+                {
+                    iProjID = Convert.ToInt64(dtOwn.Rows[0]["ProjID"]);
+                    GlobalFunctions.ExecuteCommand($"INSERT INTO [Project] SELECT * FROM [Project] IN '{(folder + mdbFile).Replace("'", "''")}' WHERE [ProjID] = {iProjID}",
+                        Properties.Settings.Default.SeedConnectionString);
+                }
+            }
 
-            LoadProjectList(selectedproject.ProjID);
+            string setPath = $"SET [Path] = '{folder.Replace("'", "''")}', [MDBFile] = '{mdbFile.Replace("'", "''")}' WHERE [ProjID] = {iProjID}";
+            GlobalFunctions.ExecuteCommand("UPDATE [Project] " + setPath, Properties.Settings.Default.SeedConnectionString);
+            GlobalFunctions.ExecuteCommand("UPDATE [Project] " + setPath, projectConnection);
 
-            var updated = lstProjects?.FirstOrDefault(x => x.ProjID == selectedproject.ProjID);
+            LoadProjectList(iProjID);
+
+            var updated = lstProjects?.FirstOrDefault(x => x.ProjID == iProjID);
             if (updated != null && updated.ProjectPath == folder && updated.MDBFile == mdbFile)
                 MessageBox.Show("The path information of project " + updated.ProjectName + " has been updated.", "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Information);
             else

@@ -354,7 +354,7 @@ namespace LightningNexGen
       {
         strColDisplay = ColDisplay.ToString();
       }
-      if (!ColReqd) { strColReqd = "-1"; }
+      if (ColReqd) { strColReqd = "-1"; }
       else
       {
         strColReqd = "0";
@@ -498,7 +498,7 @@ namespace LightningNexGen
         DataTable dtColumn = GlobalFunctions.QueryDataTable("SELECT max([Column]) FROM [Attribute] where [Code] = '" + SqlText(sCode) + "'", "");
         if (dtColumn.Rows.Count == 1)
         {
-          iReturn = (long)dtColumn.Rows[0][0] + 1L;
+          iReturn = Convert.ToInt64(dtColumn.Rows[0][0]) + 1L;
         }
       }
       catch (Exception)
@@ -562,6 +562,7 @@ namespace LightningNexGen
       SubCodedata data = (SubCodedata)GridSubcodes.SelectedItem;
 
       wndMenuItems menuItems = new wndMenuItems();
+      menuItems.mainform = this;
       menuItems.tbcode.Text = FTCode;
       menuItems.TbDesc.Text = FTCode;
 

@@ -185,7 +185,7 @@ namespace LightningNexGen
             ADODB.Recordset rs = new ADODB.RecordsetClass();
             try
             {
-                if (mainform != null)
+                if (mainform != null || codeform != null)
                 {                                        
                     cn.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
