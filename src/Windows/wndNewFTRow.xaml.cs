@@ -173,11 +173,11 @@ namespace LightningNexGen
             {
                 try
                 {
-                    if (stackpanelOne.Children[1] is TextEdit)
+                    if (stackpanelOne.Children[1] is ComboBoxEdit || stackpanelOne.Children[1] is TextEdit)
                     {
-                        TextEdit myTextEdit = (TextEdit)stackpanelOne.Children[1];
+                        TextEdit myTextEdit = stackpanelOne.Children[1] as TextEdit;
 
-                        if (myTextEdit is ComboBoxEdit)
+                        if (stackpanelOne.Children[1] is ComboBoxEdit)
                         {
                             ComboBoxEdit myComboBoxEdit = (ComboBoxEdit)stackpanelOne.Children[1];
 
@@ -347,11 +347,11 @@ namespace LightningNexGen
 
                 foreach (StackPanel stackpanelOne in stkAddNew.Children)
                 {
-                    if (stackpanelOne.Children[1] is TextEdit)
+                    if (stackpanelOne.Children[1] is ComboBoxEdit || stackpanelOne.Children[1] is TextEdit)
                     {
-                        TextEdit myTextEdit = (TextEdit)stackpanelOne.Children[1];
+                        TextEdit myTextEdit = stackpanelOne.Children[1] as TextEdit;
 
-                        if (myTextEdit is ComboBoxEdit)
+                        if (stackpanelOne.Children[1] is ComboBoxEdit)
                         {
                             ComboBoxEdit myComboBoxEdit = (ComboBoxEdit)stackpanelOne.Children[1];
                             rstFT.Fields[myComboBoxEdit.Tag.ToString()].Value = myComboBoxEdit.SelectedItem.ToString();

@@ -230,10 +230,10 @@ public partial class wndSelectFieldsForFT
     {
         try
         {
-            foreach (string l1 in lst1.Items)
+            foreach (string l1 in ((ObservableCollection<string>)lst1.ItemsSource).ToList())
             {
-                lst2.Items.Add(l1);
-                lst1.Items.Remove(l1);
+                ((ObservableCollection<string>)lst2.ItemsSource).Add(l1);
+                ((ObservableCollection<string>)lst1.ItemsSource).Remove(l1);
             }
         }
         catch (Exception ex)
@@ -245,8 +245,8 @@ public partial class wndSelectFieldsForFT
     {
         try
         {
-            lst1.ItemsSource = lst2.ItemsSource;
-            lst2.Items.Clear();
+            lst1.ItemsSource = new ObservableCollection<string>(((ObservableCollection<string>)lst1.ItemsSource).Concat((ObservableCollection<string>)lst2.ItemsSource));
+            lst2.ItemsSource = new ObservableCollection<string>();
         }
         catch (Exception ex)
         {
@@ -415,14 +415,14 @@ public partial class wndSelectFieldsForFT
             i = num;
             while (i <= num2)
             {
-                l2.Items.Add(stringArray[i]);
+                ((ObservableCollection<string>)l2.ItemsSource).Add(stringArray[i]);
                 i++;
             }
 
             i = num;
             while (i <= num2)
             {
-                l1.Items.Remove(stringArray[i]);
+                ((ObservableCollection<string>)l1.ItemsSource).Remove(stringArray[i]);
                 i++;
             }
         }

@@ -1,11 +1,14 @@
 // Replaces DevExpress.Data.Filtering: CriteriaOperator as the code builds it (Parse of "Path op value" with '?' parameters,
-// FromLambda), and Fit, which the editors' and grid's FilterCriteria use to filter their items.
+// FromLambda), and Fit, which the editors' and grid's FilterCriteria use to filter their items; View gives each control a
+// view of its own over its items, so that its filter shows in it alone.
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Data;
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
+using System.Windows.Data;
 
 namespace DevExpress.Data.Filtering
 {
@@ -21,6 +24,16 @@ namespace DevExpress.Data.Filtering
         internal bool Fit(object item)
         {
             return predicate(item);
+        }
+
+        internal static ICollectionView View(IEnumerable source, CriteriaOperator criteria)
+        {
+            if (source == null)
+                return null;
+            ICollectionView view = new CollectionViewSource { Source = source }.View;
+            if (criteria != null)
+                view.Filter = criteria.Fit;
+            return view;
         }
 
         public static CriteriaOperator FromLambda<T>(Expression<Func<T, bool>> lambda)

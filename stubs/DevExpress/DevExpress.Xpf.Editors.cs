@@ -3,8 +3,11 @@
 // PasswordBoxEdit hosting a PasswordBox, PopupColorEdit : ComboBox of colours, DateEdit : DatePicker,
 // ProgressBarEdit : ProgressBar). BaseEdit is the base of CheckEdit; it owns the EditValue property and the
 // EditValueChanged routed event that the other editors share (AddOwner), so handlers added through
-// BaseEdit.EditValueChangedEvent see every editor.
+// BaseEdit.EditValueChangedEvent see every editor. As in DevExpress, the list editors keep Items apart from ItemsSource:
+// they show ItemsSource when it is set, else Items, each through a view of its own that their FilterCriteria filters.
 using System;
+using System.Collections;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -429,11 +432,21 @@ namespace DevExpress.Xpf.Editors
             "FilterCriteria", typeof(CriteriaOperator), typeof(LookUpEditBase), new FrameworkPropertyMetadata(null, OnFilterCriteriaChanged));
 
         private bool fromSelection;
+        private IEnumerable itemsSource;
 
         public LookUpEditBase()
         {
             IsEditable = true;
+            base.ItemsSource = CriteriaOperator.View(Items, null);
             NullTextAdorner.Attach(this, () => NullText, () => SelectedIndex < 0 && string.IsNullOrEmpty(Text));
+        }
+
+        public new ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
+
+        public new IEnumerable ItemsSource
+        {
+            get { return itemsSource; }
+            set { itemsSource = value; base.ItemsSource = CriteriaOperator.View(value ?? Items, FilterCriteria); }
         }
 
         public object EditValue
@@ -500,13 +513,13 @@ namespace DevExpress.Xpf.Editors
 
         public void RefreshData()
         {
-            Items.Refresh();
+            base.Items.Refresh();
         }
 
         private static void OnFilterCriteriaChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             CriteriaOperator criteria = (CriteriaOperator)e.NewValue;
-            ((LookUpEditBase)d).Items.Filter = criteria == null ? null : new Predicate<object>(criteria.Fit);
+            ((ItemsControl)d).Items.Filter = criteria == null ? null : new Predicate<object>(criteria.Fit);
         }
 
         private static void OnEditValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -548,7 +561,7 @@ namespace DevExpress.Xpf.Editors
                 if (!args.Handled)
                 {
                     int index = SelectedIndex + (e.Delta > 0 ? -1 : 1);
-                    if (index >= 0 && index < Items.Count)
+                    if (index >= 0 && index < base.Items.Count)
                         SelectedIndex = index;
                 }
                 e.Handled = true;
@@ -557,8 +570,17 @@ namespace DevExpress.Xpf.Editors
         }
     }
 
+    /// <summary>With editable text, the typed text that matches no item is its EditValue.</summary>
     public class ComboBoxEdit : LookUpEditBase
     {
+        public ComboBoxEdit()
+        {
+            AddHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler((s, e) =>
+            {
+                if (IsEditable && SelectedIndex < 0 && Text != Convert.ToString(EditValue, CultureInfo.CurrentCulture))
+                    EditValue = Text.Length == 0 ? null : Text;
+            }));
+        }
     }
 
     public class BaseEditStyleSettings
@@ -602,6 +624,20 @@ namespace DevExpress.Xpf.Editors
 
         private bool fromSelection;
         private BaseEditStyleSettings styleSettings;
+        private IEnumerable itemsSource;
+
+        public ListBoxEdit()
+        {
+            base.ItemsSource = CriteriaOperator.View(Items, null);
+        }
+
+        public new ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
+
+        public new IEnumerable ItemsSource
+        {
+            get { return itemsSource; }
+            set { itemsSource = value; base.ItemsSource = CriteriaOperator.View(value ?? Items, FilterCriteria); }
+        }
 
         private object EditValue
         {
@@ -642,7 +678,7 @@ namespace DevExpress.Xpf.Editors
         private static void OnFilterCriteriaChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             CriteriaOperator criteria = (CriteriaOperator)e.NewValue;
-            ((ListBoxEdit)d).Items.Filter = criteria == null ? null : new Predicate<object>(criteria.Fit);
+            ((ItemsControl)d).Items.Filter = criteria == null ? null : new Predicate<object>(criteria.Fit);
         }
 
         private static void OnEditValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -27,7 +27,7 @@ namespace DevExpress.Xpf.Grid.LookUp
 
         public object SelectedItemValue
         {
-            get { return SelectedValue; }
+            get { return SelectedItem; }
         }
 
         public event RoutedEventHandler PopupOpened;

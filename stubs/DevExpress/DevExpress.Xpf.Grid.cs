@@ -1,5 +1,6 @@
-// Replaces DevExpress.Xpf.Grid: GridControl (a WPF DataGrid) with its TableView and GridColumns, the grid's events and
-// arguments, and ListBoxDragDropManager (drag and drop of items between list boxes).
+// Replaces DevExpress.Xpf.Grid: GridControl (a WPF DataGrid without the new-item row and the Delete key, showing its
+// ItemsSource through a view of its own that its FilterCriteria filters) with its TableView and GridColumns, the grid's
+// events and arguments, and ListBoxDragDropManager (drag and drop of items between list boxes).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +19,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using DevExpress.Data.Filtering;
 using DevExpress.Mvvm.UI.Interactivity;
+using DevExpress.Xpf.Editors;
 
 namespace DevExpress.Xpf.Grid
 {
@@ -255,11 +257,14 @@ namespace DevExpress.Xpf.Grid
             new FrameworkPropertyMetadata(false, (d, e) => ((GridControl)d).Cursor = (bool)e.NewValue ? Cursors.Wait : null));
 
         private object lastCurrentItem;
+        private IEnumerable itemsSource;
 
         public GridControl()
         {
             base.AutoGenerateColumns = false;
             base.SelectionMode = DataGridSelectionMode.Single;
+            CanUserAddRows = false;
+            CanUserDeleteRows = false;
             Columns = new GridColumnCollection(base.Columns);
             View = new TableView();
             AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
@@ -272,6 +277,16 @@ namespace DevExpress.Xpf.Grid
         }
 
         public new GridColumnCollection Columns { get; }
+
+        public new IEnumerable ItemsSource
+        {
+            get { return itemsSource; }
+            set
+            {
+                itemsSource = value;
+                base.ItemsSource = CriteriaOperator.View(value, FilterCriteria);
+            }
+        }
 
         public new AutoGenerateColumnsMode AutoGenerateColumns
         {
@@ -605,11 +620,7 @@ namespace DevExpress.Xpf.Grid
             var csv = new StringBuilder();
             csv.AppendLine(string.Join(",", columns.Select(c => Quote(Convert.ToString(c.Header ?? c.FieldName, CultureInfo.CurrentCulture)))));
             foreach (object row in grid.Items)
-            {
-                if (row == CollectionView.NewItemPlaceholder)
-                    continue;
                 csv.AppendLine(string.Join(",", columns.Select(c => Quote(grid.GetDisplayText(c, GridControl.GetFieldValue(row, c.FieldName))))));
-            }
             File.WriteAllText(path, csv.ToString());
         }
 
@@ -676,8 +687,8 @@ namespace DevExpress.Xpf.Grid
         {
             if (!(e.Data.GetData(Format) is object[] payload))
                 return;
-            ListBox source = (ListBox)payload[0];
-            ListBox target = (ListBox)AssociatedObject;
+            ListBoxEdit source = (ListBoxEdit)payload[0];
+            ListBoxEdit target = (ListBoxEdit)AssociatedObject;
             if (source == target)
                 return;
             foreach (object item in (List<object>)payload[1])

@@ -998,11 +998,11 @@ namespace LightningNexGen
                 //Order of children objects added are as follows: Label, then TextBox or ComboBox
                 try
                 {
-                    if (spattribute.Children[1] is TextEdit)
+                    if (spattribute.Children[1] is ComboBoxEdit || spattribute.Children[1] is TextEdit)
                     {
-                        var txtBox = (TextEdit)spattribute.Children[1];
+                        var txtBox = spattribute.Children[1] as TextEdit;
 
-                        if (txtBox is ComboBoxEdit)
+                        if (spattribute.Children[1] is ComboBoxEdit)
                         {
                             var objCbo = (ComboBoxEdit)spattribute.Children[1];
                             var reqColor = new SolidColorBrush(Colors.LightSalmon);
