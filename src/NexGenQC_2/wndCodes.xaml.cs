@@ -377,7 +377,7 @@ namespace LightningNexGen
                 SQLcode = string.Format("Delete from [MenuItems] Where [Code] = '{0}'", SqlText(selrow.Code));
                 FTConn.Execute(SQLcode, out _, -1);
 
-                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] > {1} order by column", SqlText(selrow.Code), SCCol), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
+                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] > {1} order by [Column]", SqlText(selrow.Code), SCCol), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
 
                 while (nexRs.EOF == false)
                 {
@@ -393,7 +393,7 @@ namespace LightningNexGen
                 
                 SQLcode = string.Format("Delete from [MenuItems] Where [Code] = '{0}' and projID = {1}", SqlText(selrow.Code), selrow.ProjID);
 
-                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] > {1} and projid = {2} order by column", SqlText(selrow.Code), SCCol,selrow.ProjID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
+                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] > {1} and projid = {2} order by [Column]", SqlText(selrow.Code), SCCol,selrow.ProjID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
 
                 while (nexRs.EOF == false)
                 {
@@ -407,11 +407,11 @@ namespace LightningNexGen
 
             if (ProjID > 0)
             {
-                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] >= {1} and projid = {2} and not id = {3} order by column", SqlText(selrow.Code), SCCol, selrow.ProjID, selrow.ID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
+                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] >= {1} and projid = {2} and not id = {3} order by [Column]", SqlText(selrow.Code), SCCol, selrow.ProjID, selrow.ID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
             }
             else
             {
-                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] >= {1} and not id = {2} order by column", SqlText(selrow.Code), SCCol,selrow.ID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
+                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] >= {1} and not id = {2} order by [Column]", SqlText(selrow.Code), SCCol,selrow.ID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
             }
 
             while (nexRs.EOF == false)
@@ -427,11 +427,11 @@ namespace LightningNexGen
             
             if (ProjID > 0)
             {
-                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Display] >= {1} and projid = {2} and not id = {3} order by column", SqlText(selrow.Code), SCDp, selrow.ProjID, selrow.ID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
+                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Display] >= {1} and projid = {2} and not id = {3} order by [Column]", SqlText(selrow.Code), SCDp, selrow.ProjID, selrow.ID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
             }
             else
             {
-                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Display] >= {1} and not id = {2} order by column", SqlText(selrow.Code), SCDp, selrow.ID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
+                nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Display] >= {1} and not id = {2} order by [Column]", SqlText(selrow.Code), SCDp, selrow.ID), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
             }
 
             SCDp = SCDp - 1;
@@ -1360,7 +1360,7 @@ namespace LightningNexGen
                         newsrow.Required = edt.Rows[c].Field<bool>("Required");
                         newsrow.Format = edt.Rows[c].Field<string>("Format");
                         newsrow.AutoGen = edt.Rows[c].Field<bool>("AutoGen");
-                        newsrow.ProjID = edt.Rows[c].Field<Int64?>("Projid").GetValueOrDefault();
+                        newsrow.ProjID = edt.Rows[c].Field<int?>("Projid").GetValueOrDefault();
 
                         this.SubCodes.Add(newsrow);
                     }
@@ -2045,7 +2045,7 @@ namespace LightningNexGen
 
                             if (!(edt.Rows[c]["Projid"] is System.DBNull))
                             {
-                                newsrow.ProjID = edt.Rows[c].Field<Int64>("Projid");
+                                newsrow.ProjID = edt.Rows[c].Field<int>("Projid");
                             }
 
                             this.SubCodes.Add(newsrow);

@@ -100,7 +100,7 @@ namespace LightningNexGen
                     if (rstCurrentState.RecordCount == 1)
                     {
                         ftid = (int)rstCurrentState.Fields["FTID"].Value;
-                        lastFTMID = (long)rstCurrentState.Fields["MID"].Value;
+                        lastFTMID = (int)rstCurrentState.Fields["MID"].Value;
                         if (MessageBox.Show("Station values aleady exists. Do you want to deactivate the old record and add the new record into " + lblTableName.Text + "?", "Confirm", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                         {
                             upSql = $"UPDATE {lblTableName.Text} SET Active = 0, LastModifiedDate = '{DateTime.Now.ToShortDateString()}' WHERE (FTID = {ftid})";
@@ -116,7 +116,7 @@ namespace LightningNexGen
                     else if (rstCurrentState.RecordCount > 1)
                     {
                         ftid = (int)rstCurrentState.Fields["FTID"].Value;
-                        lastFTMID = (long)rstCurrentState.Fields["MID"].Value;
+                        lastFTMID = (int)rstCurrentState.Fields["MID"].Value;
                         if (MessageBox.Show("Station value exists more that once. Do you want to deactivate the old records and add the new record into " + lblTableName.Text + "?", "Confirm", MessageBoxButton.YesNoCancel, MessageBoxImage.Question) == MessageBoxResult.No)
                         {
                             return;

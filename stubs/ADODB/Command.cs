@@ -1,4 +1,4 @@
-// Stand-in for the ADODB COM library (Microsoft ActiveX Data Objects): Command and its positional (?) parameters,
+// Replaces the ADODB COM library (Microsoft ActiveX Data Objects): Command and its positional (?) parameters,
 // handed on to System.Data.OleDb on the command's connection.
 using System;
 using System.Collections.Generic;

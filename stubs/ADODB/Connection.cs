@@ -1,4 +1,4 @@
-// Stand-in for the ADODB COM library (Microsoft ActiveX Data Objects): Connection, handing on to System.Data.OleDb
+// Replaces the ADODB COM library (Microsoft ActiveX Data Objects): Connection, handing on to System.Data.OleDb
 // with the same connection strings (Provider=Microsoft.ACE.OLEDB.12.0 / SQLNCLI11). OLE DB runs on Windows only.
 using System;
 using System.Data.OleDb;

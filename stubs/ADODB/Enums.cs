@@ -1,4 +1,4 @@
-// Stand-in for the ADODB COM library (Microsoft ActiveX Data Objects): the enums the add-in uses, with ADO's numeric values.
+// Replaces the ADODB COM library (Microsoft ActiveX Data Objects): the enums the add-in uses, with ADO's numeric values.
 namespace ADODB
 {
     public enum ObjectStateEnum

@@ -1,7 +1,8 @@
-// Stand-in for the ADODB COM library (Microsoft ActiveX Data Objects): Recordset, Fields and Field, handed on to
+// Replaces the ADODB COM library (Microsoft ActiveX Data Objects): Recordset, Fields and Field, handed on to
 // System.Data.OleDb. Open reads the rows of the query (with their key and base-table information) into memory;
-// AddNew/Update inserts a row into the base table and reads a new autonumber key back with SELECT @@IDENTITY on
-// the same connection; editing fields of an existing row and calling Update writes them back with an UPDATE.
+// AddNew/Update inserts a row (the fields set on it) into the base table and reads a new autonumber key back with
+// SELECT @@IDENTITY on the same connection; editing fields of an existing row and calling Update writes them back
+// with an UPDATE.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -140,7 +141,8 @@ namespace ADODB
         {
             EndEdit();
             posBeforeAdd = pos;
-            Rows.Add(Enumerable.Repeat((object)DBNull.Value, Columns.Count).ToArray());
+            // A field not set on the new row stays null and is left out of the INSERT: it takes the column's default.
+            Rows.Add(new object[Columns.Count]);
             pos = Rows.Count - 1;
             adding = true;
             original = (object[])Rows[pos].Clone();
@@ -180,7 +182,7 @@ namespace ADODB
         {
             if (BOF || EOF)
                 throw new InvalidOperationException("Either BOF or EOF is True, or the current record has been deleted.");
-            return Rows[pos][column];
+            return Rows[pos][column] ?? DBNull.Value;
         }
 
         internal void SetValue(int column, object value)
@@ -202,6 +204,9 @@ namespace ADODB
             // ADO hands a bool on as VARIANT_TRUE (-1) or 0 to a numeric column.
             if (value is bool b && type != typeof(string))
                 value = b ? -1 : 0;
+            // A numeric string for a Yes/No field it converts as a number: non-zero is true.
+            if (type == typeof(bool) && value is string s && double.TryParse(s, out double d))
+                return d != 0;
             try
             {
                 return Convert.ChangeType(value, type);
@@ -215,7 +220,7 @@ namespace ADODB
         private void Insert()
         {
             object[] row = Rows[pos];
-            List<int> set = Enumerable.Range(0, Columns.Count).Where(i => !(row[i] is DBNull) && !Columns[i].IsAutoIncrement).ToList();
+            List<int> set = Enumerable.Range(0, Columns.Count).Where(i => row[i] != null && !Columns[i].IsAutoIncrement).ToList();
             string table = BaseTable();
             StringBuilder sql = new StringBuilder("INSERT INTO " + table + " (");
             sql.Append(string.Join(", ", set.Select(i => Quote(Columns[i].BaseColumn))));
@@ -226,6 +231,8 @@ namespace ADODB
                     AddParameter(cmd, row[i]);
                 cmd.ExecuteNonQuery();
             }
+            for (int i = 0; i < row.Length; i++)
+                row[i] ??= DBNull.Value;
             int auto = Columns.FindIndex(c => c.IsAutoIncrement && c.BaseTable == table);
             if (auto >= 0)
             {

@@ -362,7 +362,7 @@ namespace LightningNexGen
 
                                 //Delete query to delete the table from the Project Database and related records in other tables
                                 string SQLData = "Delete from [Code] where [Code] = '" + SqlEscape(currentVEDSelection.Trim()) + "'";
-                                string SQLAttribute = "Delete from [Attributes] where [Code] = '" + SqlEscape(currentVEDSelection.Trim()) + "'";
+                                string SQLAttribute = "Delete from [Attribute] where [Code] = '" + SqlEscape(currentVEDSelection.Trim()) + "'";
                                 string SQLMatCategory = "Delete from [MatCategory] where [MatCODE] = '" + SqlEscape(currentVEDSelection.Trim()) + "'";
 
                                 conn.Execute(SQLData, out _);

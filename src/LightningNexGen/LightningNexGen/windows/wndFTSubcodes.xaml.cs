@@ -498,7 +498,7 @@ namespace LightningNexGen
         DataTable dtColumn = GlobalFunctions.QueryDataTable("SELECT max([Column]) FROM [Attribute] where [Code] = '" + SqlText(sCode) + "'", "");
         if (dtColumn.Rows.Count == 1)
         {
-          iReturn = (long)dtColumn.Rows[0][0] + 1L;
+          iReturn = (int)dtColumn.Rows[0][0] + 1L;
         }
       }
       catch (Exception)
