@@ -464,7 +464,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow,
 
                 if (cboProfileBand.ItemsSource != null)
                 {
-                    foreach (Band b in cboProfileBand.Items)
+                    foreach (Band b in lstBands)
                     {
                         if (b.BandName == "Band.Profile")
                         {
@@ -476,7 +476,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow,
 
                 if (cboStationBand.ItemsSource != null)
                 {
-                    foreach (Band b in cboStationBand.Items)
+                    foreach (Band b in lstBands)
                     {
                         if (b.BandName == "Band.Stations")
                         {

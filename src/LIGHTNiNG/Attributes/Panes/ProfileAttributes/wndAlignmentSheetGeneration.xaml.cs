@@ -63,9 +63,9 @@ namespace LightningNexGen
                     cboMaterialsBand.ItemsSource = lstBands;
                     cboDOCBand.ItemsSource = lstBands;
 
-                    if (cboProfileBand.Items.Count > 0)
+                    if (lstBands.Count > 0)
                     {
-                        foreach (Band item in cboProfileBand.Items)
+                        foreach (Band item in lstBands)
                         {
                             if (item.BandName == "Band.Profile")
                             {
@@ -75,9 +75,9 @@ namespace LightningNexGen
                         }
                     }
 
-                    if (cboStationBand.Items.Count > 0)
+                    if (lstBands.Count > 0)
                     {
-                        foreach (Band item in cboStationBand.Items)
+                        foreach (Band item in lstBands)
                         {
                             if (item.BandName == "Band.Stations")
                             {
