@@ -1,5 +1,6 @@
 using ADODB;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Core.Internal.Geometry;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
@@ -99,9 +100,13 @@ namespace LightningNexGen
                                 }
                                 double rad = Math.Atan(db) * 4;
 
-                                EllipticArcSegment pErsHorizontal = EllipticArcBuilder.CreateEllipticArcSegment(pMapPoint2.Coordinate2D, rad, CWOrientation, MapView.Active.Map.SpatialReference);
-                                EllipticArcSegment pErsSlope = EllipticArcBuilder.CreateEllipticArcSegment(pSlopePoint.Coordinate2D, rad, CWOrientation, MapView.Active.Map.SpatialReference);
-                                EllipticArcSegment pErsEquation = EllipticArcBuilder.CreateEllipticArcSegment(pEquationPoint.Coordinate2D, rad, CWOrientation, MapView.Active.Map.SpatialReference);
+                                // the centre lies off the middle of the chord by (chord / 2) / tan(rad / 2), left of it for a counter-clockwise arc
+                                double dOffset = (PrevBulge > 0 ? 1 : -1) / (2 * Math.Tan(rad / 2));
+                                Coordinate2D pCenter = new Coordinate2D((Pt1.X + pMapPoint2.X) / 2 - (pMapPoint2.Y - Pt1.Y) * dOffset, (Pt1.Y + pMapPoint2.Y) / 2 + (pMapPoint2.X - Pt1.X) * dOffset);
+
+                                EllipticArcSegment pErsHorizontal = EllipticArcBuilderEx.CreateCircularArc(Pt1, pMapPoint2, pCenter, CWOrientation, MapView.Active.Map.SpatialReference);
+                                EllipticArcSegment pErsSlope = EllipticArcBuilderEx.CreateCircularArc(pSlopePt1, pSlopePoint, pCenter, CWOrientation, MapView.Active.Map.SpatialReference);
+                                EllipticArcSegment pErsEquation = EllipticArcBuilderEx.CreateCircularArc(pEquPt1, pEquationPoint, pCenter, CWOrientation, MapView.Active.Map.SpatialReference);
 
                                 pOrgPointSegs.Add(pErsHorizontal);
                                 pSlopePointSegs.Add(pErsSlope);
@@ -344,7 +349,7 @@ namespace LightningNexGen
                         pTBuilder = new CubicBezierBuilderEx((CubicBezierSegment)pSeg);
                         break;
 
-                    case SegmentType.Ellipse:
+                    case SegmentType.EllipticArc:
                         pTBuilder = new EllipticArcBuilderEx((EllipticArcSegment)pSeg);
                         break;
                 }
@@ -421,7 +426,7 @@ namespace LightningNexGen
                                         case SegmentType.Bezier:
                                             SlopeLength += seg.Length;
                                             break;
-                                        case SegmentType.Ellipse:
+                                        case SegmentType.EllipticArc:
                                             SlopeLength += ((EllipticArcSegment)seg).Length;
                                             break;
                                     }

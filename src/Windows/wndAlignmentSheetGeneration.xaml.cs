@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ADODB;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Core.Internal.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Data.Filtering;

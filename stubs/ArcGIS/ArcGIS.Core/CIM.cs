@@ -187,14 +187,10 @@ namespace ArcGIS.Core.CIM
     {
         public double Angle { get; set; }
         public CIMCallout Callout { get; set; }
-        internal string FontFamilyName { get; set; }
-        internal string FontStyleName { get; set; }
-        internal double Height { get; set; }
         public double HaloSize { get; set; }
         public CIMPolygonSymbol HaloSymbol { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
-        internal CIMSymbol Symbol { get; set; }
         public bool Underline { get; set; }
     }
 

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 namespace ArcGIS.Core.Geometry
 {
     public enum GeometryType { Point, Envelope, Multipoint, Polyline, Polygon }
-    public enum SegmentType { Line, Bezier, EllipticArc, Ellipse }
+    public enum SegmentType { Line, Bezier, EllipticArc }
     public enum ArcOrientation { ArcClockwise, ArcCounterClockwise }
     public enum AsRatioOrLength { AsLength, AsRatio }
     public enum SegmentExtensionType { NoExtension }
@@ -581,23 +581,6 @@ namespace ArcGIS.Core.Geometry
             new Multipoint(multipart.Points, spatialReference ?? multipart.SpatialReference, multipart.HasZ, multipart.HasM);
     }
 
-    public static class MultipointBuilder
-    {
-        public static Multipoint CreateMultipoint(Multipart multipart, SpatialReference spatialReference = null) => MultipointBuilderEx.CreateMultipoint(multipart, spatialReference);
-    }
-
-    public static class PolylineBuilder
-    {
-        public static Polyline CreatePolyline(IEnumerable<Coordinate2D> coordinates, SpatialReference spatialReference = null) => PolylineBuilderEx.CreatePolyline(coordinates, spatialReference);
-        public static Polyline CreatePolyline(IEnumerable<Segment> segments, SpatialReference spatialReference = null) => PolylineBuilderEx.CreatePolyline(segments, spatialReference);
-        public static Polyline CreatePolyline(Multipoint multipoint, SpatialReference spatialReference = null) => PolylineBuilderEx.CreatePolyline(multipoint.PointList, spatialReference ?? multipoint.SpatialReference);
-    }
-
-    public static class PolygonBuilder
-    {
-        public static Polygon CreatePolygon(IEnumerable<Coordinate2D> coordinates, SpatialReference spatialReference = null) => PolygonBuilderEx.CreatePolygon(coordinates, spatialReference);
-    }
-
     public abstract class SegmentBuilderEx
     {
         internal SegmentBuilderEx(Segment segment)
@@ -619,28 +602,21 @@ namespace ArcGIS.Core.Geometry
             new LineSegment(Build.P(startPoint, spatialReference), Build.P(endPoint, spatialReference), spatialReference);
     }
 
-    public static class LineBuilder
-    {
-        public static LineSegment CreateLineSegment(MapPoint startPoint, MapPoint endPoint, SpatialReference spatialReference = null) => LineBuilderEx.CreateLineSegment(startPoint, endPoint, spatialReference);
-        public static LineSegment CreateLineSegment(Coordinate2D startPoint, Coordinate2D endPoint, SpatialReference spatialReference = null) => LineBuilderEx.CreateLineSegment(startPoint, endPoint, spatialReference);
-    }
-
     public class EllipticArcBuilderEx : SegmentBuilderEx
     {
         public EllipticArcBuilderEx(EllipticArcSegment segment) : base(segment) { }
-    }
 
-    public static class EllipticArcBuilder
-    {
-        // a full circle about the centre, starting and ending due east of it
-        public static EllipticArcSegment CreateEllipticArcSegment(Coordinate2D center, double radius, ArcOrientation orientation, SpatialReference spatialReference = null)
+        // the arc about the centre from the start to the end point, turning the way given; equal ends make a full circle
+        public static EllipticArcSegment CreateCircularArc(MapPoint startPt, MapPoint endPt, Coordinate2D centerPt, ArcOrientation orientation, SpatialReference spatialReference = null)
         {
-            var p = new MapPoint(center.X + radius, center.Y, double.NaN, double.NaN, false, false, spatialReference);
-            double central = orientation == ArcOrientation.ArcCounterClockwise ? 2 * Math.PI : -2 * Math.PI;
-            return new EllipticArcSegment(p, p, center, radius, 0, central, spatialReference);
+            double a0 = Math.Atan2(startPt.Y - centerPt.Y, startPt.X - centerPt.X);
+            double central = Math.Atan2(endPt.Y - centerPt.Y, endPt.X - centerPt.X) - a0;
+            if (orientation == ArcOrientation.ArcCounterClockwise)
+                while (central <= 0) central += 2 * Math.PI;
+            else
+                while (central >= 0) central -= 2 * Math.PI;
+            return new EllipticArcSegment(startPt, endPt, centerPt, GeometryHelpers.Dist(startPt.Coordinate2D, centerPt), a0, central, spatialReference ?? startPt.SpatialReference);
         }
-        public static EllipticArcSegment CreateEllipticArcSegment(EllipticArcSegment segment) =>
-            new EllipticArcSegment(segment.StartPoint, segment.EndPoint, segment.Center, segment.Radius, segment.StartAngle, segment.CentralAngle, segment.SpatialReference);
     }
 
     public class CubicBezierBuilderEx : SegmentBuilderEx

@@ -411,7 +411,8 @@ namespace ArcGIS.Core.Geometry
         {
             if (geometry is MapPoint p)
             {
-                var circle = EllipticArcBuilder.CreateEllipticArcSegment(p.Coordinate2D, Math.Abs(distance), ArcOrientation.ArcClockwise, p.SpatialReference);
+                var east = MapPointBuilderEx.CreateMapPoint(p.X + Math.Abs(distance), p.Y, p.SpatialReference);
+                var circle = EllipticArcBuilderEx.CreateCircularArc(east, east, p.Coordinate2D, ArcOrientation.ArcClockwise, p.SpatialReference);
                 return new Polygon(new[] { new Segment[] { circle } }, p.SpatialReference, false, false);
             }
             return PolygonBuilderEx.CreatePolygon(geometry.Extent.Expand(distance, distance, false));

@@ -1,7 +1,7 @@
 // Stand-in for the ArcGIS Pro SDK (ArcGIS.Desktop.Framework, .Framework.Contracts, .Framework.Dialogs,
-// .Framework.Threading.Tasks, and the tool bases ArcGIS.Desktop.Mapping.MapTool and ArcGIS.Desktop.Layouts.LayoutTool):
-// only the types and members the add-in uses. The host's work is done plainly: the application keeps the current tool,
-// and the modules; QueuedTask.Run runs the delegate; MessageBox.Show writes to standard output.
+// .Framework.Threading.Tasks): only the types and members the add-in uses. The host's work is done plainly: the
+// application keeps the current tool and the modules; QueuedTask.Run runs the delegate; MessageBox.Show writes to
+// standard output.
 // The plug-in bases hold no WPF fields and derive from no WPF type, so they load without WPF.
 using System;
 using System.Collections.Generic;
@@ -252,7 +252,7 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
         }
     }
 
-    /// <summary>A progress dialog: keeps what it was given and whether it is shown; nothing is drawn.</summary>
+    /// <summary>A progress dialog: keeps its message and maximum; nothing is drawn.</summary>
     public class ProgressDialog : IDisposable
     {
         public ProgressDialog(string message, string cancelMessage, bool delayedShow)
@@ -263,28 +263,22 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
         public ProgressDialog(string message, string cancelMessage, uint maxValue, bool delayedShow)
         {
             Message = message;
-            CancelMessage = cancelMessage;
             Max = maxValue;
         }
 
         internal string Message { get; }
-        internal string CancelMessage { get; }
         internal uint Max { get; }
-        internal bool IsShown { get; private set; }
 
         public void Show()
         {
-            IsShown = true;
         }
 
         public void Hide()
         {
-            IsShown = false;
         }
 
         public void Dispose()
         {
-            IsShown = false;
         }
     }
 
@@ -311,7 +305,6 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
     {
         public CancelableProgressorSource(ProgressDialog progressDialog)
         {
-            ProgressDialog = progressDialog;
             CancellationTokenSource = new CancellationTokenSource();
             Progressor = new CancelableProgressor(CancellationTokenSource.Token)
             {
@@ -320,7 +313,6 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
             };
         }
 
-        internal ProgressDialog ProgressDialog { get; }
         public CancellationTokenSource CancellationTokenSource { get; }
         public CancelableProgressor Progressor { get; }
 
@@ -340,53 +332,6 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
         {
             get => Progressor.Message;
             set => Progressor.Message = value;
-        }
-    }
-}
-
-namespace ArcGIS.Desktop.Mapping
-{
-    using ArcGIS.Core.Geometry;
-
-    public enum SketchGeometryType
-    {
-        Point
-    }
-
-    public enum SketchOutputMode
-    {
-        Map
-    }
-
-    /// <summary>Base of a map tool: keeps its sketch settings; the host calls OnSketchCompleteAsync with the finished sketch.</summary>
-    public abstract class MapTool : Tool
-    {
-        public bool IsSketchTool { get; set; }
-        public SketchGeometryType SketchType { get; set; }
-        public SketchOutputMode SketchOutputMode { get; set; }
-
-        protected virtual Task<bool> OnSketchCompleteAsync(Geometry geometry)
-        {
-            return Task.FromResult(false);
-        }
-    }
-}
-
-namespace ArcGIS.Desktop.Layouts
-{
-    using ArcGIS.Core.Geometry;
-    using ArcGIS.Desktop.Mapping;
-
-    /// <summary>Base of a layout tool: its element container is the layout of the active layout view.</summary>
-    public abstract class LayoutTool : Tool
-    {
-        public SketchGeometryType SketchType { get; set; }
-
-        public IElementContainer ActiveElementContainer => LayoutView.Active?.Layout;
-
-        protected virtual Task<bool> OnSketchCompleteAsync(Geometry geometry)
-        {
-            return Task.FromResult(false);
         }
     }
 }

@@ -1,14 +1,16 @@
-// Stand-in for the ArcGIS Pro SDK (ArcGIS.Desktop.Mapping): maps, layers, the map view, styles, symbols and export
-// formats, only the members the add-in uses. Maps hold the layers and tables given to them and those the LayerFactory
-// adds; symbols are built from what they are given. Drawing (flash, overlays, display cache) needs the real engine: the
-// view records what was asked. MapView.Active is handed in by the caller.
+// Stand-in for the ArcGIS Pro SDK (ArcGIS.Desktop.Mapping): maps, layers, the map view, the map tool base, styles,
+// symbols and export formats, only the members the add-in uses. Maps hold the layers and tables given to them and those
+// the LayerFactory adds; symbols are built from what they are given. Drawing (flash, overlays, display cache) needs the
+// real engine: nothing is drawn. MapView.Active is handed in by the caller.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Layouts;
 
 namespace ArcGIS.Desktop.Mapping
@@ -80,7 +82,7 @@ namespace ArcGIS.Desktop.Mapping
         public FeatureClass GetFeatureClass() => _featureClass;
         public CIMRenderer GetRenderer() => Renderer;
         public CIMDataConnection GetDataConnection() => DataConnection;
-        public Selection GetSelection() => Selection;
+        public Selection GetSelection() => Selection ?? new Selection(_featureClass, Enumerable.Empty<long>());
 
         /// <summary>The features that meet the filter and the layer's definition query.</summary>
         public RowCursor Search(QueryFilter queryFilter = null)
@@ -122,12 +124,12 @@ namespace ArcGIS.Desktop.Mapping
     {
         public static GraphicElement AddElement(this GraphicsLayer graphicsLayer, Geometry geometry, CIMSymbol symbol = null, string elementName = "", bool select = true, ElementInfo elementInfo = null)
         {
-            return ElementFactory.Instance.CreateGraphicElement(graphicsLayer, geometry, symbol, elementName, select, elementInfo);
+            return Containers.AddGraphic(graphicsLayer, geometry, null, elementName, select, elementInfo);
         }
 
         public static GraphicElement AddElement(this GraphicsLayer graphicsLayer, CIMGraphic cimGraphic, string elementName = "", bool select = true, ElementInfo elementInfo = null)
         {
-            return ElementFactory.Instance.CreateGraphicElement(graphicsLayer, cimGraphic, elementName, select, elementInfo);
+            return Containers.AddGraphic(graphicsLayer, null, cimGraphic, elementName, select, elementInfo);
         }
 
         public static void ClearSelection(this GraphicsLayer graphicsLayer)
@@ -260,11 +262,9 @@ namespace ArcGIS.Desktop.Mapping
         public SpatialReference SpatialReference { get; set; }
     }
 
-    /// <summary>The view of a map; Active is the one the user works in (the caller hands it in). Drawing is recorded.</summary>
+    /// <summary>The view of a map; Active is the one the user works in (the caller hands it in). Nothing is drawn.</summary>
     public class MapView
     {
-        private IReadOnlyList<Layer> _selectedLayers = new List<Layer>();
-
         public MapView(Map map, Camera camera, MapViewingMode viewingMode)
         {
             Map = map;
@@ -278,17 +278,12 @@ namespace ArcGIS.Desktop.Mapping
         public Camera Camera { get; private set; }
         public MapViewingMode ViewingMode { get; }
 
-        /// <summary>What was asked to be drawn: flashed features ("layer:oid") and overlays (the geometry).</summary>
-        internal List<object> Drawn { get; } = new List<object>();
+        /// <summary>The layers selected in the Contents pane: none here.</summary>
+        public IReadOnlyList<Layer> GetSelectedLayers() => new List<Layer>();
 
-        public IReadOnlyList<Layer> GetSelectedLayers() => _selectedLayers;
-
-        /// <summary>The layers selected in the Contents pane.</summary>
-        public void SelectLayers(IReadOnlyCollection<Layer> layers) => _selectedLayers = layers.ToList();
-
+        /// <summary>Needs the real engine (drawing): nothing is flashed.</summary>
         public void FlashFeature(BasicFeatureLayer layer, long oid)
         {
-            Drawn.Add(layer.Name + ":" + oid);
         }
 
         public bool ZoomTo(Camera camera, TimeSpan? duration = null)
@@ -300,25 +295,17 @@ namespace ArcGIS.Desktop.Mapping
 
     public static class MappingExtensions
     {
-        /// <summary>Records the overlay on the view; disposing the result removes it.</summary>
+        /// <summary>Needs the real engine (drawing): nothing is drawn; disposing the result removes nothing.</summary>
         public static IDisposable AddOverlay(this MapView mapView, Geometry geometry, CIMSymbolReference symbol, double referenceScale = -1, double opacity = 100)
         {
-            mapView.Drawn.Add(geometry);
-            return new Overlay(mapView, geometry);
+            return new Overlay();
         }
 
         private sealed class Overlay : IDisposable
         {
-            private readonly MapView _view;
-            private readonly Geometry _geometry;
-
-            public Overlay(MapView view, Geometry geometry)
+            public void Dispose()
             {
-                _view = view;
-                _geometry = geometry;
             }
-
-            public void Dispose() => _view.Drawn.Remove(_geometry);
         }
     }
 
@@ -414,15 +401,10 @@ namespace ArcGIS.Desktop.Mapping
             return new CIMPointSymbol { SymbolLayers = new CIMSymbolLayer[] { ConstructMarker(color, size, markerStyle) } };
         }
 
+        /// <summary>A text symbol; nothing here reads its colour, size or font, so none is kept.</summary>
         public CIMTextSymbol ConstructTextSymbol(CIMColor color, double size, string fontFamilyName, string fontStyleName)
         {
-            return new CIMTextSymbol
-            {
-                FontFamilyName = fontFamilyName,
-                FontStyleName = fontStyleName,
-                Height = size,
-                Symbol = ConstructPolygonSymbol(color)
-            };
+            return new CIMTextSymbol();
         }
     }
 
@@ -519,5 +501,28 @@ namespace ArcGIS.Desktop.Mapping
 
     public enum LayersAndAttributes
     {
+    }
+
+    public enum SketchGeometryType
+    {
+        Point
+    }
+
+    public enum SketchOutputMode
+    {
+        Map
+    }
+
+    /// <summary>Base of a map tool: keeps its sketch settings; the host calls OnSketchCompleteAsync with the finished sketch.</summary>
+    public abstract class MapTool : Tool
+    {
+        public bool IsSketchTool { get; set; }
+        public SketchGeometryType SketchType { get; set; }
+        public SketchOutputMode SketchOutputMode { get; set; }
+
+        protected virtual Task<bool> OnSketchCompleteAsync(Geometry geometry)
+        {
+            return Task.FromResult(false);
+        }
     }
 }
