@@ -685,6 +685,19 @@ namespace LightningNexGen
             }
         }
 
+        private void cmdCreateCustomTable_Click(object sender, RoutedEventArgs e)
+        {
+            wndMapFields wnd = new()
+            {
+                Owner = this,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                Mainform = this,
+                AID = AID,
+                ProjID = ProjID
+            };
+            wnd.ShowDialog();
+        }
+
         private void cmdRemoveSummaryTable_Click(object sender, RoutedEventArgs e)
         {
             if (npSummaryTables.SelectedItem == null)

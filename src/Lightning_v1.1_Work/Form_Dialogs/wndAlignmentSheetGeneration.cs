@@ -242,6 +242,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow, System.Windows.
         chkRightToLeft.Unchecked += chkRightToLeft_Checked;
         this.cmdAddSummaryTable.Click += cmdAddSummaryTable_Click;
         this.cmdRemoveSummaryTable.Click += cmdRemoveSummaryTable_Click;
+        this.cmdCreateCustomTable.Click += cmdCreateCustomTable_Click;
         GridViewSurfaceFeatures.CustomColumnDisplayText += GridViewSurfaceFeatures_CustomColumnDisplayText;
         GridViewSurfaces.CustomColumnDisplayText += GridViewSurfaces_CustomColumnDisplayText;
         this.cmdScanTelecomSurfaceFeatures.Click += cmdScanTelecomSurfaceFeatures_Click;
