@@ -274,7 +274,7 @@ public static partial class GlobalFunctions
         }
     }
 
-    public static void UpdateNumberFieldUsingInt(string table, string field, string whereIDfield, int whereIDvalue, int newNum)
+    public static void UpdateNumberFieldUsingInt(string table, string field, string whereIDfield, int whereIDvalue, double newNum)
     {
 
         string query = $"UPDATE [{table}] SET [{field}] = ? WHERE [{whereIDfield}] = ?";
@@ -804,7 +804,7 @@ public static partial class GlobalFunctions
                 {
                     DataTable FileTableValues = QueryDataTable($"SELECT * FROM [SurfDef] WHERE [SID] = {sSurface.SID} ORDER BY [Station]");
                     if (FileTableValues.Rows.Count > 0)
-                        sSurface.SurfaceDef = LoadSurfDefData(FileTableValues, "Elevation", sSurface, false);
+                        sSurface.SurfaceDef = LoadSurfDefData(FileTableValues, "Elevation", sSurface, true);
                 }
 
 

@@ -499,6 +499,7 @@ namespace LightningNexGen
 
                 if (ThisWindow.DialogResultTrue)
                 {
+                    ThisTS.IsReadingFromDB = false;
                     ThisTS.TextStyleName = ThisWindow.txtInput.Text;
                 }
             }

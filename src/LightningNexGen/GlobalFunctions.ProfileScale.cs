@@ -8,7 +8,7 @@ namespace LightningNexGen;
 public static partial class GlobalFunctions
 {
     /// <summary>
-    /// Smallest vertical scale (elevation units per page unit) at which the elevations of the surfaces,
+    /// Smallest whole vertical scale (elevation units per page unit) at which the elevations of the surfaces,
     /// rounded out to the spacing of the major horizontal lines, fit in the band less its top and bottom offset.
     /// </summary>
     public static double GetMinimumVerticalScale(double dHorizSpacing, double dBottomValue, Envelope EnvBand, bool bConstantRange, bool bFlipData,
@@ -37,7 +37,7 @@ public static partial class GlobalFunctions
         }
 
         //flipping the data turns the graph upside down, the range it needs stays the same
-        return dRange / dUsableHeight;
+        return Math.Ceiling(dRange / dUsableHeight);
     }
 
     /// <summary>

@@ -632,7 +632,7 @@ namespace LightningNexGen
 
                     try
                     {
-                        if (surf.GraphType == LNXGraphType.Line) // not a point or bar graph
+                        if (surf.GraphType == LNXGraphType.Linear) // not a point or bar graph
                         {
                             if (!string.IsNullOrEmpty(surf.SymbolKey))
                                 graphSymbol = (CIMLineSymbol)GlobalFunctions.GetMyLinearSymbolFromLSYMS(surf.SymbolKey).Symbol;
@@ -655,7 +655,7 @@ namespace LightningNexGen
 
 
 
-                    if (surf.GraphType == LNXGraphType.Line)
+                    if (surf.GraphType == LNXGraphType.Linear)
                     {
                         try
                         {
@@ -740,7 +740,7 @@ namespace LightningNexGen
                         List<SurfDef> surfDefinition = GlobalFunctions.GetSurfDefBetween(surf,
                                                                                          tile.dBeginStation,
                                                                                          tile.dEndStation,
-                                                                                         surf.GraphType == LNXGraphType.Line).ToList().OrderBy(x => x.Station).ToList();
+                                                                                         surf.GraphType == LNXGraphType.Linear).ToList().OrderBy(x => x.Station).ToList();
 
                         if (surfDefinition.Count > 0)
                         {

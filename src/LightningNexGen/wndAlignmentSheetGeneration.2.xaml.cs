@@ -1116,11 +1116,13 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow,
 
             cboOwnershipLayer.Items.Clear();
             cboSoilCrossingLayer.Items.Clear();
+            cboCountyLayer.Items.Clear();
 
             foreach (string sLayer in lstPolygonLayers)
             {
                 cboOwnershipLayer.Items.Add(sLayer);
                 cboSoilCrossingLayer.Items.Add(sLayer);
+                cboCountyLayer.Items.Add(sLayer);
             }
 
             foreach (string sLayer in lstPointLayers)

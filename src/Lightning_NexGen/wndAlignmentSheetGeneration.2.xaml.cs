@@ -365,7 +365,7 @@ namespace LightningNexGen
                         {
                             String sFormatFileName = "";
                             DataTable pTable = new DataTable();
-                            GlobalFunctions.QueryDataTable("SELECT * FROM [Defaults] WHERE ProjID = " + ProjID + " AND [CATEGORY] = 'Lightning NexGen' AND [SETTING] = 'FormatFileName'");
+                            pTable = GlobalFunctions.QueryDataTable("SELECT * FROM [Defaults] WHERE ProjID = " + ProjID + " AND [CATEGORY] = 'Sheets' AND [SETTING] = 'FormatFileName'");
                             if (pTable.Rows.Count == 1)
                             {
                                 if ((pTable.Rows[0]["VALUE"] is DBNull) == false)
@@ -374,6 +374,9 @@ namespace LightningNexGen
                                     sFormatFileName = pTable.Rows[0]["VALUE"].ToString();
                                 }
                             }
+
+                            drAlignment = GlobalFunctions.QueryDataTable($"SELECT TOP 1 * FROM [Alignment] WHERE [AID] = {AID}").Rows[0];
+                            DataRow drProject = GlobalFunctions.QueryDataTable($"SELECT TOP 1 * FROM [Project] WHERE [ProjID] = {ProjID}").Rows[0];
 
                             oCmd.Open(Settings.Default.ProjectConnectionString);
                             rsFileNames.Open("SELECT * FROM [Sheet]", oCmd, CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic);
@@ -403,9 +406,6 @@ namespace LightningNexGen
                                 {
                                     sFileName2 += "-" + pTile.iPage.ToString();
                                 }
-
-                                string sFile = GetFileName(ShtGen, pTile, sFormatFileName);
-                                pTile.sFileName = sFile;
 
                                 double dMinimum = 0;
                                 dMinimum = pTile.dMinimumZ;
@@ -446,7 +446,6 @@ namespace LightningNexGen
                                     rsFileNames.Fields["MaxElevation"].Value = dMaximum;
                                     rsFileNames.Fields["Modified"].Value = true;
                                     rsFileNames.Fields["DrawingNumberText"].Value = sFileName2;
-                                    rsFileNames.Fields["BuiltFile"].Value = pTile.sFileName;
                                     pTile.sDrawingName = sFileName2;
 
                                     if (pTile.iBeginMP != int.MinValue) { rsFileNames.Fields["BeginMilepost"].Value = pTile.iBeginMP; }
@@ -459,6 +458,8 @@ namespace LightningNexGen
 
                                     rsFileNames.Fields["EntryAngle"].Value = pTile.EntryAngle;
                                     rsFileNames.Fields["ExitAngle"].Value = pTile.ExitAngle;
+                                    pTile.sFileName = GetFileName(ShtGen, pTile, sFormatFileName, rsFileNames.Fields, drProject);
+                                    rsFileNames.Fields["BuiltFile"].Value = pTile.sFileName;
 
                                     rsFileNames.Update();
 

@@ -56,6 +56,25 @@ namespace LightningNexGen
             {
             }
         }
+        private async void cboCountyLayer_SelectedIndexChanged(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                cboCountyField.Items.Clear();
+                cboStateField.Items.Clear();
+                if (cboCountyLayer.SelectedIndex > -1)
+                {
+                    foreach (string sFld in await GlobalFunctions.populateFieldListAsync(GlobalFunctions.FindLayerByName(MapView.Active.Map, cboCountyLayer.SelectedItem.ToString())))
+                    {
+                        cboCountyField.Items.Add(sFld);
+                        cboStateField.Items.Add(sFld);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
         public async Task<List<string>> populateFieldListFromLayer(string layername, Map map)
         {
             try
@@ -503,7 +522,7 @@ namespace LightningNexGen
                                 {
                                     if (pOwnershipLayer.ActiveDefinitionQuery.WhereClause.Length > 0)
                                     {
-                                        pSpatFilter.WhereClause = pSpatFilter.WhereClause + " AND " + pOwnershipLayer.ActiveDefinitionQuery.WhereClause;
+                                        pSpatFilter.WhereClause = pOwnershipLayer.ActiveDefinitionQuery.WhereClause;
                                     }
                                 }
 

@@ -5,7 +5,6 @@ namespace LightningNexGen
   {
     Linear,
     Bar,
-    Point,
-    Line
+    Point
   }
 }

@@ -8,6 +8,7 @@ namespace LightningNexGen
   {
     // A feature drawn along a surface in the profile: a row of [SurfaceFeature]
     public int SFID { get; set; } = -1;
+    public int SID { get; set; } = -1;
     public double Station { get; set; }
     public double Elevation { get; set; }
     public string Description { get; set; } = "";
@@ -27,6 +28,8 @@ namespace LightningNexGen
         SurfaceFeature surfaceFeature = new SurfaceFeature();
         if (dr["SFID"] is not DBNull)
           surfaceFeature.SFID = Convert.ToInt32(dr["SFID"]);
+        if (dr["SID"] is not DBNull)
+          surfaceFeature.SID = Convert.ToInt32(dr["SID"]);
         if (dr["Station"] is not DBNull)
           surfaceFeature.Station = Convert.ToDouble(dr["Station"]);
         if (dr["Elevation"] is not DBNull)

@@ -4,7 +4,7 @@ namespace LightningNexGen
   public enum SymbolType
   {
     NoSymbol = 0,
-    UseFromKey = 1,
-    UseFromMap = 2
+    UseFromMap = 1,
+    UseFromKey = 2
   }
 }

@@ -1,4 +1,7 @@
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Core;
@@ -430,7 +433,7 @@ namespace LightningNexGen
             }
         }
 
-        private void cmdScanTelecomSurfaceFeatures_Click(object sender, RoutedEventArgs e)
+        private async void cmdScanTelecomSurfaceFeatures_Click(object sender, RoutedEventArgs e)
         {
             Surface surface = null;
 
@@ -506,6 +509,47 @@ namespace LightningNexGen
 
             try
             {
+                string sLayerName = cboTelecomAutomationLayer.SelectedItem.ToString();
+                string sTopField = cboTelecomAutomationTopField.SelectedItem.ToString();
+                string sDescField = cboTelecomAutomationAttributeField.SelectedItem.ToString();
+                FeatureLayer pTelecomLayer = GlobalFunctions.FindLayerByName(MapView.Active.Map, sLayerName);
+                System.Collections.Generic.List<(MapPoint, object, object)> lstFeatures = new();
+
+                await QueuedTask.Run(() =>
+                {
+                    SpatialQueryFilter pQF = new SpatialQueryFilter { FilterGeometry = GeometryEngine.Instance.Buffer(pRouteHorizontal, 25), SpatialRelationship = SpatialRelationship.Intersects };
+                    using RowCursor pc = pTelecomLayer.Search(pQF);
+                    while (pc.MoveNext())
+                    {
+                        using Feature feat = (Feature)pc.Current;
+                        lstFeatures.Add(((MapPoint)GeometryEngine.Instance.Project(feat.GetShape(), pRouteHorizontal.SpatialReference), feat[sTopField], feat[sDescField]));
+                    }
+                });
+
+                foreach ((MapPoint pPoint, object top, object desc) in lstFeatures)
+                {
+                    rsSF.AddNew();
+                    rsSF.Fields["SID"].Value = surface.SID;
+                    rsSF.Fields["Station"].Value = GlobalFunctions.GetMeasureAtPoint(pPoint, pRouteHorizontal);
+                    rsSF.Fields["EQStation"].Value = GlobalFunctions.GetMeasureAtPoint(pPoint, pRouteEquation);
+                    rsSF.Fields["Elevation"].Value = Convert.ToDouble(top);
+
+                    if (desc != null && desc != DBNull.Value)
+                    {
+                        rsSF.Fields["Desc"].Value = desc.ToString();
+                    }
+
+                    rsSF.Fields["Layer"].Value = sLayerName;
+                    rsSF.Fields["SymbolKey"].Value = ((SymbolStyleItem)cboSuraceFeatureTelecomPointSymbol.SelectedItem).Key;
+                    rsSF.Fields["TSYMID"].Value = ((TextStyle)cboTextStyleTelecomSurfaceFeatures.SelectedItem).TSYMID;
+                    rsSF.Fields["Above"].Value = false;
+                    rsSF.Fields["ShowStation"].Value = chkSurfaceFeaturesDrawStations.IsChecked.Value;
+                    rsSF.Fields["Bump"].Value = 0;
+                    rsSF.Fields["SymbolScale"].Value = 1;
+
+                    rsSF.Update();
+                }
+
                 oCon.CommitTrans();
 
                 if (rsSF.State == 1)

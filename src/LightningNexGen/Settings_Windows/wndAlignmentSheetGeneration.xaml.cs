@@ -83,6 +83,10 @@ namespace LightningNexGen
                     {
                         Globals.ProgressBox.WriteLine("Could not get symbol. No polygon symbol was found with the name " + SymbolKey + ".", false);
                     }
+                    else
+                    {
+                        cmdDOCSymbolKey.Tag = sym.Key;
+                    }
                 }
             }
             catch (Exception ex)
@@ -275,6 +279,7 @@ namespace LightningNexGen
                 if (GridViewSurfaces.GetFocusedRow() != null)
                 {
                     cboSurfaceSymbol.ItemsSource = Globals.LinearSyms;
+                    ((Surface)GridViewSurfaces.GetFocusedRow()).GraphType = LNXGraphType.Linear;
                 }
             }
             catch (Exception)
@@ -290,6 +295,7 @@ namespace LightningNexGen
                 if (GridViewSurfaces.GetFocusedRow() != null)
                 {
                     cboSurfaceSymbol.ItemsSource = Globals.PointSyms;
+                    ((Surface)GridViewSurfaces.GetFocusedRow()).GraphType = LNXGraphType.Point;
                 }
             }
             catch (Exception)
@@ -305,11 +311,26 @@ namespace LightningNexGen
                 if (GridViewSurfaces.GetFocusedRow() != null)
                 {
                     cboSurfaceSymbol.ItemsSource = Globals.PolygonSyms;
+                    ((Surface)GridViewSurfaces.GetFocusedRow()).GraphType = LNXGraphType.Bar;
                 }
             }
             catch (Exception)
             {
                
+            }
+        }
+        private void cboSurfaceSymbol_SelectedIndexChanged(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (GridViewSurfaces.GetFocusedRow() != null && cboSurfaceSymbol.SelectedItem != null)
+                {
+                    ((Surface)GridViewSurfaces.GetFocusedRow()).SymbolKey = ((SymbolStyleItem)cboSurfaceSymbol.SelectedItem).Key;
+                }
+            }
+            catch (Exception)
+            {
+                
             }
         }
         public void LoadSymbols()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using DevExpress.Xpf.Core;
@@ -70,10 +69,11 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
     }
 
     /// <summary>
-    /// File name of a tile's sheet.  The format holds tokens &lt;s.Field&gt; (the tile), &lt;a.Field&gt; (the alignment) and
-    /// &lt;p.Field&gt; (the project); with no format the name is Project_Alignment.  The page number follows, as -001.
+    /// File name (.pdf) of a tile's sheet, as wndSheetNames.cmdApplyFileNames_Click builds it.  The format holds tokens &lt;s.Field&gt;
+    /// (the tile's [Sheet] row), &lt;a.Field&gt; ([Alignment], drAlignment) and &lt;p.Field&gt; ([Project]); with no format the name
+    /// is Project_Alignment.  The page number follows, as -001.
     /// </summary>
-    public string GetFileName(TileGeneration shtGen, Tile tile, string format)
+    public string GetFileName(TileGeneration shtGen, Tile tile, string format, ADODB.Fields sheet, DataRow drProject)
     {
         string sFileName = format;
         if (string.IsNullOrEmpty(sFileName))
@@ -95,8 +95,17 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
 
             if (sToken.StartsWith("s.", StringComparison.OrdinalIgnoreCase))
             {
-                PropertyInfo p = typeof(Tile).GetProperty(sField, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                sValue = p?.GetValue(tile)?.ToString() ?? "";
+                foreach (ADODB.Field field in sheet)
+                {
+                    if (string.Equals(field.Name, sField, StringComparison.OrdinalIgnoreCase) && field.Value is not DBNull)
+                    {
+                        sValue = field.Value.ToString();
+                    }
+                }
+                if (sToken.ToLower().Contains("_sta") && sValue.Length > 0)
+                {
+                    sValue = Convert.ToDouble(sValue).ToString(LNXProj.StationFormat).Replace("·", ".");
+                }
             }
             else if (sToken.StartsWith("a.", StringComparison.OrdinalIgnoreCase))
             {
@@ -107,10 +116,9 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
             }
             else if (sToken.StartsWith("p.", StringComparison.OrdinalIgnoreCase))
             {
-                PropertyInfo p = typeof(LightningProject).GetProperty(sField, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                if (LNXProj != null)
+                if (drProject != null && drProject.Table.Columns.Contains(sField) && drProject[sField] is not DBNull)
                 {
-                    sValue = p?.GetValue(LNXProj)?.ToString() ?? "";
+                    sValue = drProject[sField].ToString();
                 }
             }
 
@@ -125,7 +133,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
         sFileName = sFileName.Replace(" ", "_");
 
         int iDigits = Math.Max(3, shtGen.MyGroup.pTiles.Count.ToString().Length);
-        return sFileName + "-" + tile.iPage.ToString().PadLeft(iDigits, '0');
+        return sFileName + "-" + tile.iPage.ToString().PadLeft(iDigits, '0') + ".pdf";
     }
 
     /// <summary>
@@ -168,6 +176,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
             if (dr["BreakLines"] is not DBNull) cl.BreakLines = Convert.ToBoolean(dr["BreakLines"]);
             if (dr["BandName"] is not DBNull) cl.BandName = dr["BandName"].ToString();
             if (dr["TSYMID"] is not DBNull) cl.TextStyle = Globals.AllTextStyles.FirstOrDefault(x => x.TSYMID == Convert.ToInt32(dr["TSYMID"]));
+            cl.TextStyle ??= GlobalFunctions.GetTextStyleByName("Default");
             if (dr["SymPlacement"] is not DBNull) cl.SymbolLineLocation = Convert.ToInt32(dr["SymPlacement"]);
             if (dr["TextPlacement"] is not DBNull) cl.LabelLocation = Convert.ToInt32(dr["TextPlacement"]);
             if (dr["WordWrap"] is not DBNull) cl.WordWrap = Convert.ToBoolean(dr["WordWrap"]);

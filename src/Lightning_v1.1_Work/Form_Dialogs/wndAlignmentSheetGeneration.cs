@@ -233,6 +233,8 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow, System.Windows.
         this.radProfLineGraph.Checked += radProfLineGraph_Checked;
         this.radProfPointGraph.Checked += radProfPointGraph_Checked;
         this.radProfBarGraph.Checked += radProfBarGraph_Checked;
+        this.cboSurfaceSymbol.SelectedIndexChanged += cboSurfaceSymbol_SelectedIndexChanged;
+        this.cboCountyLayer.SelectedIndexChanged += cboCountyLayer_SelectedIndexChanged;
         this.cmdRenameSurface.Click += cmdRenameSurface_Click;
         this.cmdEditSurface.Click += cmdEditSurface_Click;
         this.cmdRemoveSurface.Click += cmdRemoveSurface_Click;

@@ -63,7 +63,7 @@ namespace LightningNexGen
                 {
                     XBandPosition = bottomLeftCornerOfBand.X;
                 }
-                if (pipesurface.SurfaceDef.Count == 0)
+                if (groundsurface.SurfaceDef.Count == 0)
                 {
                     return;
                 }
@@ -71,7 +71,7 @@ namespace LightningNexGen
                 double dLastDOC = 0;
                 int iLabelCounter = 0;
                 double dVertSpacer = (0.0125d * dInchesPerFT);
-                foreach (SurfDef eachSurfDef in pipesurface.SurfaceDef.OrderBy(x => x.Station).Where(x => x.Station >= pTile.dBeginStation && x.Station <= pTile.dEndStation))
+                foreach (SurfDef eachSurfDef in groundsurface.SurfaceDef.OrderBy(x => x.Station).Where(x => x.Station >= pTile.dBeginStation && x.Station <= pTile.dEndStation))
                 {
                     if (double.IsNaN(eachSurfDef.DOC) || eachSurfDef.DOC == double.PositiveInfinity || eachSurfDef.DOC == double.NegativeInfinity)
                     { continue; }
