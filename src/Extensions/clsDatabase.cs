@@ -67,7 +67,7 @@ namespace LightningNexGen
                                         case "drawMatchLines":
                                             frm.chkDrawMatchLines.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "drawMatchLineText":
-                                            frm.chkMLPrefix.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
+                                            frm.chkDrawMLText.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "matchLineTextPrefix":
                                             frm.txtMLTextPrefix.Text = mergedName; break;
                                         case "drawMatchLinePageReference":
@@ -256,7 +256,7 @@ namespace LightningNexGen
                                             frm.chkEmbedGeoInfo.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "bVectorizeMarkerSymbols":
                                             frm.chkConvertSymbolsToPolygons.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
-                                        case "IncludeLayersAndAttributes":
+                                        case "IncludeLayerAttributes":
                                             frm.cboLayerAttributes.SelectedIndex = GlobalFunctions.intfromstr(mergedName); break;
                                         case "OutputImageQuality":
                                             frm.cboImageQuality.SelectedIndex = GlobalFunctions.intfromstr(mergedName); break;
@@ -417,6 +417,8 @@ namespace LightningNexGen
                                             frm.chkShowDOC.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "DOCBand":
                                             docBand = mergedName; break;
+                                        case "DOCTextStyle":
+                                            GlobalFunctions.SelectItemInTextStylesDropDownByName(frm.cboTextStyleDOC, mergedName); break;
                                         case "TopSurface":
                                             if (mergedName.ToString().Length <= 0) { break; }
                                             GlobalFunctions.SelectItemInDOCDropDownByName(frm.cboTopSurface, mergedName.ToString()); break;
@@ -443,7 +445,7 @@ namespace LightningNexGen
                                             frm.chkDOCPolygonSymbol.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "SoilLayer":
                                             if (mergedName.ToString().Length <= 0) { break; }
-                                            frm.cboSoilCrossingLayer.SelectedIndex = frm.cboSoilCrossingLayer.Items.IndexOf(GlobalFunctions.intfromstr(mergedName)); break;
+                                            frm.cboSoilCrossingLayer.SelectedIndex = frm.cboSoilCrossingLayer.Items.IndexOf(mergedName); break;
                                     }
                                     break;
                                 case "PIOptions":
@@ -678,7 +680,7 @@ namespace LightningNexGen
                                             frm.chkFlipSecondaryLabels.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "FlipSecondaryStations":
                                             frm.chkFlipSecondaryStations.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
-                                        case "bDoNotShowMarkerSymbols":
+                                        case "bDoNotDrawMarkerSymbols":
                                             frm.chkNoPointSymbols.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "bNoMaterialDuplicateStations":
                                             frm.chkNoMaterialDuplicateStations.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;

@@ -449,6 +449,11 @@ namespace DevExpress.Xpf.Editors
             set { itemsSource = value; base.ItemsSource = CriteriaOperator.View(value ?? Items, FilterCriteria); }
         }
 
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new ListBoxEditItem();
+        }
+
         public object EditValue
         {
             get { return GetValue(EditValueProperty); }

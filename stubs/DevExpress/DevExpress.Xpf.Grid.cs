@@ -104,7 +104,7 @@ namespace DevExpress.Xpf.Grid
 
     public delegate void CustomScrollAnimationEventHandler(object sender, CustomScrollAnimationEventArgs e);
 
-    /// <summary>A text column bound to the row's FieldName; its display text goes through the grid's CustomColumnDisplayText.</summary>
+    /// <summary>A text column bound to the row's FieldName, or to its Binding where one is given; its display text goes through the grid's CustomColumnDisplayText.</summary>
     public class GridColumn : DataGridTextColumn
     {
         public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register(
@@ -145,7 +145,7 @@ namespace DevExpress.Xpf.Grid
         private static void OnFieldNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             GridColumn column = (GridColumn)d;
-            column.Binding = new Binding((string)e.NewValue);
+            column.Binding ??= new Binding((string)e.NewValue);
             column.SortMemberPath = (string)e.NewValue;
         }
 
@@ -158,7 +158,7 @@ namespace DevExpress.Xpf.Grid
         {
             FrameworkElement element = base.GenerateElement(cell, dataItem);
             if (DataGridOwner is GridControl grid && element is TextBlock text && FieldName != null)
-                text.SetBinding(TextBlock.TextProperty, new Binding(FieldName) { Converter = new DisplayTextConverter(grid, this) });
+                text.SetBinding(TextBlock.TextProperty, new Binding(((Binding)Binding).Path.Path) { Converter = new DisplayTextConverter(grid, this) });
             return element;
         }
 

@@ -303,9 +303,9 @@ namespace LightningNexGen
                 }
                 GlobalFunctions.InsertDefault(rs, "MatchLineOptions", "drawMatchLineTextAtTop", GlobalFunctions.booltostr(MainForm.chkMLTextAtTop.IsChecked.Value)
                     , "Lightning NexGen", Environment.UserName, "TEXT", false, MainForm.ProjID, bIsSeed);
-                GlobalFunctions.InsertDefault(rs, "MatchLineOptions", "drawMatchLineAtMiddle", GlobalFunctions.booltostr(MainForm.chkMLTextAtCenter.IsChecked.Value)
+                GlobalFunctions.InsertDefault(rs, "MatchLineOptions", "drawMatchLineTextAtMiddle", GlobalFunctions.booltostr(MainForm.chkMLTextAtCenter.IsChecked.Value)
                     , "Lightning NexGen", Environment.UserName, "TEXT", false, MainForm.ProjID, bIsSeed);
-                GlobalFunctions.InsertDefault(rs, "MatchLineOptions", "drawMatchLineAtBottom", GlobalFunctions.booltostr(MainForm.chkMLTextAtBottom.IsChecked.Value)
+                GlobalFunctions.InsertDefault(rs, "MatchLineOptions", "drawMatchLineTextAtBottom", GlobalFunctions.booltostr(MainForm.chkMLTextAtBottom.IsChecked.Value)
                     , "Lightning NexGen", Environment.UserName, "TEXT", false, MainForm.ProjID, bIsSeed);
                 GlobalFunctions.InsertDefault(rs, "MatchLineOptions", "drawMatchLineOffsetText", GlobalFunctions.booltostr(MainForm.chkMLTextOffset.IsChecked.Value)
                     , "Lightning NexGen", Environment.UserName, "TEXT", false, MainForm.ProjID, bIsSeed);
