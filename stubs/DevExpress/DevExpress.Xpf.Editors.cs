@@ -449,11 +449,6 @@ namespace DevExpress.Xpf.Editors
             set { itemsSource = value; base.ItemsSource = CriteriaOperator.View(value ?? Items, FilterCriteria); }
         }
 
-        protected override DependencyObject GetContainerForItemOverride()
-        {
-            return new ListBoxEditItem();
-        }
-
         public object EditValue
         {
             get { return GetValue(EditValueProperty); }
@@ -642,6 +637,11 @@ namespace DevExpress.Xpf.Editors
         {
             get { return itemsSource; }
             set { itemsSource = value; base.ItemsSource = CriteriaOperator.View(value ?? Items, FilterCriteria); }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new ListBoxEditItem();
         }
 
         private object EditValue
