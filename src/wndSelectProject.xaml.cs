@@ -4,6 +4,7 @@ using ArcGIS.Core.Geometry;
 using bsd_database_updates;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Grid;
 using LightningNexGen.Properties;
 using System;
 using System.Collections.ObjectModel;

@@ -1,7 +1,9 @@
+using ArcGIS.Desktop.Framework.Threading.Tasks;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using System;
+using ArcGIS.Desktop.Core;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
@@ -11,6 +13,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using ArcGIS.Desktop.Framework.Dialogs;
+using ADODB;
+using System.Data.SqlClient;
+using System.Data.OleDb;
 using Microsoft.Win32;
 
 

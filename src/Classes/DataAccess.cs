@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using System.Data.OleDb;
 using System.Windows;
 
 namespace LightningNexGen

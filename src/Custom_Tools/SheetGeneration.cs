@@ -13,14 +13,19 @@ using System.Windows.Controls;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using static LightningNexGen.SheetGeneration;
+using WinForms = System.Windows.Forms;
 
 using ArcGIS.Core.CIM;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Data.Raster;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
+using DevExpress.Mvvm;
 
 using DevExpress.Xpf.Editors;
 

@@ -1,4 +1,13 @@
 using System;
+using ADODB;
+using System.Data.OleDb;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Mapping;
 using System.Windows;
 using System.Windows.Input;
 

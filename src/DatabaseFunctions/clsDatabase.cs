@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Data.OleDb;
 
 using System.Security.Cryptography;
 using System.Windows.Input;

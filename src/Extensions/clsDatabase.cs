@@ -2,8 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
 
 using System.Data.Common;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Mapping;
+using DevExpress.Mvvm.Native;
+using ArcGIS.Desktop.Framework.Dialogs;
 
 
 

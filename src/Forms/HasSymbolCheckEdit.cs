@@ -1,5 +1,6 @@
 using DevExpress.Xpf.Editors;
 using System.Windows;
+using DevExpress.Xpf.WindowsUI;
 
 namespace LightningNexGen
 {

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Grid;
 
 namespace LightningNexGen
 {

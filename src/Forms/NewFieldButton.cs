@@ -1,3 +1,4 @@
+using DevExpress.Xpf.Editors;
 using System.Windows;
 using ArcGIS.Desktop.Mapping;
 using System;

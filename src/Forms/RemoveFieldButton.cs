@@ -1,5 +1,6 @@
 using DevExpress.Xpf.Editors;
 using System.Windows;
+using ArcGIS.Desktop.Mapping;
 using System.Windows.Controls;
 using System;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ArcGIS.Core.CIM;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Xpf.Editors;
 using System.Windows;

@@ -1,5 +1,6 @@
 using System;
 using ArcGIS.Desktop.Mapping;
+using DevExpress.Xpf;
 using DevExpress.Xpf.Editors;
 using System.Windows;
 using System.Windows.Controls;

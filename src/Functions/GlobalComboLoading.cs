@@ -1,6 +1,8 @@
 using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
+using DevExpress.Mvvm.Native;
 using LightningNexGen;
 using LightningNexGen.Properties;
 using System;

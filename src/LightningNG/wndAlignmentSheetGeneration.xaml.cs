@@ -11,16 +11,25 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
+using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Grid;
 using Application = System.Windows.Forms.Application;
 using ArcGISMapping = ArcGIS.Desktop.Mapping;
+using CheckEdit = DevExpress.Xpf.Editors.CheckEdit;
+using ComboBoxEdit = DevExpress.Xpf.Editors.ComboBoxEdit;
+using DevExpress.Xpf.Editors;
+using FieldType = ArcGIS.Core.Data.FieldType;
 using MessageBox = System.Windows.MessageBox;
+using Polyline = ArcGIS.Core.Geometry.Polyline;
 using TextBox = System.Windows.Controls.TextBox;
 using ToolTip = System.Windows.Controls.ToolTip;
+using ArcGIS.Desktop.Core;
 using static LightningNexGen.GlobalFunctions;
 
 namespace LightningNexGen

@@ -13,6 +13,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
+using ArcGIS.Core.CIM;
 using BSELicenseManagement;
 using DevExpress.Pdf;
 using LightningNexGen.Properties;

@@ -1,5 +1,6 @@
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Mapping;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,9 @@
 using ArcGIS.Core.Geometry;
 using ArcGIS.Core.Internal.Geometry;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Core.CIM;
@@ -10,10 +14,14 @@ using System.Data;
 using System.Linq;
 using System.Runtime;
 using System.Xml.Linq;
+using ADODB;
 using System.Windows.Media;
+using Microsoft.VisualBasic.Logging;
 using System.Windows.Documents;
 using static System.Collections.Specialized.BitVector32;
+using ZALVITROLicenseManagement;
 using System.Text.Encodings.Web;
+using DevExpress.XtraEditors.Repository;
 
 namespace LightningNexGen
 {

@@ -1,3 +1,4 @@
+using ADODB;
 using DevExpress.Xpf.Editors;
 using System;
 using System.Windows;

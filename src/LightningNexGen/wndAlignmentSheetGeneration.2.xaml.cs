@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using DevExpress.Mvvm.Native;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -4,11 +4,21 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Editors;
+using DevExpress.XtraEditors;
+using ArcGIS.Core.Data;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Mapping;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Color = System.Drawing.Color;
 using ComboBox = System.Windows.Controls.ComboBox;
 using app = ArcGIS.Desktop.Framework.FrameworkApplication;
+using gView = ArcGIS.Desktop.Mapping.GraphicsLayer;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
 using System.Windows.Interop;
@@ -17,6 +27,8 @@ using static System.Net.Mime.MediaTypeNames;
 using Microsoft.VisualBasic;
 using System.Security.Policy;
 using System.Windows.Shapes;
+using ZALVITROLicenseManagement;
+using static System.Windows.Forms.VisualStyles.VisualStyleElement.ListView;
 
 namespace LightningNexGen
 {

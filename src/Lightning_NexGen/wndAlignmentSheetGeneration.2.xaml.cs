@@ -1,10 +1,17 @@
 using ADODB;
+using ArcGIS.Core.Data;
 
 using ArcGIS.Core.Geometry;
+using ArcGIS.Core.Internal;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
+using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 
 using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Grid;
 
 using Microsoft.VisualBasic;
 using Microsoft.Win32;
@@ -22,6 +29,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using DataTable = System.Data.DataTable;
+using Envelope = ArcGIS.Core.Geometry.Envelope;
+using GridControl = DevExpress.Xpf.Grid.GridControl;
 using MessageBox = System.Windows.MessageBox;
 using TextBox = System.Windows.Controls.TextBox;
 using Polyline = ArcGIS.Core.Geometry.Polyline;

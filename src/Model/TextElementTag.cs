@@ -1,3 +1,5 @@
+using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Mapping;
 
 namespace LightningNexGen
 {

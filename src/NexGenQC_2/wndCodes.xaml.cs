@@ -13,6 +13,8 @@ using System.Windows.Input;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Dialogs;
 using DevExpress.Xpf.Grid;
+using ADODB;
+using System.Windows.Forms;
 
 using LightningNexGen.Properties;
 using MessageBox = System.Windows.MessageBox;

@@ -1,7 +1,10 @@
 using Microsoft.Win32;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.FileIO;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Mapping;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,10 +13,13 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using ArcGIS.Desktop.Framework.Contracts;
 using System.Windows.Controls.Primitives;
+using ComboBox = DevExpress.Xpf.Editors.ComboBoxEdit;
 using ListBoxItem = System.Windows.Controls.ListBoxItem;
 using ListBox = System.Windows.Controls.ListBox;
 using DevExpress.Xpf.Editors;
+using DevExpress.Data.Filtering;
 namespace LightningNexGen
 {
     /// <summary>

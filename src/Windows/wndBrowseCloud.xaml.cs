@@ -1,4 +1,5 @@
 using ADODB;
+using BCrypt.Net;
 using Microsoft.VisualBasic;
 using System;
 using System.Net;

@@ -1,4 +1,5 @@
 using ZALVITROLicenseManagement;
+using DevExpress.Xpf.Editors;
 using System;
 using System.Net;
 using System.Security.Cryptography;

@@ -6,6 +6,7 @@ using Microsoft.Win32;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
+using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 
 namespace LightningNexGen

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using DevExpress.Xpf.Grid;
 using LightningNexGen.Properties;
 using ADODB;
 using ArcGIS.Core.CIM;

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using ADODB;
 using bsd_database_updates;
 using DevExpress.Xpf.Dialogs;
+using DevExpress.Xpf.Editors;
 using Microsoft.Win32;
 
 namespace LightningNexGen

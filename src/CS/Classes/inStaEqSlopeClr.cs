@@ -1,3 +1,4 @@
+using ArcGIS.Core.Geometry;
 
 namespace LightningNexGen
 {

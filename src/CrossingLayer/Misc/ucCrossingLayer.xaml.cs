@@ -1,6 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using ArcGIS.Desktop.Mapping;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.CIM;
+using ArcGIS.Desktop.Layouts;
 
 namespace LightningNexGen
 {

@@ -1,7 +1,16 @@
 using System;
 using System.Windows;
+using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Mapping;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
 using System.Windows.Threading;
+using ArcGIS.Desktop.Core;
+using ADODB;
+using ArcGIS.Core.Internal;
 
 namespace LightningNexGen
 {

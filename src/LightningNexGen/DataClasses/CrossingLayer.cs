@@ -1,3 +1,6 @@
+using ArcGIS.Desktop.Layouts;
+using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Grid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -1,5 +1,7 @@
 using ArcGIS.Core.CIM;
+using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,18 +1,32 @@
 using System;
+using System.Data.SqlClient;
 using ADODB;
 using System.Windows;
 using System.Windows.Controls;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
+using DevExpress.Xpf.Charts;
+using DevExpress.Xpf.Core;
 using System.Windows.Media;
 using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+using ArcGIS.Desktop.Framework.Contracts;
 using System.Diagnostics;
 using System.Diagnostics.Eventing.Reader;
+using DevExpress.Mvvm.Native;
+using DevExpress.XtraEditors;
 using static LightningNexGen.GlobalFunctions;
 using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.Devices;
 using Window = System.Windows.Window;
 using System.Text.RegularExpressions;
 using System.Linq.Expressions;
 using System.Xml.Linq;
+using BSELicenseManagement;
+using DevExpress.Xpf.Grid;
 using MessageBox = ArcGIS.Desktop.Framework.Dialogs.MessageBox;
 
 

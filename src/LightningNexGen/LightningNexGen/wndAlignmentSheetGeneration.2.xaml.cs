@@ -1,9 +1,14 @@
+using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Editors;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using ADODB;
 using ArcGIS.Core.CIM;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
 using System.Windows.Controls;
@@ -11,7 +16,9 @@ using Microsoft.VisualBasic;
 using System.Reflection.PortableExecutable;
 using DevExpress.Xpf.WindowsUI;
 using System.ComponentModel.Design;
+using ArcGIS.Core.Data;
 using System.Threading;
+using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 
 

@@ -1,3 +1,4 @@
+using DevExpress.Xpf.Grid;
 using Microsoft.VisualBasic;
 using System;
 using System.Collections.Generic;

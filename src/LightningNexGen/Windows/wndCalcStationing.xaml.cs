@@ -4,6 +4,7 @@ using ArcGIS.Core.Geometry;
 using ArcGIS.Core.Internal.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
+using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors;
 using System;
 using System.Collections.Generic;

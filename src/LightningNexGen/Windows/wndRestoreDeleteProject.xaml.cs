@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using ADODB;
+using Field = ADODB.Field;
 using Window = System.Windows.Window;
 
 namespace LightningNexGen

@@ -1,3 +1,4 @@
+using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
@@ -11,7 +12,10 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.WindowsUI;
+using ArcGIS.Core.Data;
+using DevExpress.Mvvm.Native;
 using System.Xml.Linq;
+using ArcGIS.Desktop.Framework.Contracts;
 
 namespace LightningNexGen
 {

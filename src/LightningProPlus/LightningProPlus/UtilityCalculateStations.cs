@@ -1,4 +1,5 @@
 using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
 using System;
 using System.Windows;
 using static LightningNexGen.Globals;

@@ -1,7 +1,13 @@
+using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Mapping;
+using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Core;
 using System.Windows;
 using System.Security.Cryptography.X509Certificates;
+using ArcGIS.Core.CIM;
+using ADODB;
 
 namespace LightningNexGen
 {

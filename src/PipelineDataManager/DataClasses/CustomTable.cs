@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ArcGIS.Core.Data;
+using DevExpress.Xpf.Editors;
 
 namespace LightningNexGen
 {

@@ -1,5 +1,7 @@
 using System.Windows;
+using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Layouts;
 
 namespace LightningNexGen;
 

@@ -1,3 +1,6 @@
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Mapping;
 using DevExpress.Xpf.Core;
 
 namespace LightningNexGen

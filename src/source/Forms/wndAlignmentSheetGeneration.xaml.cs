@@ -1,22 +1,35 @@
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
 using ArcGIS.Desktop.Mapping;
+using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Dialogs;
 using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.WindowsUI;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Data.Raster;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Core;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security;
+using Map = ArcGIS.Desktop.Mapping.Map;
+using MapView = ArcGIS.Desktop.Mapping.MapView;
 using System.Text.RegularExpressions;
 using System.Data.Common;
+using ADODB;
 using Microsoft.VisualBasic;
 using System.Text.Json;
+using BSELicenseManagement;
 using static LightningNexGen.GlobalFunctions;
 
 namespace LightningNexGen {

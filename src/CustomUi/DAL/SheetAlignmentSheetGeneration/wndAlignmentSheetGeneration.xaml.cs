@@ -5,17 +5,24 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Data;
+using System.Data.OleDb;
 using System.Windows.Input;
 using System.Windows.Interop;
+using ADODB;
 
 
 using DevExpress.Xpf.Editors;
 using System.Windows.Threading;
+using DevExpress.Xpf.Grid;
 using System.Windows.Media.TextFormatting;
 using DevExpress.Xpf.Core;
+using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
+using ArcGIS.Desktop.Mapping;
+using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Layouts;
+using DevExpress.Mvvm.Native;
 using static LightningNexGen.GlobalFunctions;
 
 

@@ -5,12 +5,22 @@
 #region NameSpaces
 
 
+using ADODB;
 using ArcGIS.Core.CIM;
+using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Mapping;
+using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Grid;
+using Microsoft.VisualBasic.Logging;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

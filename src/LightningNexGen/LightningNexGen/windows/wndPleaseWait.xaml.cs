@@ -1,3 +1,4 @@
+using ArcGIS.Desktop.Layouts;
 using System.Windows;
 using System.Windows.Controls;
 

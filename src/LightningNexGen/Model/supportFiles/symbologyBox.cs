@@ -1,3 +1,4 @@
+using ArcGIS.Desktop.Framework;
 using System.Windows;
 using System.Windows.Media;
 

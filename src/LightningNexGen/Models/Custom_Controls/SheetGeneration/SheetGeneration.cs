@@ -5,18 +5,29 @@ using System.Data.Common;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
+using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework.Dialogs;
+using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Layouts;
+using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using MessageBox = System.Windows.MessageBox;
 using System.Windows.Media.TextFormatting;
 using Image = System.Drawing.Image;
+using ADODB;
 using Microsoft.VisualBasic;
 using static System.Net.Mime.MediaTypeNames;
 using Point = System.Drawing.Point;
+using Polygon = ArcGIS.Core.Geometry.Polygon;
+using ArcGIS.Desktop.Framework;
 using System.Runtime.CompilerServices;
+using Table = ArcGIS.Core.Data.Table;
 
 namespace LightningNexGen
 {

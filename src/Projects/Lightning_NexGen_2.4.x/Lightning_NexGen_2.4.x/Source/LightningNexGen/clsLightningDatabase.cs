@@ -1,5 +1,9 @@
 using ADODB;
+using ArcGIS.Core.CIM;
 using ArcGIS.Desktop.Mapping;
+using DevExpress.Mvvm.Native;
+using DevExpress.Xpf.Dialogs;
+using DevExpress.Xpf.Grid;
 using LightningNexGen.Properties;
 using System;
 using System.Reflection;

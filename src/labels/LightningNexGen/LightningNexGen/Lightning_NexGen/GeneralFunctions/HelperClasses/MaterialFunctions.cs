@@ -1,6 +1,7 @@
 using ArcGIS.Desktop.Mapping;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.Native;
+using DevExpress.Xpf.Grid;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
