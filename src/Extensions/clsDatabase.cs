@@ -448,6 +448,13 @@ namespace LightningNexGen
                                             frm.cboSoilCrossingLayer.SelectedIndex = frm.cboSoilCrossingLayer.Items.IndexOf(mergedName); break;
                                     }
                                     break;
+                                case "Project":
+                                    switch (setting ?? "")
+                                    {
+                                        case "DrawUpperCase":
+                                            frm.chkUpperCase.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
+                                    }
+                                    break;
                                 case "PIOptions":
                                     switch (setting ?? "")
                                     {
@@ -459,8 +466,6 @@ namespace LightningNexGen
                                             frm.chkDrawPIs.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "WordWrapAllText":
                                             frm.chkWordWrapPIs.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
-                                        case "DrawUpperCase":
-                                            frm.chkUpperCase.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "bStationLeadersToBandBottom":
                                             frm.chkStationLeadersToBandBottom.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "bLeadersToBandEdgeLocaton":

@@ -121,14 +121,14 @@ namespace LightningNexGen
                                 pSlopePointSegs.Add(pLineSlope);
                                 pEquationPointSegs.Add(pLineEquation);
                             }
-                            if (Convert.ToDouble(row["Bulge"]) == 0)
-                            {
-                                PrevBulge = 0;
-                            }
-                            else
-                            {
-                                PrevBulge = Convert.ToDouble(row["Bulge"]);
-                            }
+                        }
+                        if (Convert.ToDouble(row["Bulge"]) == 0)
+                        {
+                            PrevBulge = 0;
+                        }
+                        else
+                        {
+                            PrevBulge = Convert.ToDouble(row["Bulge"]);
                         }
                     }
                     catch (Exception ex) { }

@@ -297,6 +297,24 @@ namespace LightningNexGen
                     MessageBox.Show("Please enter a value into the 'Scan To:' field. Please select Point or None.", "Empty Field", MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
+
+                ADODB.Connection nexConn = new ADODB.Connection();
+                nexConn.Open(Properties.Settings.Default.ProjectConnectionString);
+
+                ADODB.Recordset nexRs = new ADODB.Recordset();
+                nexRs.Open("SELECT * FROM [Code] where code = '" + SqlText(selrow[0].ToString()) + "'", nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
+
+                nexRs.Fields["Description"].Value = TbDesc.Text;
+                nexRs.Fields["SubCode"].Value = chkSubCodes.IsChecked;
+                nexRs.Fields["InclBlank"].Value = chkIncBlank.IsChecked;
+                nexRs.Fields["ScanToTbl"].Value = CBScantotbl.SelectedIndex;
+                nexRs.Fields["ClDef"].Value = chkCldef.IsChecked;
+
+                nexRs.Update();
+                nexRs.Close();
+                nexConn.Close();
+
+                PopulateCodeGrid();
             }
         }
 
@@ -1441,7 +1459,7 @@ namespace LightningNexGen
                     dr[1] = edt.Rows[i]["Description"];
                     dr[2] = 1;
 
-                    if ((int)(edt.Rows[i]["SubCode"]) == 1)
+                    if ((int)(edt.Rows[i]["SubCode"]) != 0)
                     {
                         dr[3] = "YES";
                     }

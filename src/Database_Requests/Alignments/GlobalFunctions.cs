@@ -381,6 +381,8 @@ namespace LightningNexGen
                     adjustedMappoint = adjustedMP.Points[i];
                     measureMappoint = measureMP.Points[i];
                     slopeMappoint = slopeMP.Points[i];
+                    // get the segment that starts at this point
+                    firstStationSegment = m_SegListS.ElementAtOrDefault(i);
                     if (firstStationSegment == null)
                     {
                         r = 0;
@@ -497,8 +499,6 @@ namespace LightningNexGen
                             return false;
                         }
                     }
-                    // next get the next segment
-                    firstStationSegment = m_SegListS.ElementAtOrDefault(i);
 
 
                     // save the current stuff
