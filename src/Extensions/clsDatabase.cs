@@ -457,6 +457,13 @@ namespace LightningNexGen
                                             frm.cboSoilCrossingLayer.SelectedIndex = frm.cboSoilCrossingLayer.Items.IndexOf(mergedName); break;
                                     }
                                     break;
+                                case "Project":
+                                    switch (setting ?? "")
+                                    {
+                                        case "DrawUpperCase":
+                                            frm.chkUpperCase.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
+                                    }
+                                    break;
                                 case "PIOptions":
                                     switch (setting ?? "")
                                     {
@@ -468,8 +475,6 @@ namespace LightningNexGen
                                             frm.chkDrawPIs.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "WordWrapAllText":
                                             frm.chkWordWrapPIs.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
-                                        case "DrawUpperCase":
-                                            frm.chkUpperCase.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "bStationLeadersToBandBottom":
                                             frm.chkStationLeadersToBandBottom.IsChecked = GlobalFunctions.boolfromstr(mergedName); break;
                                         case "bLeadersToBandEdgeLocaton":
