@@ -1514,9 +1514,9 @@ namespace LightningNexGen
                 }
                 catch (Exception) { }
                 var polylinecenter = gOutlines2.GetBounds(false).CenterCoordinate;
-                gOutlines.SetAnchor(Anchor.TopPoint);
+                gOutlines.SetAnchor(Anchor.TopMidPoint);
                 gOutlines.SetX(polylinecenter.X);
-                gOutlines.SetAnchor(Anchor.TopPoint);
+                gOutlines.SetAnchor(Anchor.TopMidPoint);
                 GraphicElement ge2 = null;
                 GraphicElement ge2a = null;
                 for (int i = 0; i <= geBreaks.Count - 1; i++)
@@ -1801,7 +1801,7 @@ namespace LightningNexGen
                                     if (labelEnvelope != null)
                                     {
                                         y = envBand.YMax - CurrentBounds.Height - dBandOffset;
-                                        pLabelElement = GlobalFunctions.MakeTextElement(new Coordinate2D(CurrentBounds.Center.X, y), pPageLayout, text, stationsTextStyle, 0, HorizontalAlignment.Center, VerticalAlignment.Top, null, Anchor.TopPoint);
+                                        pLabelElement = GlobalFunctions.MakeTextElement(new Coordinate2D(CurrentBounds.Center.X, y), pPageLayout, text, stationsTextStyle, 0, HorizontalAlignment.Center, VerticalAlignment.Top, null, Anchor.TopMidPoint);
                                     }
                                     else
                                     {
@@ -1958,7 +1958,7 @@ namespace LightningNexGen
                 GroupElement gOutlines = ElementFactory.Instance.CreateGroupElement(pPageLayout, allstations);
                 Coordinate2D outlinexy3 = envBand.CenterCoordinate;
                 outlinexy3.Y = envBand.YMax;
-                gOutlines.SetAnchor(Anchor.TopPoint);
+                gOutlines.SetAnchor(Anchor.TopMidPoint);
                 gOutlines.SetAnchorPoint(outlinexy3);
                 gOutlines.SetX(outlinexy3.X);
                 double dMaxHeight = Heights.Max();

@@ -236,7 +236,7 @@ namespace LightningNexGen
                             ElevationTS, ElevationRotation, HorizontalAlignment.Right, VerticalAlignment.Top, null, Anchor.BottomLeftCorner);
 
 
-                        ageElevationTextLabel.SetAnchor(Anchor.MiddleRightPoint);
+                        ageElevationTextLabel.SetAnchor(Anchor.RightMidPoint);
                         ageElevationTextLabel.SetX(pLabelPtBeginPoint.X);
                         ageElevationTextLabel.SetY(pLabelPtBeginPoint.Y);
 
@@ -247,7 +247,7 @@ namespace LightningNexGen
                             ElevationTS, ElevationRotation, HorizontalAlignment.Left, VerticalAlignment.Top, null, Anchor.BottomLeftCorner);
 
 
-                        rageElevationTextLabel.SetAnchor(Anchor.MiddleLeftPoint);
+                        rageElevationTextLabel.SetAnchor(Anchor.LeftMidPoint);
                         rageElevationTextLabel.SetX(pLabelPtEndPoint.X);
                         rageElevationTextLabel.SetY(pLabelPtEndPoint.Y);
                     }
@@ -1043,7 +1043,7 @@ namespace LightningNexGen
 
                                         VerticalAlignment valignment = VerticalAlignment.Center;
                                         HorizontalAlignment halignment = HorizontalAlignment.Left;
-                                        ArcGIS.Core.CIM.Anchor anchor_text = Anchor.MiddleLeftPoint;
+                                        ArcGIS.Core.CIM.Anchor anchor_text = Anchor.LeftMidPoint;
 
 
                                         #region Point Symbol
@@ -1101,13 +1101,13 @@ namespace LightningNexGen
                                                 {
                                                     valignment = VerticalAlignment.Center;
                                                     halignment = HorizontalAlignment.Left;
-                                                    anchor_text = Anchor.MiddleLeftPoint;
+                                                    anchor_text = Anchor.LeftMidPoint;
                                                 }
                                                 else
                                                 {
                                                     valignment = VerticalAlignment.Center;
                                                     halignment = HorizontalAlignment.Right;
-                                                    anchor_text = Anchor.MiddleRightPoint;
+                                                    anchor_text = Anchor.RightMidPoint;
                                                 }
 
                                                 var ptText = new Coordinate2D(x_loc, dyelevation);
@@ -1195,13 +1195,13 @@ namespace LightningNexGen
                                                 {
                                                     valignment = VerticalAlignment.Center;
                                                     halignment = HorizontalAlignment.Right;
-                                                    anchor_text = Anchor.MiddleLeftPoint;
+                                                    anchor_text = Anchor.LeftMidPoint;
                                                 }
                                                 else
                                                 {
                                                     valignment = VerticalAlignment.Center;
                                                     halignment = HorizontalAlignment.Left;
-                                                    anchor_text = Anchor.MiddleRightPoint;
+                                                    anchor_text = Anchor.RightMidPoint;
                                                 }
 
                                                 if (HTextAlignment == HorizontalAlignment.Left)

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 
 [assembly: System.Runtime.Versioning.SupportedOSPlatform("windows")]
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("LightningNexGen.Tests")]
 
 namespace bsd_database_updates
 {

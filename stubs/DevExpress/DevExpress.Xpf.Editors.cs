@@ -4,7 +4,8 @@
 // ProgressBarEdit : ProgressBar). BaseEdit is the base of CheckEdit; it owns the EditValue property and the
 // EditValueChanged routed event that the other editors share (AddOwner), so handlers added through
 // BaseEdit.EditValueChangedEvent see every editor. As in DevExpress, the list editors keep Items apart from ItemsSource:
-// they show ItemsSource when it is set, else Items, each through a view of its own that their FilterCriteria filters.
+// they show ItemsSource when it is set, else Items, each through a view of its own that their FilterCriteria filters,
+// and they do not follow that view's current item, so they stay empty until the code or the user chooses.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -437,6 +438,7 @@ namespace DevExpress.Xpf.Editors
         public LookUpEditBase()
         {
             IsEditable = true;
+            IsSynchronizedWithCurrentItem = false;
             base.ItemsSource = CriteriaOperator.View(Items, null);
             NullTextAdorner.Attach(this, () => NullText, () => SelectedIndex < 0 && string.IsNullOrEmpty(Text));
         }
@@ -628,6 +630,7 @@ namespace DevExpress.Xpf.Editors
 
         public ListBoxEdit()
         {
+            IsSynchronizedWithCurrentItem = false;
             base.ItemsSource = CriteriaOperator.View(Items, null);
         }
 

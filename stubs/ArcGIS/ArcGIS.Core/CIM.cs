@@ -9,8 +9,7 @@ namespace ArcGIS.Core.CIM
 {
     public enum Anchor
     {
-        BottomLeftCorner, BottomMidPoint, BottomRightCorner, CenterPoint, LeftMidPoint, RightMidPoint, TopLeftCorner, TopMidPoint, TopRightCorner,
-        MiddleLeftPoint, MiddleRightPoint, TopPoint
+        BottomLeftCorner, BottomMidPoint, BottomRightCorner, CenterPoint, LeftMidPoint, RightMidPoint, TopLeftCorner, TopMidPoint, TopRightCorner
     }
     public enum AngleAlignment { Map }
     public enum BalloonCalloutStyle { Rectangle, RoundedRectangle }
@@ -27,15 +26,11 @@ namespace ArcGIS.Core.CIM
 
     public abstract class CIMColor
     {
-        public static CIMColor CreateRGBColor(double r, double g, double b, double alpha = 100) => new CIMRGBColor { R = r, G = g, B = b, Alpha = alpha };
+        public static CIMColor CreateRGBColor(double r, double g, double b, double alpha = 100) => new CIMRGBColor();
     }
 
     internal class CIMRGBColor : CIMColor
     {
-        public double R { get; set; }
-        public double G { get; set; }
-        public double B { get; set; }
-        public double Alpha { get; set; }
     }
 
     // ------------------------------------------------------------ symbol layers
@@ -64,7 +59,6 @@ namespace ArcGIS.Core.CIM
 
     public class CIMSolidFill : CIMFill
     {
-        internal CIMColor Color { get; set; }
     }
 
     public abstract class CIMMarker : CIMSymbolLayer
@@ -114,7 +108,7 @@ namespace ArcGIS.Core.CIM
 
         internal IEnumerable<CIMSymbolLayer> Layers => SymbolLayers ?? Enumerable.Empty<CIMSymbolLayer>();
 
-        // the colour goes to every layer whose colour is not locked (markers: to the symbols of their graphics)
+        // the colour goes to every stroke whose colour is not locked (markers: to the symbols of their graphics); a fill keeps none
         internal static void Paint(IEnumerable<CIMSymbolLayer> layers, CIMColor color, bool strokes, bool fills)
         {
             foreach (var layer in layers)
@@ -123,7 +117,6 @@ namespace ArcGIS.Core.CIM
                 switch (layer)
                 {
                     case CIMSolidStroke s when strokes: s.Color = color; break;
-                    case CIMSolidFill f when fills: f.Color = color; break;
                     case CIMVectorMarker v when v.MarkerGraphics != null:
                         foreach (var g in v.MarkerGraphics)
                             if (g.Symbol is CIMMultiLayerSymbol m) Paint(m.Layers, color, strokes, fills);

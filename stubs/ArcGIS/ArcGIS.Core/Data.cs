@@ -27,7 +27,7 @@ namespace ArcGIS.Core.Data
     public class CodedValueDomain : Domain
     {
         private readonly SortedList<object, string> _pairs;
-        public CodedValueDomain(string name, IDictionary<object, string> codedValuePairs) : base(name)
+        internal CodedValueDomain(string name, IDictionary<object, string> codedValuePairs) : base(name)
         {
             _pairs = new SortedList<object, string>(codedValuePairs ?? new Dictionary<object, string>());
         }
@@ -38,7 +38,7 @@ namespace ArcGIS.Core.Data
     public class Field
     {
         private readonly Domain _domain;
-        public Field(string name, FieldType fieldType, bool isEditable = true, Domain domain = null)
+        internal Field(string name, FieldType fieldType, bool isEditable = true, Domain domain = null)
         {
             Name = name; FieldType = fieldType; IsEditable = isEditable; _domain = domain;
         }
@@ -53,22 +53,21 @@ namespace ArcGIS.Core.Data
     public class Geodatabase : Datastore
     {
         private readonly List<Domain> _domains;
-        public Geodatabase(IEnumerable<Domain> domains) { _domains = (domains ?? Enumerable.Empty<Domain>()).ToList(); }
+        internal Geodatabase(IEnumerable<Domain> domains) { _domains = (domains ?? Enumerable.Empty<Domain>()).ToList(); }
         public IReadOnlyList<Domain> GetDomains() => _domains;
     }
 
     public class TableDefinition : CoreObjectsBase
     {
         private readonly List<Field> _fields;
-        public TableDefinition(string name, IEnumerable<Field> fields) { Name = name; _fields = fields.ToList(); }
-        internal string Name { get; }
+        internal TableDefinition(IEnumerable<Field> fields) { _fields = fields.ToList(); }
         public IReadOnlyList<Field> GetFields() => _fields;
     }
 
     public class FeatureClassDefinition : TableDefinition
     {
         private readonly GeometryType _shapeType;
-        public FeatureClassDefinition(string name, IEnumerable<Field> fields, GeometryType shapeType) : base(name, fields) { _shapeType = shapeType; }
+        internal FeatureClassDefinition(IEnumerable<Field> fields, GeometryType shapeType) : base(fields) { _shapeType = shapeType; }
         public GeometryType GetShapeType() => _shapeType;
     }
 
@@ -91,7 +90,7 @@ namespace ArcGIS.Core.Data
         private readonly Datastore _datastore;
 
         // rows: the values of each row in the order of the definition's fields
-        public Table(TableDefinition definition, Datastore datastore, IEnumerable<object[]> rows = null)
+        internal Table(TableDefinition definition, Datastore datastore, IEnumerable<object[]> rows = null)
         {
             _definition = definition; _datastore = datastore;
             if (rows != null) Rows.AddRange(rows.Select(r => (object[])r.Clone()));
@@ -143,7 +142,7 @@ namespace ArcGIS.Core.Data
 
     public class FeatureClass : Table
     {
-        public FeatureClass(FeatureClassDefinition definition, Datastore datastore, IEnumerable<object[]> rows = null) : base(definition, datastore, rows) { }
+        internal FeatureClass(FeatureClassDefinition definition, Datastore datastore, IEnumerable<object[]> rows = null) : base(definition, datastore, rows) { }
         public new FeatureClassDefinition GetDefinition() => (FeatureClassDefinition)base.GetDefinition();
         internal override Row MakeRow(object[] stored, long oid) => new Feature(this, stored, oid);
     }
@@ -213,7 +212,7 @@ namespace ArcGIS.Core.Data
     {
         private readonly Table _table;
         private readonly List<long> _objectIds;
-        public Selection(Table table, IEnumerable<long> objectIds) { _table = table; _objectIds = objectIds.ToList(); }
+        internal Selection(Table table, IEnumerable<long> objectIds) { _table = table; _objectIds = objectIds.ToList(); }
         public int GetCount() => _objectIds.Count;
         public RowCursor Search(QueryFilter queryFilter = null, bool useRecyclingCursor = true) => new RowCursor(_table.Select(queryFilter, _objectIds));
     }

@@ -465,11 +465,10 @@ namespace ArcGIS.Core.Geometry
 
     public class ProximityResult
     {
-        internal ProximityResult(MapPoint point, double distance, int segmentIndex, bool isRightSide)
+        internal ProximityResult(double distance, int segmentIndex, bool isRightSide)
         {
-            Point = point; Distance = distance; SegmentIndex = segmentIndex; IsRightSide = isRightSide;
+            Distance = distance; SegmentIndex = segmentIndex; IsRightSide = isRightSide;
         }
-        internal MapPoint Point { get; }
         public double Distance { get; }
         public int? SegmentIndex { get; }
         public bool IsRightSide { get; }
@@ -496,12 +495,10 @@ namespace ArcGIS.Core.Geometry
     public class MapPointBuilderEx
     {
         private readonly double _x, _y;
-        private readonly bool _hasId;
-        private readonly int _id;
         private readonly SpatialReference _sr;
         public MapPointBuilderEx(double x, double y, bool hasZ, double z, bool hasM, double m, bool hasID, int id, SpatialReference sr)
         {
-            _x = x; _y = y; HasZ = hasZ; Z = z; HasM = hasM; M = m; _hasId = hasID; _id = id; _sr = sr;
+            _x = x; _y = y; HasZ = hasZ; Z = z; HasM = hasM; M = m; _sr = sr;
         }
         public bool HasZ { get; set; }
         public bool HasM { get; set; }

@@ -116,7 +116,7 @@ namespace ArcGIS.Core.Geometry
 
         private class Nearest
         {
-            public int Part, Segment, Index; public double T, Distance, Along; public Coordinate2D Q; public bool Right;
+            public int Part, Segment, Index; public double T, Distance, Along; public bool Right;
         }
 
         private static Nearest NearestOn(Multipart m, Coordinate2D p)
@@ -134,7 +134,7 @@ namespace ArcGIS.Core.Geometry
                     {
                         var tan = Tangent(s, t);
                         double cross = tan.X * (p.Y - q.Y) - tan.Y * (p.X - q.X);
-                        best = new Nearest { Part = pi, Segment = si, Index = index, T = t, Distance = d, Q = q, Along = acc + s.Length * t, Right = cross < 0 };
+                        best = new Nearest { Part = pi, Segment = si, Index = index, T = t, Distance = d, Along = acc + s.Length * t, Right = cross < 0 };
                     }
                     acc += s.Length;
                 }
@@ -250,22 +250,22 @@ namespace ArcGIS.Core.Geometry
             switch (geometry)
             {
                 case MapPoint mp:
-                    return new ProximityResult(mp, GeometryHelpers.Dist(mp.Coordinate2D, p), 0, false);
+                    return new ProximityResult(GeometryHelpers.Dist(mp.Coordinate2D, p), 0, false);
                 case Multipoint mpt:
                     {
                         var best = mpt.PointList.OrderBy(q => GeometryHelpers.Dist(q.Coordinate2D, p)).First();
-                        return new ProximityResult(best, GeometryHelpers.Dist(best.Coordinate2D, p), 0, false);
+                        return new ProximityResult(GeometryHelpers.Dist(best.Coordinate2D, p), 0, false);
                     }
                 case Polygon pg when pg.ContainsXY(p.X, p.Y):
                     {
                         var n = NearestOn(pg, p);
-                        return new ProximityResult(inPoint, 0, n.Index, n.Right);
+                        return new ProximityResult(0, n.Index, n.Right);
                     }
                 case Multipart m:
                     {
                         var n = NearestOn(m, p);
                         if (n == null) return null;
-                        return new ProximityResult(m.SegmentParts[n.Part][n.Segment].PointAt(n.T), n.Distance, n.Index, n.Right);
+                        return new ProximityResult(n.Distance, n.Index, n.Right);
                     }
             }
             return null;

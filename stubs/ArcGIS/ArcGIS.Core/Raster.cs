@@ -10,7 +10,7 @@ namespace ArcGIS.Core.Data.Raster
         private readonly object[][,] _bands;
 
         // bands[b][row, column]
-        public Raster(double xMin, double yMax, double cellWidth, double cellHeight, object[][,] bands)
+        internal Raster(double xMin, double yMax, double cellWidth, double cellHeight, object[][,] bands)
         {
             _xMin = xMin; _yMax = yMax; _cellWidth = cellWidth; _cellHeight = cellHeight; _bands = bands;
         }

@@ -25,7 +25,7 @@ namespace ArcGIS.Desktop.Core
     {
         private readonly List<Item> _items;
 
-        public Project(string defaultGeodatabasePath, IEnumerable<Item> items)
+        internal Project(string defaultGeodatabasePath, IEnumerable<Item> items)
         {
             DefaultGeodatabasePath = defaultGeodatabasePath;
             _items = new List<Item>(items ?? Enumerable.Empty<Item>());

@@ -17,7 +17,7 @@ namespace ArcGIS.Desktop.Layouts
     /// <summary>A frame on the layout showing a map through a camera; its bounds are its geometry.</summary>
     public class MapFrame : Element
     {
-        public MapFrame(string name, Geometry geometry, Map map) : base(name, geometry, null)
+        internal MapFrame(string name, Geometry geometry, Map map) : base(name, geometry, null)
         {
         }
 
@@ -89,7 +89,7 @@ namespace ArcGIS.Desktop.Layouts
     {
         private readonly CIMPage _page;
 
-        public Layout(string name, CIMPage page, IEnumerable<Element> elements)
+        internal Layout(string name, CIMPage page, IEnumerable<Element> elements)
         {
             Name = name;
             _page = page;
@@ -154,7 +154,7 @@ namespace ArcGIS.Desktop.Layouts
     {
         private readonly Layout _layout;
 
-        public LayoutProjectItem(Layout layout, string path) : base(layout.Name, path)
+        internal LayoutProjectItem(Layout layout, string path) : base(layout.Name, path)
         {
             _layout = layout;
         }
@@ -165,7 +165,7 @@ namespace ArcGIS.Desktop.Layouts
     /// <summary>The view of a layout; Active is the one the user works in (the caller hands it in).</summary>
     public class LayoutView
     {
-        public LayoutView(Layout layout)
+        internal LayoutView(Layout layout)
         {
             Layout = layout;
         }

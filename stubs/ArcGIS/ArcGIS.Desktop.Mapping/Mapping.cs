@@ -40,7 +40,7 @@ namespace ArcGIS.Desktop.Mapping
 
     public class DefinitionQuery
     {
-        public DefinitionQuery(string whereClause)
+        internal DefinitionQuery(string whereClause)
         {
             WhereClause = whereClause;
         }
@@ -62,12 +62,12 @@ namespace ArcGIS.Desktop.Mapping
         public Table GetTable() => _table;
     }
 
-    /// <summary>A layer over a feature class; it keeps the renderer, data connection and selection it is given.</summary>
+    /// <summary>A layer over a feature class; it has no renderer, data connection or selection here.</summary>
     public class FeatureLayer : BasicFeatureLayer
     {
         private readonly FeatureClass _featureClass;
 
-        public FeatureLayer(string name, FeatureClass featureClass, esriGeometryType shapeType) : base(name, featureClass)
+        internal FeatureLayer(string name, FeatureClass featureClass, esriGeometryType shapeType) : base(name, featureClass)
         {
             _featureClass = featureClass;
             ShapeType = shapeType;
@@ -75,13 +75,11 @@ namespace ArcGIS.Desktop.Mapping
 
         public esriGeometryType ShapeType { get; }
         public bool IsEditable { get; set; } = true;
-        public CIMRenderer Renderer { get; set; }
-        public CIMDataConnection DataConnection { get; set; }
-        public Selection Selection { get; set; }
+        internal Selection Selection { get; set; }
 
         public FeatureClass GetFeatureClass() => _featureClass;
-        public CIMRenderer GetRenderer() => Renderer;
-        public CIMDataConnection GetDataConnection() => DataConnection;
+        public CIMRenderer GetRenderer() => null;
+        public CIMDataConnection GetDataConnection() => null;
         public Selection GetSelection() => Selection ?? new Selection(_featureClass, Enumerable.Empty<long>());
 
         /// <summary>The features that meet the filter and the layer's definition query.</summary>
@@ -99,7 +97,7 @@ namespace ArcGIS.Desktop.Mapping
     {
         private readonly ArcGIS.Core.Data.Raster.Raster _raster;
 
-        public RasterLayer(string name, ArcGIS.Core.Data.Raster.Raster raster) : base(name)
+        internal RasterLayer(string name, ArcGIS.Core.Data.Raster.Raster raster) : base(name)
         {
             _raster = raster;
         }
@@ -142,7 +140,7 @@ namespace ArcGIS.Desktop.Mapping
     {
         private readonly Table _table;
 
-        public StandaloneTable(string name, Table table) : base(name)
+        internal StandaloneTable(string name, Table table) : base(name)
         {
             _table = table;
         }
@@ -221,7 +219,7 @@ namespace ArcGIS.Desktop.Mapping
     {
         private readonly Map _map;
 
-        public MapProjectItem(Map map, string path) : base(map.Name, path)
+        internal MapProjectItem(Map map, string path) : base(map.Name, path)
         {
             _map = map;
         }
@@ -367,7 +365,7 @@ namespace ArcGIS.Desktop.Mapping
 
         public CIMSolidFill ConstructSolidFill(CIMColor color)
         {
-            return new CIMSolidFill { Color = color, Enable = true };
+            return new CIMSolidFill { Enable = true };
         }
 
         /// <summary>The outline (if any) over the fill; a Null fill style has no fill.</summary>
@@ -425,7 +423,7 @@ namespace ArcGIS.Desktop.Mapping
 
     public class SymbolStyleItem : StyleItem
     {
-        public SymbolStyleItem(string key, string name, System.Windows.Media.ImageSource previewImage, CIMSymbol symbol) : base(key, name, previewImage)
+        internal SymbolStyleItem(string key, string name, System.Windows.Media.ImageSource previewImage, CIMSymbol symbol) : base(key, name, previewImage)
         {
             Symbol = symbol;
         }
@@ -435,7 +433,7 @@ namespace ArcGIS.Desktop.Mapping
 
     public class NorthArrowStyleItem : StyleItem
     {
-        public NorthArrowStyleItem(string key, string name, System.Windows.Media.ImageSource previewImage) : base(key, name, previewImage)
+        internal NorthArrowStyleItem(string key, string name, System.Windows.Media.ImageSource previewImage) : base(key, name, previewImage)
         {
         }
     }
@@ -443,7 +441,7 @@ namespace ArcGIS.Desktop.Mapping
     /// <summary>A style of the project and the items it holds.</summary>
     public class StyleProjectItem : Item
     {
-        public StyleProjectItem(string name, string path, IEnumerable<StyleItem> items) : base(name, path)
+        internal StyleProjectItem(string name, string path, IEnumerable<StyleItem> items) : base(name, path)
         {
             Items = new List<StyleItem>(items ?? Enumerable.Empty<StyleItem>());
         }
