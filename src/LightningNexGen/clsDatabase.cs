@@ -16,7 +16,7 @@ namespace LightningNexGen
             ADODB.Recordset rstADO = null;
             if (this.MainForm.ShtGen == null)
                 return;
-            GlobalFunctions.ExecuteCommand($"DELETE FROM [BAND] WHERE [ProjID] = {this.MainForm.ProjID}", "");
+            GlobalFunctions.ExecuteCommand($"DELETE FROM [BAND] WHERE [ProjID] = {this.MainForm.ProjID} AND [SID] IS NOT NULL", "");
 
             try
             {
@@ -241,7 +241,7 @@ namespace LightningNexGen
                 return;
 
             // We're going to delete all Event Bands and rebuild them.
-            GlobalFunctions.ExecuteCommand($"DELETE FROM [BAND] WHERE [ProjID] = {this.MainForm.ProjID}", "");
+            GlobalFunctions.ExecuteCommand($"DELETE FROM [BAND] WHERE [ProjID] = {this.MainForm.ProjID} AND [SID] IS NULL", "");
 
             ADODB.Connection cnADO = new ADODB.Connection();
             ADODB.Recordset rstADO = new ADODB.Recordset();

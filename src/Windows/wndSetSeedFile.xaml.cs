@@ -15,7 +15,7 @@ namespace LightningNexGen
     /// </summary>
     public partial class wndSetSeedFile : Window
     {
-        private List<LightningProject> lstProjects = new List<LightningProject>();
+        private List<Projects> lstProjects = new List<Projects>();
 
         private string sProjectFolder = "";
         private string sProjectName = "";
@@ -173,6 +173,17 @@ namespace LightningNexGen
 
             try
             {
+                //Update database for columns, if needed
+                try
+                {
+                    Globals.ProgressBox.WriteLine("Checking database version...");
+                    UpdateDB(txtConnectionString.Text);
+                }
+                catch (Exception ex)
+                {
+                    Globals.ProgressBox.WriteLine("Error updating the database: " + ex.Message);
+                }
+
                 var dtProject = GlobalFunctions.QueryDataTable("Select * FROM [Project]", txtConnectionString.Text);
                 if (dtProject != null)
                 {
@@ -183,18 +194,7 @@ namespace LightningNexGen
                     Properties.Settings.Default.Save();
                     cmdContinue.IsEnabled = true;
 
-                    //Update database for columns, if needed
-                    try
-                    {
-                        Globals.ProgressBox.WriteLine("Checking database version...");
-                        UpdateDB(txtConnectionString.Text);
-                    }
-                    catch (Exception ex)
-                    {
-                        Globals.ProgressBox.WriteLine("Error updating the database: " + ex.Message);
-                    }
-
-                    lstProjects = new List<LightningProject>();
+                    lstProjects = new List<Projects>();
                     foreach (DataRow dr in dtProject.Rows)
                     {
                         if (dr["MXD"] is DBNull == false) sMXD = dr["MXD"].ToString();
@@ -208,12 +208,12 @@ namespace LightningNexGen
                             iProjectID = int.Parse(dr["ProjID"].ToString());
                         if (dr["Active"] is DBNull == false) bActive = GlobalFunctions.boolfromstr(dr["Active"].ToString());
 
-                        var p = new LightningProject(true)
+                        var p = new Projects
                         {
-                            MXD = sMXD,
+                            ProjectMXD = sMXD,
                             ProjectAlias = sAlias,
                             ProjectDescription = sDescription,
-                            ProjectPath = sProjectFolder,
+                            ProjectLocation = sProjectFolder,
                             ProjectName = sProjectName,
                             ProjID = iProjectID,
                             Active = bActive
@@ -255,7 +255,7 @@ namespace LightningNexGen
             txtConnectionString.Text = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + txtSeedFile.Text;
         }
 
-        private LightningProject GetProjectFromName(string sProjectName)
+        private Projects GetProjectFromName(string sProjectName)
         {
             foreach (var p in lstProjects)
                 if ((p.ProjectName ?? "") == (sProjectName ?? ""))

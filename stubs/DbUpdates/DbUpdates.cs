@@ -1,8 +1,8 @@
-// Replaces the maker's schema updater (bsd_database_updates.DbUpdates): CheckVersion reads the schema file that
-// ships with the add-in (Database\Schema.tsv: table, column, kind) and creates, in the SQL dialect of the connection's
-// provider (Access or SQL Server), each table and column of it that the database lacks; into a table it creates it
-// inserts that table's reference rows (Database\ReferenceRows.tsv). PorFstatus tells whether that succeeded; an error
-// is thrown to the caller.
+// Replaces the maker's schema updater (bsd_database_updates.DbUpdates): CheckVersion reads the schema file that ships
+// with the add-in (Database\Schema.tsv: table, column, kind, default) and creates, in the SQL dialect of the
+// connection's provider (Access or SQL Server), each table and column of it that the database lacks; into a table it
+// creates it inserts that table's reference rows (Database\ReferenceRows.tsv). PorFstatus tells whether that succeeded;
+// an error is thrown to the caller.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -40,11 +40,11 @@ namespace bsd_database_updates
                 .Cast<DataRow>().Select(r => r["TABLE_NAME"] + "." + r["COLUMN_NAME"]), StringComparer.OrdinalIgnoreCase);
             string prefix = schema == null ? "" : Quote(schema) + ".";
             List<string[]> rows = ReadFile("ReferenceRows.tsv");
-            foreach (IGrouping<string, string[]> table in ReadFile("Schema.tsv").Where(c => c.Length == 3 && c[0] != "table").GroupBy(c => c[0]))
+            foreach (IGrouping<string, string[]> table in ReadFile("Schema.tsv").Where(c => c.Length >= 3 && c[0] != "table").GroupBy(c => c[0]))
             {
                 if (!tables.Contains(table.Key))
                 {
-                    string cols = string.Join(", ", table.Select(c => Quote(c[1]) + " " + SqlType(c[2], access) + (c[2] == "autonumber" ? " PRIMARY KEY" : "")));
+                    string cols = string.Join(", ", table.Select(c => Quote(c[1]) + " " + SqlType(c, access) + (c[2] == "autonumber" ? " PRIMARY KEY" : "")));
                     connection.Execute("CREATE TABLE " + prefix + Quote(table.Key) + " (" + cols + ")", out _, -1);
                     foreach (string[] row in rows.Where(r => r[0] == table.Key))
                         connection.Execute(InsertRow(prefix + Quote(table.Key), row.Skip(1).Select(p => p.Split('=', 2)).ToList(), table), out _, -1);
@@ -53,7 +53,7 @@ namespace bsd_database_updates
                 foreach (string[] c in table.Where(c => !columns.Contains(c[0] + "." + c[1])))
                 {
                     string add = access ? " ADD COLUMN " : " ADD ";
-                    connection.Execute("ALTER TABLE " + prefix + Quote(c[0]) + add + Quote(c[1]) + " " + SqlType(c[2], access), out _, -1);
+                    connection.Execute("ALTER TABLE " + prefix + Quote(c[0]) + add + Quote(c[1]) + " " + SqlType(c, access), out _, -1);
                 }
             }
             PorFstatus = true;
@@ -70,20 +70,22 @@ namespace bsd_database_updates
             return platform == BSD_Platform.Access;
         }
 
-        // The column type of a schema kind in the dialect. As Access does for new fields, and as the code relies on,
-        // numbers default to 0 and yes/no is never Null and defaults to 0, in both dialects.
-        internal static string SqlType(string kind, bool access)
+        // The column type of a schema line (table, column, kind[, default]) in the dialect. As Jet does for a column
+        // made by DDL, a number has no default unless the line gives one; yes/no is never Null and defaults to 0, in
+        // both dialects.
+        internal static string SqlType(string[] column, bool access)
         {
-            switch (kind)
+            string numberDefault = column.Length > 3 ? " DEFAULT " + column[3] : "";
+            switch (column[2])
             {
                 case "autonumber": return access ? "COUNTER" : "INT IDENTITY(1,1)";
-                case "long": return (access ? "LONG" : "INT") + " DEFAULT 0";
-                case "double": return (access ? "DOUBLE" : "FLOAT") + " DEFAULT 0";
+                case "long": return (access ? "LONG" : "INT") + numberDefault;
+                case "double": return (access ? "DOUBLE" : "FLOAT") + numberDefault;
                 case "text": return access ? "TEXT(255)" : "NVARCHAR(255)";
                 case "memo": return access ? "MEMO" : "NVARCHAR(MAX)";
                 case "yesno": return (access ? "YESNO" : "BIT") + " NOT NULL DEFAULT 0";
                 case "datetime": return "DATETIME";
-                default: throw new InvalidDataException("Unknown column kind in the schema file: " + kind);
+                default: throw new InvalidDataException("Unknown column kind in the schema file: " + column[2]);
             }
         }
 

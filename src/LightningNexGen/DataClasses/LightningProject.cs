@@ -11,7 +11,6 @@ namespace LightningNexGen
     public bool IsLoading { get; set; }
     public int ProjID { get; set; } = -1;
     public string ProjectName { get; set; } = "";
-    public string ProjectAlias { get; set; } = "";
     public string ProjectDescription { get; set; } = "";
     public bool Active { get; set; }
     public bool LastUsed { get; set; }
