@@ -343,6 +343,7 @@ namespace LightningNexGen
                 // Keep track of the previous point so to calculate the curve
                 // delta correctly
                 prevPt = (MapPoint)m_point.Clone();
+                prev = r;
                 var count = alignMP.PointCount - 2;
                 if (cps != null)
                 {
