@@ -109,17 +109,17 @@ namespace ArcGIS.Core.CIM
         internal IEnumerable<CIMSymbolLayer> Layers => SymbolLayers ?? Enumerable.Empty<CIMSymbolLayer>();
 
         // the colour goes to every stroke whose colour is not locked (markers: to the symbols of their graphics); a fill keeps none
-        internal static void Paint(IEnumerable<CIMSymbolLayer> layers, CIMColor color, bool strokes, bool fills)
+        internal static void Paint(IEnumerable<CIMSymbolLayer> layers, CIMColor color)
         {
             foreach (var layer in layers)
             {
                 if (layer.ColorLocked) continue;
                 switch (layer)
                 {
-                    case CIMSolidStroke s when strokes: s.Color = color; break;
+                    case CIMSolidStroke s: s.Color = color; break;
                     case CIMVectorMarker v when v.MarkerGraphics != null:
                         foreach (var g in v.MarkerGraphics)
-                            if (g.Symbol is CIMMultiLayerSymbol m) Paint(m.Layers, color, strokes, fills);
+                            if (g.Symbol is CIMMultiLayerSymbol m) Paint(m.Layers, color);
                         break;
                 }
             }
@@ -143,14 +143,15 @@ namespace ArcGIS.Core.CIM
         {
             foreach (var m in Layers.OfType<CIMMarker>()) m.Size = size;
         }
-        public void SetColor(CIMColor color) => Paint(Layers, color, true, true);
+        public void SetColor(CIMColor color) => Paint(Layers, color);
     }
 
     public class CIMPolygonSymbol : CIMMultiLayerSymbol
     {
         public AngleAlignment AngleAlignment { get; set; }
-        public void SetColor(CIMColor color) => Paint(Layers, color, false, true);
-        public void SetOutlineColor(CIMColor color) => Paint(Layers, color, true, false);
+        // the fill keeps no colour here
+        public void SetColor(CIMColor color) { }
+        public void SetOutlineColor(CIMColor color) => Paint(Layers, color);
         public CIMColor GetOutlineColor() => Layers.OfType<CIMSolidStroke>().Select(s => s.Color).FirstOrDefault();
     }
 
