@@ -56,9 +56,14 @@ namespace LightningNexGen
                                     }
                                     if (i.Tag.ToString().ToUpper() == "MATERIAL")
                                     {
-                                        lstbxMaterials = (ListBoxEdit)((StackPanel)((StackPanel)s.Children[1]).Children[3]).Children[1];
+                                        var lstbx = (ListBoxEdit)((StackPanel)((StackPanel)s.Children[1]).Children[3]).Children[1];
+                                        if (i == tcUserEventBands.SelectedItem)
+                                        {
+                                            lstbxMaterials = lstbx;
+                                            continue;
+                                        }
 
-                                        foreach (string o in lstbxMaterials.SelectedItems)
+                                        foreach (string o in lstbx.SelectedItems)
                                         {
                                             if (!usedmaterials.Contains(o))
                                             {
@@ -72,7 +77,7 @@ namespace LightningNexGen
                                 {
                                     try
                                     {
-                                        lstbxMaterials.SelectedItems.RemoveAt(lstbxMaterials.Items.IndexOf(m["MatCategory"]));
+                                        lstbxMaterials.SelectedItems.Remove(m["MatCategory"].ToString());
                                     }
                                     catch (Exception ex)
                                     {
