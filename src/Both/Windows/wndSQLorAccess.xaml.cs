@@ -29,9 +29,9 @@ namespace LightningNexGen
                     try { wnd.Owner = Application.Current.MainWindow; wnd.WindowStartupLocation = WindowStartupLocation.CenterOwner; }
                     catch (Exception) { }
                     wnd.ShowDialog();
-                    if (!wnd.DialogResultTrue)
+                    if (wnd.DialogResultTrue)
                     {
-                        Properties.Settings.Default.DBTypeSQL = true;
+                        Properties.Settings.Default.DBTypeSQL = false;
                         Properties.Settings.Default.LastSeedFileLocation = wnd.txtSeedFile.Text;
                     }
                 }
@@ -41,7 +41,7 @@ namespace LightningNexGen
                     try { wnd.Owner = Application.Current.MainWindow; wnd.WindowStartupLocation = WindowStartupLocation.CenterOwner; }
                     catch (Exception) { }
                     wnd.ShowDialog();
-                    if (!wnd.DialogResultTrue)
+                    if (wnd.DialogResult == true)
                     {
                         Properties.Settings.Default.DBTypeSQL = true;
                         Properties.Settings.Default.LastSeedFileLocation = "";
