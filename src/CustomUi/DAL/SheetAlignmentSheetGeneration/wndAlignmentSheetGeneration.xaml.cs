@@ -689,13 +689,13 @@ namespace LightningNexGen
 
                             #endregion
 
+                            Globals.ProgressBox.WriteLine("Completed calculating Optimal Scale and 2D Spacing.", false);
                         }
                         catch (Exception ex)
                         {
+                            Globals.ProgressBox.WriteLine("Error calculating Optimal Scale and 2D Spacing:  " + ex.Message, false);
                         }
 
-
-                        Globals.ProgressBox.WriteLine("Completed calculating Optimal Scale and 2D Spacing.", false);
                         #endregion
                     }
 
