@@ -376,7 +376,12 @@ namespace LightningNexGen
                         {
                             Globals.ProgressBox.WriteLine($"Cancelled writing alignment AID {AID}");
                             cps.Progressor.Message = "Cancelling Writing Alignment...";
-                            break;
+                            Conn.RollbackTrans();
+                            if (rs.State == (int)ADODB.ObjectStateEnum.adStateOpen)
+                                rs.Close();
+                            if (Conn.State == (int)ADODB.ObjectStateEnum.adStateOpen)
+                                Conn.Close();
+                            return false;
                         }
                     }
                     var Legend = String.Empty;
@@ -598,7 +603,7 @@ namespace LightningNexGen
             {
                 System.Windows.MessageBox.Show("Error populating Point table:  " + ex.Message);
                 Globals.ProgressBox.WriteLine("Error populating Point table:  " + ex.Message);
-                Conn.RollbackTrans();
+                try { Conn.RollbackTrans(); } catch { }
                 if (rs.State == (int)ADODB.ObjectStateEnum.adStateOpen)
                     rs.Close();
                 if (Conn.State == (int)ADODB.ObjectStateEnum.adStateOpen)
