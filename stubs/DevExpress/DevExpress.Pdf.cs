@@ -1,4 +1,4 @@
-// Replaces DevExpress.Pdf: PdfDocumentProcessor as the PDF merge uses it (load, append, title, save), handing on to PDFsharp.
+// Replaces DevExpress.Pdf: PdfDocumentProcessor as the PDF merge uses it (load, append, title, save, dispose), handing on to PDFsharp.
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 
@@ -15,7 +15,7 @@ namespace DevExpress.Pdf
         }
     }
 
-    public class PdfDocumentProcessor
+    public class PdfDocumentProcessor : System.IDisposable
     {
         public PdfDocument Document { get; private set; }
 
@@ -39,6 +39,11 @@ namespace DevExpress.Pdf
         public void SaveDocument(string path)
         {
             Document.Inner.Save(path);
+        }
+
+        public void Dispose()
+        {
+            Document?.Inner.Dispose();
         }
     }
 }

@@ -66,6 +66,8 @@ namespace LightningNexGen
             catch (Exception e) {
 
                 Globals.ProgressBox.WriteLine("Error loading or appending documents to merge PDFs.  " + e.Message, false);
+                mergedpdfDocumentProcessor?.Dispose();
+                return;
 
             }
 
@@ -120,6 +122,7 @@ namespace LightningNexGen
             {
                 Globals.ProgressBox.WriteLine($"Merging {lstPDFs.Count} pdfs.  PDF file name:.  {mergedfilename}.", false);
                 mergedpdfDocumentProcessor.SaveDocument(mergedfilename);
+                mergedpdfDocumentProcessor.Dispose();
 
                 //delete the temporary files right away
                 try {
@@ -141,6 +144,7 @@ namespace LightningNexGen
             catch (Exception e)
             {
                 Globals.ProgressBox.WriteLine("Error saving merged PDF.  " + e.Message, false);
+                mergedpdfDocumentProcessor?.Dispose();
             }
         }
 
