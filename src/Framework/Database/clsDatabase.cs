@@ -249,9 +249,9 @@ namespace LightningNexGen
                                         else if (child is ComboBoxEdit)
                                         {
                                             ComboBoxEdit cboedt = (ComboBoxEdit)child;
-                                            if (cboedt.Tag.ToString().ToLower() == "field" && cboedt.SelectedIndex > -1)
+                                            if (cboedt.Tag.ToString().ToLower() == "field")
                                             {
-                                                thisCrossingLayer.lstDescriptionFields.Add(cboedt.SelectedItem.ToString());
+                                                thisCrossingLayer.lstDescriptionFields.Add(cboedt.SelectedIndex > -1 ? cboedt.SelectedItem.ToString() : "");
                                             }
                                         }
                                         else if (child is TextEdit)
@@ -320,6 +320,8 @@ namespace LightningNexGen
                                     recLayerAttr.Open("SELECT * FROM [LayerAttributes]", cn, CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic);
                                     for (int x = 0; x <= thisCrossingLayer.lstDescriptionFields.Count - 1; x++)
                                     {
+                                        if (thisCrossingLayer.lstDescriptionFields[x].Length == 0)
+                                            continue;
                                         recLayerAttr.AddNew();
                                         recLayerAttr.Fields["LID"].Value = recSet.Fields["LID"].Value;
                                         recLayerAttr.Fields["DescriptionField"].Value = thisCrossingLayer.lstDescriptionFields[x].ToString();
