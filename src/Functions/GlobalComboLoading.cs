@@ -173,6 +173,8 @@ namespace LightningNexGen
 
         public async static void BulkDeleteAsync(List<SurfaceFeature> itemsToDelete, ObservableCollection<SurfaceFeature> originalSurfaceFeatures)
         {
+            try
+            {
             
                 // 1. Extract the IDs we actually need to delete from the list
                 var ids = itemsToDelete.Select(i => i.SFID).Distinct().ToList();
@@ -228,6 +230,11 @@ namespace LightningNexGen
                         originalSurfaceFeatures.Remove(item);
                     }
                 });
+            }
+            catch (Exception ex)
+            {
+                Globals.ProgressBox.WriteLine("Error deleting surface features: " + ex.Message);
+            }
 
         }
 
@@ -289,7 +296,7 @@ namespace LightningNexGen
                     mainform.lstMapPrjItems.Add(mapItem);
                 }
 
-                mainform.cboKeyMap.ItemsSource = mapCol;
+                mainform.cboKeyMap.ItemsSource = mainform.lstMapPrjItems;
                 
 
             }
@@ -486,7 +493,7 @@ namespace LightningNexGen
                 {
                     DataRow drNewRow = pElevationTable.NewRow();
 
-                    if (dr[sFieldName] is DBNull) { dr[sFieldName] = DBNull.Value; }
+                    if (dr[sFieldName] is DBNull) { continue; }
 
 
                     double dElev = (double)dr[sFieldName];
