@@ -521,7 +521,7 @@ namespace LightningNexGen
                         connection.Open();
 
                         // Define the INSERT statement
-                        string insertQuery = "INSERT INTO [Defaults] ([CATEGORY], [SETTING], [VALUE], [NAME], [USER], [ProjID]) VALUES (?, ?, ?, ?, ?, ?)";
+                        string insertQuery = "INSERT INTO [Defaults] ([CATEGORY], [SETTING], [VALUE], [NAME], [USER], [Ctype], [IsBoolean], [ProjID]) VALUES (?, ?, ?, ?, ?, ?, ?, ?)";
 
                         // Create and execute the INSERT command
                         using (OleDbCommand insertCommand = new OleDbCommand(insertQuery, connection))
@@ -531,6 +531,8 @@ namespace LightningNexGen
                             insertCommand.Parameters.AddWithValue("@VALUE", sValue ?? "");
                             insertCommand.Parameters.AddWithValue("@NAME", sName ?? "");
                             insertCommand.Parameters.AddWithValue("@USER", sUser ?? "");
+                            insertCommand.Parameters.AddWithValue("@Ctype", sCType ?? "");
+                            insertCommand.Parameters.AddWithValue("@IsBoolean", IsBoolean.ToString());
                             insertCommand.Parameters.AddWithValue("@ProjID", iProjID);
                             insertCommand.ExecuteNonQuery();
                         }
