@@ -787,7 +787,7 @@ public static partial class GlobalFunctions
 
                 if (sSurface.Type == 15)
                 {
-                    if (sSurface.FT_Table == "" && sSurface.FT_Field == "")
+                    if (sSurface.FT_Table == "")
                     {
                         DataTable FileTableValues = QueryDataTable($"SELECT * FROM [SurfDef] WHERE [SID] = {sSurface.SID} ORDER BY [Station]");
                         if (FileTableValues.Rows.Count > 0)

@@ -84,7 +84,7 @@ namespace LightningNexGen
                 {
                     try
                     {
-                        if ((surface.FT_Table == "" && surface.FT_Field == ""))
+                        if ((surface.FT_Table == ""))
                         {
                             // No Feature Table Interpolation
                             if (dtSurfDef.Rows.Count > 0)
