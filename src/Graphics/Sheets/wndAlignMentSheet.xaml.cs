@@ -196,7 +196,7 @@ namespace LightningNexGen
                 DevExpress.Xpf.Editors.CheckEdit chkConstantRange = new DevExpress.Xpf.Editors.CheckEdit { Content = "Constant Range:  Bottom Value", VerticalAlignment = System.Windows.VerticalAlignment.Center, FontSize = 11, IsChecked = bConstantRange };
                 stkConstantRange.Children.Add(chkConstantRange);
                 stkConstantRange.Children.Add(new System.Windows.Controls.Separator { Width = 5, Visibility = System.Windows.Visibility.Hidden });
-                DevExpress.Xpf.Editors.SpinEdit spnBottomValue = new DevExpress.Xpf.Editors.SpinEdit { EditValue = 0, Width = 70 };
+                DevExpress.Xpf.Editors.SpinEdit spnBottomValue = new DevExpress.Xpf.Editors.SpinEdit { EditValue = dBottomValue, Width = 70 };
                 stkConstantRange.Children.Add(spnBottomValue);
                 spnBottomValue.AddHandler(DevExpress.Xpf.Editors.BaseEdit.EditValueChangedEvent, new DevExpress.Xpf.Editors.EditValueChangedEventHandler(AnythingInSurfaces_From_SomeSpinEdit));
                 chkConstantRange.AddHandler(DevExpress.Xpf.Editors.CheckEdit.CheckedEvent, new RoutedEventHandler(StopOptimizationFromSetConstantBottomValue));
