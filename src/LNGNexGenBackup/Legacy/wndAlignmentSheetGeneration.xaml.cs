@@ -149,10 +149,19 @@ namespace LightningNexGen
                     }
 
                     // Now count the number of points.
-                    await QueuedTask.Run(() =>
+                    try
                     {
-                        iTotal = flayer.GetTable().GetCount(pQF);
-                    });
+                        await QueuedTask.Run(() =>
+                        {
+                            iTotal = flayer.GetTable().GetCount(pQF);
+                        });
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Globals.ProgressBox.WriteLine("An error occurred while scanning Crossing Layer " + CrossingLayer.LayerName + ":  " + ex.Message, false);
+                        MessageBox.Show("An error occurred while scanning Crossing Layer " + CrossingLayer.LayerName + ":  " + ex.Message);
+                        return;
+                    }
 
                     
 
@@ -317,10 +326,19 @@ namespace LightningNexGen
 
 
                     // Now count the number of polygons.
-                    await QueuedTask.Run(() =>
+                    try
                     {
-                        iTotal = flayer.GetTable().GetCount(pQF);
-                    });
+                        await QueuedTask.Run(() =>
+                        {
+                            iTotal = flayer.GetTable().GetCount(pQF);
+                        });
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Globals.ProgressBox.WriteLine("An error occurred while scanning Crossing Layer " + CrossingLayer.LayerName + ":  " + ex.Message, false);
+                        MessageBox.Show("An error occurred while scanning Crossing Layer " + CrossingLayer.LayerName + ":  " + ex.Message);
+                        return;
+                    }
 
 
                     ProgressDialog pProgress;
@@ -404,6 +422,10 @@ namespace LightningNexGen
                                 }
                                 filter = fld + " = " + "'" + PIPELINEID.ToString() + "'";
                             });
+                            if (filter.Length == 0)
+                            {
+                                return;
+                            }
 
                             // Now we can do the search by filter.
                             QueryFilter pQF = new QueryFilter();
