@@ -199,6 +199,7 @@ namespace LightningNexGen
                                     else
                                     {
                                         //If sDesc has no data and suffix has data, assign ST value as suffix
+                                        sDesc = "";
                                         if (!string.IsNullOrEmpty(p.lstSuffixes[j]))
                                         { sDesc = sSuffix; }
                                     }
