@@ -45,6 +45,12 @@ namespace LightningNexGen
                 double currentStation = 0;
                 profile.Add(new SurfDef2(currentStation, baseline));
 
+                if (ordered.Length == 0)
+                {
+                    profile.Add(new SurfDef2(totalLength, baseline));
+                    return profile;
+                }
+
                 profile.Add(new SurfDef2(ordered[0], baseline));
 
                 // For each keyStation xi, generate:
@@ -76,11 +82,11 @@ namespace LightningNexGen
                     currentStation = secondTransX;
                 }
 
-                profile.Add(new SurfDef2(currentStation, baseline));
+                profile.Add(new SurfDef2(Math.Min(currentStation, totalLength), baseline));
                 // Finish at totalLength (ensure we include an endpoint at 0 (baseline))
                 if (totalLength > currentStation)
                 {
-                    profile.Add(new SurfDef2(currentStation+radius, baseline));
+                    profile.Add(new SurfDef2(Math.Min(currentStation+radius, totalLength), baseline));
                     profile.Add(new SurfDef2(totalLength, baseline));                    
                 }
 
@@ -116,6 +122,11 @@ namespace LightningNexGen
                             i = i + fr - 1 + 1; // because we inserted fillet points; iterate past them
                         }
                         else if (A.Elevation == baseline && B.Elevation == baseline && C.Elevation == -boreDepth)
+                        {
+                            FilletAtByDistance(ref sorted, A, B, C, i, radius, fr);
+                            i = i + fr - 1 + 1; // because we inserted fillet points; iterate past them
+                        }
+                        else if (A.Elevation != baseline && B.Elevation == baseline && C.Elevation == baseline)
                         {
                             FilletAtByDistance(ref sorted, A, B, C, i, radius, fr);
                             i = i + fr - 1 + 1; // because we inserted fillet points; iterate past them
