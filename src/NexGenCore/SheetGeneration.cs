@@ -606,10 +606,10 @@ namespace LightningNexGen
                 {
                     iDecPlaces = 0;
 
-                    if (dHorizSpacing.ToString().IndexOf(".") > -1)
+                    if (dHorizSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".") > -1)
                     {
                         iDecPlaces = 0;
-                        iDecPlaces = dHorizSpacing.ToString().Split(".")[1].Length;
+                        iDecPlaces = dHorizSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(".")[1].Length;
                         gen.iDecimalPlaces = iDecPlaces;
                     }
                 }
@@ -800,10 +800,10 @@ namespace LightningNexGen
                 //places in the graph
                 int iDecPlcs = 0;
 
-                if (dHorizSpacing.ToString().IndexOfAny(".".ToCharArray()) > -1)
+                if (dHorizSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOfAny(".".ToCharArray()) > -1)
                 {
                     iDecPlcs = 0;
-                    iDecPlcs = dHorizSpacing.ToString().Split(".")[1].Length;
+                    iDecPlcs = dHorizSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(".")[1].Length;
                 }
 
                 iDecPlaces = iDecPlcs;

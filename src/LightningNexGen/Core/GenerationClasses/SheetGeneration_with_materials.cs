@@ -24,6 +24,7 @@ using Microsoft.VisualBasic.Logging;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Controls;
 using MessageBoxButton = System.Windows.MessageBoxButton;
@@ -81,9 +82,9 @@ namespace LightningNexGen
                 }
 
                 int iDecimalPlaces = 0;
-                if (spn2DSpacing.Value.ToString().IndexOfAny(".".ToCharArray()) > -1)
+                if (spn2DSpacing.Value.ToString(CultureInfo.InvariantCulture).IndexOfAny(".".ToCharArray()) > -1)
                 {
-                    iDecimalPlaces = spn2DSpacing.Value.ToString().Split(".")[1].Length;
+                    iDecimalPlaces = spn2DSpacing.Value.ToString(CultureInfo.InvariantCulture).Split(".")[1].Length;
                 }
 
                 oGraphBandData.sTabName = sTabName;
@@ -165,7 +166,7 @@ namespace LightningNexGen
                             BegSta = Math.Round(pTile.dBeginStation, 1),
                             BegSlopeSta = Math.Round(pTile.dBeginSlopeStation, 1),
                             BegEquationSta = Math.Round(pTile.dBeginEquationStation, 1),
-                            EndSta = Math.Round(pPipeMat.EndSta),
+                            EndSta = Math.Round(pPipeMat.EndSta, 1),
                             EndSlopeSta = Math.Round(pPipeMat.EndSlopeSta, 1),
                             EndEquationSta = Math.Round(pPipeMat.EndEquationSta, 1)
                         };
@@ -215,7 +216,7 @@ namespace LightningNexGen
                                     BegSlopeSta = Math.Round(dNextBegSlopeSta, 1),
                                     BegEquationSta = Math.Round(dNextBegEquationSta, 1),
                                     EndSta = Math.Round(pPipeMat.BegSta, 1),
-                                    EndSlopeSta = Math.Round(pTile.dEndSlopeStation),
+                                    EndSlopeSta = Math.Round(pPipeMat.BegSlopeSta, 1),
                                     EndEquationSta = Math.Round(GlobalFunctions.GetMeasureAtDistance(Math.Round(pPipeMat.BegSta, 1), pRouteEquation), 1)
                                 };
                                 lstPipeLineMaterials.Add(pMaterialPrevious);
@@ -302,7 +303,7 @@ namespace LightningNexGen
                     }
                 }
 
-                if (dNextBegSta > pTile.dBeginStation && Math.Round(dNextBegSta, 1) <= Math.Round(pTile.dEndStation, 1) && lstPipeLineMaterials.Count > 0)
+                if (dNextBegSta > pTile.dBeginStation && Math.Round(dNextBegSta, 1) < Math.Round(pTile.dEndStation, 1) && lstPipeLineMaterials.Count > 0)
                 {
                     BOMPageData pLastMaterial = new BOMPageData()
                     {
@@ -381,7 +382,7 @@ namespace LightningNexGen
                             BegSta = Math.Round(pTile.dBeginStation, 1),
                             BegSlopeSta = Math.Round(pTile.dBeginSlopeStation, 1),
                             BegEquationSta = Math.Round(pTile.dBeginEquationStation, 1),
-                            EndSta = Math.Round(pPipeMat.EndSta),
+                            EndSta = Math.Round(pPipeMat.EndSta, 1),
                             EndEquationSta = Math.Round(pPipeMat.EndEquationSta, 1),
                             EndSlopeSta = Math.Round(pPipeMat.EndSlopeSta, 1)
                         };
