@@ -245,6 +245,8 @@ public static partial class GlobalFunctions
         public void ProcessPDFList()
         {
             PdfDocumentProcessor myPDFProcessor = null;
+            var bNameFromCaller = !string.IsNullOrEmpty(mergedfilename);
+            var bMerged = false;
             try
             {
                 var sOriginalFile = string.Empty;
@@ -256,7 +258,7 @@ public static partial class GlobalFunctions
                         mergedfilename = sOriginalFile;
                     }
                 }
-                else if (mergedfilename.Length == 0 && sOriginalFile.Length == 0)
+                else
                 {
                     Globals.ProgressBox.WriteLine(
                         "There is no filename set for these pages to merge:  " + mergedfilename, false);
@@ -276,15 +278,19 @@ public static partial class GlobalFunctions
                         myPDFProcessor.LoadDocument(pdf);
                     else
                         myPDFProcessor.AppendDocument(pdf);
+                bMerged = true;
             }
             catch (Exception ex)
             {
                 Globals.ProgressBox.WriteLine("Error loading or appending documents to merge PDFs.  " + ex.Message,
                     false);
+                myPDFProcessor?.Dispose();
+                return;
             }
 
-            mergedfilename = lstPDFs[0].ToString().Replace("-1.pdf", "-Merged.pdf").Replace("-01.pdf", "-Merged.pdf")
-                .Replace("-001.pdf", "-Merged.pdf").Replace("-0001.pdf", "-Merged.pdf");
+            if (!bNameFromCaller)
+                mergedfilename = lstPDFs[0].ToString().Replace("-1.pdf", "-Merged.pdf").Replace("-01.pdf", "-Merged.pdf")
+                    .Replace("-001.pdf", "-Merged.pdf").Replace("-0001.pdf", "-Merged.pdf");
 
             try
             {
@@ -328,12 +334,14 @@ public static partial class GlobalFunctions
             }
             catch (Exception ex)
             {
+                bMerged = false;
                 Globals.ProgressBox.WriteLine("Error saving merged PDF.  " + ex.Message, false);
             }
+            myPDFProcessor.Dispose();
 
             try
             {
-                if (bDeleteSourceFiles)
+                if (bDeleteSourceFiles && bMerged)
                     foreach (var pdf in lstPDFs!)
                         if (File.Exists(pdf))
                             File.Delete(pdf);
