@@ -99,7 +99,7 @@ namespace LightningNexGen
 
                 try
                 {
-                    string[] vals = dVal.ToString().Split(".");
+                    string[] vals = dVal.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(".");
                     if(vals.Count() > 1)
                     {
                         nDecimals = vals[1].Length;

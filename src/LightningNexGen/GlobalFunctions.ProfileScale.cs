@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Layouts;
 
@@ -79,7 +80,7 @@ public static partial class GlobalFunctions
 
         dSpacing = Math.Round(dSpacing, 10);
         nDecimals = 0;
-        string[] vals = dSpacing.ToString().Split(".");
+        string[] vals = dSpacing.ToString(CultureInfo.InvariantCulture).Split(".");
         if (vals.Length > 1)
         {
             nDecimals = vals[1].Length;
