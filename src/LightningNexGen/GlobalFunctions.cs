@@ -28,6 +28,7 @@ namespace LightningNexGen {
 
                                 lstSurfaceDef = GetSurfDefBetween(pSurface, tile.dBeginStation, tile.dEndStation, true);
                                 try {
+                                    lstSurfaceDef.RemoveAll(x => double.IsNaN(x.Elevation));
                                     dMin = lstSurfaceDef.Min(x => x.Elevation);
                                     dMax = lstSurfaceDef.Max(x => x.Elevation);
                                     lstOfMinElevations.Add(dMin);
@@ -86,10 +87,10 @@ namespace LightningNexGen {
             double dMax = -1;
             try {
                 GeometryEngine.Instance.GetMinMaxM(pRouteLine, out dMin, out dMax);
-                if (M >= dMax) {  //return the max value on the line if we are past the end.
-                    return dMax;
-                } else if (M <= dMin) {  //return the min value on the line if we are past the start.
-                    return dMin;
+                if (M >= dMax) {  //return the full length of the line if we are past the end.
+                    return pRouteLine.Length;
+                } else if (M <= dMin) {  //return zero distance if we are past the start.
+                    return 0;
                 }
 
                 IReadOnlyList<double> lstDistance = GeometryEngine.Instance.GetDistancesAtM(pRouteLine, AsRatioOrLength.AsLength, M);
@@ -426,7 +427,7 @@ namespace LightningNexGen {
                         SD = listSD;
                     } else {
                         //the sdef value is not in the profile, create between points... again, we need to know the grade
-                        double elevation = ElevationAt(prevSD, nextSD, targetStation);
+                        double elevation = targetStation > listSD.Station ? ElevationAt(listSD, nextSD, targetStation) : ElevationAt(prevSD, listSD, targetStation);
                         if (calcElevation) {
                             SD = new SurfDef(targetStation, elevation, -1, -1, -1, targetStation);
                         } else {
