@@ -258,7 +258,7 @@ namespace LightningNexGen
                                                                               HorizontalAlignment.Left,
                                                                               VerticalAlignment.Top);
 
-                        tmpGraphElemLabelRt.SetAnchor(Anchor.TopRightCorner);
+                        tmpGraphElemLabelRt.SetAnchor(Anchor.TopLeftCorner);
                         tmpGraphElemLabelRt.SetX(tmpRightLabelCoord.X);
                         tmpGraphElemLabelRt.SetY(tmpRightLabelCoord.Y);
                     }
@@ -298,7 +298,7 @@ namespace LightningNexGen
 
                 GraphicElement tmpTextLabelLast = null;
                 GraphicElement tmpTextLabelFirst = null;
-                double firstLabelX = 0;
+                double firstLabelX = rightToLeft ? dRightSide : 0;
                 double dHorizontalDistanceInStation = tile.dEndStation - tile.dBeginStation;
                 GraphicElement tmpTextLabel0 = null;
                 dDistanceBetweenHorizontalLines = dBandRectHorizontalDistance / dHorizontalDistanceInStation * dMajorVerticalLineSpacing;
@@ -438,7 +438,7 @@ namespace LightningNexGen
                             double xNew;
                             if (!rightToLeft)
                             {
-                                xNew = dLeftSide + (dDistanceBetweenHorizontalLines * lastJ) + (dMinorVerticalLineSpacing * x);
+                                xNew = dLeftSide + (dDistanceBetweenHorizontalLines * j) + (dMinorVerticalLineSpacing * x);
                                 if (xNew >= BottomRight.X)
                                     break;
                                 if (xNew < firstLabelX)
@@ -460,7 +460,7 @@ namespace LightningNexGen
                             }
                             else
                             {
-                                xNew = dRightSide - (dDistanceBetweenHorizontalLines * lastJ) - (dMinorVerticalLineSpacing * x);
+                                xNew = dRightSide - (dDistanceBetweenHorizontalLines * j) - (dMinorVerticalLineSpacing * x);
                                 if (xNew <= TopRight.X)
                                     break;
                                 if (xNew > firstLabelX)
@@ -798,7 +798,8 @@ namespace LightningNexGen
                                         if (!barPoint.IsEmpty)
                                         {
                                             GraphicElement barElement = DrawBar(barPoint, boundsPolygon, graphSymbol, surf, barPoint.Y, pageLayout, bFlipData);
-                                            lstGraphicElementForElevationProfile.Add(barElement);
+                                            if (barElement is not null)
+                                                lstGraphicElementForElevationProfile.Add(barElement);
                                         }
                                         
                                     }
@@ -868,7 +869,8 @@ namespace LightningNexGen
                                         else if (graphSymbol is CIMPolygonSymbol)
                                         {
                                             GraphicElement barElement = DrawBar(dPnt, boundsPolygon, graphSymbol, surf, dPnt.Y, pageLayout, bFlipData);
-                                            lstGraphicElementForElevationProfile.Add(barElement);
+                                            if (barElement is not null)
+                                                lstGraphicElementForElevationProfile.Add(barElement);
                                         }
                                     }
                                 }
