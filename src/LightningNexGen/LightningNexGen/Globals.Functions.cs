@@ -253,17 +253,17 @@ namespace LightningNexGen
 
         public static async Task<Dictionary<int, string>> GetDomainValuesIntAsync(this ArcGIS.Core.Data.Table table, string name)
         {
-            var datastore = table.GetDatastore();
             var retval = new Dictionary<int, string>();
-
-            // get the field domain
-            var domain = (datastore as ArcGIS.Core.Data.Geodatabase).GetDomains().FirstOrDefault(a => a.GetName() == name);
-            if (domain != null && domain is ArcGIS.Core.Data.CodedValueDomain)
+            await QueuedTask.Run(() =>
             {
-                // get the coded values
-                var cvd = domain as ArcGIS.Core.Data.CodedValueDomain;
-                await QueuedTask.Run(() =>
+                var datastore = table.GetDatastore();
+
+                // get the field domain
+                var domain = (datastore as ArcGIS.Core.Data.Geodatabase)?.GetDomains().FirstOrDefault(a => a.GetName() == name);
+                if (domain != null && domain is ArcGIS.Core.Data.CodedValueDomain)
                 {
+                    // get the coded values
+                    var cvd = domain as ArcGIS.Core.Data.CodedValueDomain;
 
                     foreach (var kvp in cvd.GetCodedValuePairs())
                     {
@@ -273,8 +273,8 @@ namespace LightningNexGen
                             retval.Add(key, kvp.Value);
                         }
                     }
-                });
-            }
+                }
+            });
             return retval;
         }
 
@@ -360,7 +360,7 @@ namespace LightningNexGen
 
                     foreach (var field in lstf)
                     {
-                        if (field.FieldType== ArcGIS.Core.Data.FieldType.SmallInteger || field.FieldType == ArcGIS.Core.Data.FieldType.Double || field.FieldType == ArcGIS.Core.Data.FieldType.BigInteger || field.FieldType ==ArcGIS.Core.Data.FieldType.Single)
+                        if (field.FieldType== ArcGIS.Core.Data.FieldType.SmallInteger || field.FieldType == ArcGIS.Core.Data.FieldType.Integer || field.FieldType == ArcGIS.Core.Data.FieldType.Double || field.FieldType == ArcGIS.Core.Data.FieldType.BigInteger || field.FieldType ==ArcGIS.Core.Data.FieldType.Single)
                         {
                             lstFields.Add(field.Name);
                         }
@@ -413,9 +413,9 @@ namespace LightningNexGen
             {
                 ObservableCollection<string> lstFields = new ObservableCollection<string>();
                 
-                ArcGIS.Core.Data.FeatureClassDefinition fcd = fc.GetDefinition();
                 await QueuedTask.Run(() =>
                 {
+                    ArcGIS.Core.Data.FeatureClassDefinition fcd = fc.GetDefinition();
                     IReadOnlyList<ArcGIS.Core.Data.Field> lstf;
 
                     lstf = fcd.GetFields();
@@ -486,7 +486,7 @@ namespace LightningNexGen
                 Globals.ProgressBox.WriteLine("Could not get text style by Name.  Using Default Text Style.");
 
                 TextStyle tsDefault = Globals.AllTextStyles.FirstOrDefault(x => x.TextStyleName.ToUpper() == "DEFAULT");
-                if (tsDefault == null && ts == null) { return tsDefault; }
+                if (tsDefault != null) { return tsDefault; }
             }
             catch (Exception ex)
             {
