@@ -414,8 +414,8 @@ namespace LightningNexGen
 
                 DataTable dt = dtPoints;
 
-                DataRow[] dr = dt.Select("Station >= " + (tile.dBeginStation - 0.1) + 
-                    " AND Station <= " + (tile.dEndStation + 0.1), "Station " + ascending);
+                DataRow[] dr = dt.Select("Station >= " + (tile.dBeginStation - 0.1).ToString(System.Globalization.CultureInfo.InvariantCulture) + 
+                    " AND Station <= " + (tile.dEndStation + 0.1).ToString(System.Globalization.CultureInfo.InvariantCulture), "Station " + ascending);
                 DataRow lastRow = dtPoints.Rows[dtPoints.Rows.Count - 1];
                 
 
