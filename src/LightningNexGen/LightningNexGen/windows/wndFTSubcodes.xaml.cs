@@ -875,21 +875,23 @@ namespace LightningNexGen
             rs.AddNew();
             rs.Fields["Column"].Value = NextSubcodeColumn;
 
-            cn2 = Attchoice.Split(cstring).Count();
+            cn2 = Attchoice.IndexOf(cstring) + 1;
 
-            Attchoice = Attchoice.Substring(1, cn2 + 1).Trim();
+            Attchoice = Attchoice.Substring(cn2).Trim();
 
             // ------ start splitting the csv row data
             for (int i = 0, loopTo1 = 4; i <= loopTo1; i++)
             {
-              cn2 = Attchoice.Split(cstring).Count();
+              cn2 = Attchoice.IndexOf(cstring) + 1;
               if (cn2 == 0)
                 cn2 = Attchoice.Length + 1;
               // ------ IF Attribute
               if (i == 0L)
               {
 
-                string tsql = $"Select Attribute From Attribute Where Attribute = '{SqlText(Attchoice.Substring(1, cn2 - 1).Trim())}' And Code = '{SqlText(cboFeatureTable.SelectedItem.ToString())}'";
+                string tsql = $"Select Attribute From Attribute Where Attribute = '{SqlText(Attchoice.Substring(0, cn2 - 1).Trim())}' And Code = '{SqlText(cboFeatureTable.SelectedItem.ToString())}'";
+                if ((rs1.State == (int)ObjectStateEnum.adStateOpen))
+                  rs1.Close();
                 rs1.Open(tsql, cn, CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic);
 
 
@@ -911,13 +913,13 @@ namespace LightningNexGen
                 {
 
 
-                  string tatt = Attchoice.Substring(1, cn2 - 1).Trim();
+                  string tatt = Attchoice.Substring(0, cn2 - 1).Trim();
                   double pdata = 0.0;
                   if (double.TryParse(tatt, out pdata))
                   {
                     if (pdata.ToString().Contains("."))
                     {
-                      alert1 = alert1 + Attchoice.Substring(1, cn2 - 1).Trim() + ",";
+                      alert1 = alert1 + Attchoice.Substring(0, cn2 - 1).Trim() + ",";
                       success = true;
                       break;
                     }
@@ -1005,7 +1007,7 @@ namespace LightningNexGen
                 }
               }
 
-              Attchoice = Attchoice.Substring(0, cn2 - 1).Trim();
+              Attchoice = cn2 <= Attchoice.Length ? Attchoice.Substring(cn2).Trim() : "";
               // ------ End of inner loop
             }
 
