@@ -116,9 +116,9 @@ namespace LightningNexGen
                     int iLineLength = Convert.ToInt32(Math.Round(pTile.dEndStation - pTile.dBeginStation));
                     double dWidth = pDefaultTileLinearLowerRight.X;
 
-                    string sSelectText1 = $"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}";
-                    string sSelectText2 = $"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}";
-                    string sSelectText3 = $"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}";
+                    string sSelectText1 = FormattableString.Invariant($"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}");
+                    string sSelectText2 = FormattableString.Invariant($"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}");
+                    string sSelectText3 = FormattableString.Invariant($"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}");
 
                     System.Data.DataRow[] dr1 = PolygonsTable.Select(sSelectText1, "Station1 ASC");
                     System.Data.DataRow[] dr2 = PolygonsTable.Select(sSelectText2);
@@ -340,8 +340,8 @@ namespace LightningNexGen
                                 else if (renderer is CIMSimpleRenderer)
                                 {
                                     CIMSimpleRenderer simple = (CIMSimpleRenderer)renderer;
-                                    linesym = (CIMLineSymbol)simple.Symbol.Symbol;
-                                    g2 = GlobalFunctions.RenderlineSymbol(linesym, dFromX, dToX, aCrossingLayer.SymbolLineLocation, envBand, pPageLayout);
+                                    CIMSymbol layerSymbol = simple.Symbol.Symbol;
+                                    g2 = GlobalFunctions.RenderlineSymbol(layerSymbol, dFromX, dToX, dLinearY2, envBand, pPageLayout);
                                 }
 
                                 if (g2 != null)
@@ -634,9 +634,9 @@ namespace LightningNexGen
 
                     //Pre-Populate all polygon Text in DT, especially in regard to
                     //multi page polygons
-                    string sSelectText1 = $"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}";
-                    string sSelectText2 = $"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}";
-                    string sSelectText3 = $"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}";
+                    string sSelectText1 = FormattableString.Invariant($"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}");
+                    string sSelectText2 = FormattableString.Invariant($"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}");
+                    string sSelectText3 = FormattableString.Invariant($"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}");
 
                     System.Data.DataRow[] dr1 = PolygonsTable.Select(sSelectText1, "Station1 ASC");
                     System.Data.DataRow[] dr2 = PolygonsTable.Select(sSelectText2);
@@ -783,15 +783,9 @@ namespace LightningNexGen
                                         else
                                         {
                                             CurrentBounds = pLabelElement.GetBounds(false);
-                                            if (CurrentBounds.Width < dWidth2)
-                                            {
-                                                bSkipToFill = true;
-                                                break;
-                                            }
-
                                             sThisText = "";
                                             var spcCount = label.Length;
-                                            if (aCrossingLayer.WordWrap)
+                                            if (aCrossingLayer.WordWrap && !(CurrentBounds.Width < dWidth2))
                                             {
 
                                                 do
@@ -982,8 +976,8 @@ namespace LightningNexGen
                                 else if (renderer is CIMSimpleRenderer)
                                 {
                                     CIMSimpleRenderer simple = (CIMSimpleRenderer)renderer;
-                                    linesym = (CIMLineSymbol)simple.Symbol.Symbol;
-                                    geFillet = GlobalFunctions.RenderlineSymbol(linesym, dFromX, dToX, aCrossingLayer.SymbolLineLocation, envBand, pPageLayout);
+                                    CIMSymbol layerSymbol = simple.Symbol.Symbol;
+                                    geFillet = GlobalFunctions.RenderlineSymbol(layerSymbol, dFromX, dToX, dLinearY2, envBand, pPageLayout);
                                 }
 
                                 if (geFillet != null)
@@ -1129,9 +1123,9 @@ namespace LightningNexGen
                 double dWidth = pDefaultTileLinearLowerLeft.X;
                 int iLineLength = Convert.ToInt32(Math.Round(pTile.dEndStation - pTile.dBeginStation));
 
-                string sSelectText1 = $"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}";
-                string sSelectText2 = $"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}";
-                string sSelectText3 = $"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}";
+                string sSelectText1 = FormattableString.Invariant($"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}");
+                string sSelectText2 = FormattableString.Invariant($"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}");
+                string sSelectText3 = FormattableString.Invariant($"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}");
 
                 System.Data.DataRow[] dr1 = PolygonsTable.Select(sSelectText1, "Station1 ASC");
                 System.Data.DataRow[] dr2 = PolygonsTable.Select(sSelectText2);
@@ -1239,16 +1233,16 @@ namespace LightningNexGen
                         var endEquationStation = ToeqStation.ToString(formatStation.ToString());
                         try
                         {
-                            if (!(drWetLocation["BeginMilepost"] is DBNull) & !(drWetLocation["EndMilepost"] is DBNull)
+                            if (!(drWetLocation["FromMPlocation"] is DBNull) & !(drWetLocation["ToMPlocation"] is DBNull)
                                 & !(drWetLocation["BeginPlusFootage"] is DBNull) & !(drWetLocation["EndPlusFootage"] is DBNull))
                             {
                                 if (bMilePosts)
                                 {
-                                    beginningEquationStation = drWetLocation["BeginMilepost"].ToString() + "+" + string.Format(drWetLocation["BeginPlusFootage"].ToString(), "0000").ToString();
+                                    beginningEquationStation = drWetLocation["FromMPlocation"].ToString() + "+" + Convert.ToDouble(drWetLocation["BeginPlusFootage"]).ToString("0000");
                                 }
                                 if (bMilePosts)
                                 {
-                                    endEquationStation = drWetLocation["EndMilepost"].ToString() + "+" + string.Format(drWetLocation["EndPlusFootage"].ToString(), "0000").ToString();
+                                    endEquationStation = drWetLocation["ToMPlocation"].ToString() + "+" + Convert.ToDouble(drWetLocation["EndPlusFootage"]).ToString("0000");
                                 }
                             }
                         }
@@ -1451,8 +1445,8 @@ namespace LightningNexGen
                                 else if (renderer is CIMSimpleRenderer)
                                 {
                                     CIMSimpleRenderer simple = (CIMSimpleRenderer)renderer;
-                                    linesym = (CIMLineSymbol)simple.Symbol.Symbol;
-                                    fill = GlobalFunctions.RenderlineSymbol(linesym, FromX, ToX, aCrossingLayer.SymbolLineLocation, envBand, pPageLayout);
+                                    CIMSymbol layerSymbol = simple.Symbol.Symbol;
+                                    fill = GlobalFunctions.RenderlineSymbol(layerSymbol, FromX, ToX, dLinearY2, envBand, pPageLayout);
                                 }
                                 if (fill != null)
                                 {
@@ -1627,9 +1621,9 @@ namespace LightningNexGen
                 IList<Element> geStations = new List<Element>();
                 double dWidth = pDefaultTileLinearLowerLeft.X;
                 int iLineLength = Convert.ToInt32(Math.Round(pTile.dEndStation - pTile.dBeginStation));
-                string sSelectText1 = $"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}";
-                string sSelectText2 = $"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}";
-                string sSelectText3 = $"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}";
+                string sSelectText1 = FormattableString.Invariant($"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}");
+                string sSelectText2 = FormattableString.Invariant($"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}");
+                string sSelectText3 = FormattableString.Invariant($"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}");
                 System.Data.DataRow[] dr1 = PolygonsTable.Select(sSelectText1, "Station1 ASC");
                 System.Data.DataRow[] dr2 = PolygonsTable.Select(sSelectText2);
                 System.Data.DataRow[] dr3 = PolygonsTable.Select(sSelectText3, "Station1 DESC");
@@ -1879,8 +1873,8 @@ namespace LightningNexGen
                                                 else if (renderer is CIMSimpleRenderer)
                                                 {
                                                     CIMSimpleRenderer simple = (CIMSimpleRenderer)renderer;
-                                                    linesym = (CIMLineSymbol)simple.Symbol.Symbol;
-                                                    geFillet = GlobalFunctions.RenderlineSymbol(linesym, FromX, ToX, aCrossingLayer.SymbolLineLocation, envBand, pPageLayout);
+                                                    CIMSymbol layerSymbol = simple.Symbol.Symbol;
+                                                    geFillet = GlobalFunctions.RenderlineSymbol(layerSymbol, FromX, ToX, aCrossingLayer.SymbolLineLocation, envBand, pPageLayout);
                                                 }
 
                                                 if (geFillet != null)
@@ -2419,7 +2413,7 @@ namespace LightningNexGen
                 //dt-table entry, versus adding a new one.  Effectively, drawing one 
                 //stacked text-box versus a new one.
 
-                if (sThisText == sPreviousText)
+                if (sThisText == sPreviousText && Math.Round(dStation1) <= Math.Round(dPreviousStation2))
                 {
                     if (dt.Rows.Count > 0)
                     {
@@ -2628,7 +2622,7 @@ namespace LightningNexGen
                     bAdd = true;
                 }
                 sThisText = sDescription;
-                if ((sThisText == sLastText) && (dt.Rows.Count > 0))
+                if ((sThisText == sLastText) && (dt.Rows.Count > 0) && (Math.Round(dStation1) <= Math.Round(dPreviousStation2)))
                 {
                     DataRow drrow = dt.Rows[dt.Rows.Count - 1];
 
