@@ -113,7 +113,7 @@ namespace LightningNexGen
 
                     double dMLow = 0, dMHigh = 0;
 
-                    foreach (DataRow labelRow in LabelTable.Select($"Station >= {tile.dBeginStation} AND Station <= {tile.dEndStation}", "Station ASC"))
+                    foreach (DataRow labelRow in LabelTable.Select(FormattableString.Invariant($"Station >= {tile.dBeginStation} AND Station <= {tile.dEndStation}"), "Station ASC"))
                     {
                         if (cps.CancellationTokenSource.IsCancellationRequested)
                             break;
