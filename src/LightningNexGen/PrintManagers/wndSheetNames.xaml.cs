@@ -350,15 +350,15 @@ namespace LightningNexGen
                                         }
                                         else if (item.ToLower().Contains("_slopesta"))
                                         {
-                                            sFormattedValue = string.Format(strOut, sFormatStation).Replace("·", ".");
+                                            sFormattedValue = (double.TryParse(strOut, out double dSlope) ? dSlope.ToString(sFormatStation) : strOut).Replace("·", ".");
                                         }
                                         else if (item.ToLower().Contains("plusfootage"))
                                         {
-                                            sFormattedValue = string.Format(strOut, "0000").ToString();
+                                            sFormattedValue = double.TryParse(strOut, out double dPlus) ? dPlus.ToString("0000") : strOut;
                                         }
                                         else if (item.ToLower().Contains("milepost"))
                                         {
-                                            sFormattedValue = string.Format(strOut, "####0").ToString();
+                                            sFormattedValue = double.TryParse(strOut, out double dMile) ? dMile.ToString("####0") : strOut;
                                         }
                                         else
                                         {
@@ -446,11 +446,11 @@ namespace LightningNexGen
                                         }
                                         else if (item.Contains("plusfootage"))
                                         {
-                                            strOut = string.Format(sSheetValue, "0000").ToString();
+                                            strOut = double.TryParse(sSheetValue, out double dPlus) ? dPlus.ToString("0000") : sSheetValue;
                                         }
                                         else if (item.Contains("milepost"))
                                         {
-                                            strOut = string.Format(sSheetValue, "####0").ToString();
+                                            strOut = double.TryParse(sSheetValue, out double dMile) ? dMile.ToString("####0") : sSheetValue;
                                         }
                                         else
                                         {
