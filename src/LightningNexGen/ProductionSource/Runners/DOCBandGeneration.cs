@@ -264,7 +264,11 @@ namespace LightningNexGen
                                 string sTest = "";
                                 do
                                 {
-                                    sTest = eachMeasureLabel;
+                                    if (DOCLabel != null && sTest != "")
+                                    {
+                                        ThePageLayout.DeleteElement(DOCLabel);
+                                    }
+                                    sTest = eachMeasureLabel.Substring(0, strcount);
                                     DOCLabel = GlobalFunctions.MakeTextElement(drawLabelCoordinate,
                                           ThePageLayout, sTest, this.txtStyle, 90, ArcGIS.Core.CIM.HorizontalAlignment.Left,
                                           ArcGIS.Core.CIM.VerticalAlignment.Bottom, null, ArcGIS.Core.CIM.Anchor.BottomLeftCorner, null);
@@ -301,8 +305,9 @@ namespace LightningNexGen
 
                                     strcount = strcount - 1;
                                     DOCLabel.SetAnchorPoint(drawLabelCoordinate);
+                                    thislabelextent = DOCLabel.GetBounds();
 
-                                } while (bWordWrap == true && !(thislabelextent.Height <= dBandHeight || strcount == 3));
+                                } while (bWordWrap == true && !(thislabelextent.Height <= dBandHeight || strcount <= 3));
                                 if (drawLabelCoordinate.X < EnvBandRectangle.XMax)
                                 {
                                     AllDOCLabelsElements.Add(DOCLabel);
