@@ -579,6 +579,7 @@ namespace LightningNexGen
                         return;
                     }
 
+                    pSymbol = null;
                     Polyline polyline = null;
                     List<Coordinate2D> listCoords = new List<Coordinate2D>();
 
@@ -801,7 +802,8 @@ namespace LightningNexGen
                                     {
                                         var bPolygonUse = DrawBar(pnt, pGraphicArea, pSymbol,
                                             surf, pnt.Y, pageLayout, bFlipData);
-                                        lstSurfaces_contentElements.Add(bPolygonUse);
+                                        if (bPolygonUse != null)
+                                        { lstSurfaces_contentElements.Add(bPolygonUse); }
                                     }
                                 }
                             }
@@ -863,7 +865,8 @@ namespace LightningNexGen
                                         else if (pSymbol is CIMPolygonSymbol)
                                         {
                                             var bPolygonUse = DrawBar(pnt, pGraphicArea, pSymbol, surf, pnt.Y, pageLayout, bFlipData);
-                                            lstSurfaces_contentElements.Add(bPolygonUse);
+                                            if (bPolygonUse != null)
+                                            { lstSurfaces_contentElements.Add(bPolygonUse); }
                                         }
                                     }
                                     else
@@ -914,9 +917,9 @@ namespace LightningNexGen
 
                                         ArcGIS.Desktop.Layouts.Element textElement = null;
 
-                                        var subCurve = GeometryEngine.Instance.GetSubCurve(polyline, beginval, endval, AsRatioOrLength.AsLength);
+                                        var subCurve = GeometryEngine.Instance.GetSubCurve(polyline, beginval, endval, AsRatioOrLength.AsRatio);
                                         var labelPoint =
-                                            GeometryEngine.Instance.QueryPoint(subCurve, SegmentExtensionType.NoExtension, .5, AsRatioOrLength.AsLength);
+                                            GeometryEngine.Instance.QueryPoint(subCurve, SegmentExtensionType.NoExtension, .5, AsRatioOrLength.AsRatio);
 
                                         var pntUse = labelPoint.Coordinate2D;
 
@@ -1123,7 +1126,7 @@ namespace LightningNexGen
                                                     var addAmount = er.YMax + er.Height;
                                                     ptText.Y = addAmount;
                                                     textPointElement.SetAnchorPoint(ptText);
-                                                    textPointElement.SetY(er.Height * 2);
+                                                    textPointElement.SetY(addAmount);
                                                 }
                                                 else
                                                 {
