@@ -466,11 +466,11 @@ namespace LightningNexGen
                 var list = MaterialFunctions.MaterialList.Where(c => c.MaterialDescription.MatKey == matdesc.MatKey).ToList();
                 if (MessageBox.Show($"There are {list.Count} materials associated to this material description.  All of these materials will be deleted as well.  Are you sure you want to delete them?", "Lightning NexGen", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
-                    if (list.Count == 0)
+                    if (MaterialFunctions.MaterialDescriptionList.Remove(matdesc))
                     {
                         GlobalFunctions.ExecuteCommand($"DELETE FROM MATDESC WHERE MatKey = {matdesc.MatKey}", "");
-                        LoadMaterialControls();
                     }
+                    LoadMaterialControls();
                 }
             }
             catch (Exception ex)
