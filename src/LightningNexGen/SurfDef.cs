@@ -57,7 +57,7 @@ namespace LightningNexGen
             if (Math.Abs(tan) < 0.001) return false;
             double tangent = radius / tan;
             double maxT = Math.Min(lu, lv);
-            if (tangent > maxT) tangent = maxT;
+            if (tangent > maxT) { tangent = maxT; radius = tangent * tan; }
 
             double t1x = p1.Station + ux * tangent, t1y = p1.Elevation + uy * tangent;
             double t2x = p1.Station + vx * tangent, t2y = p1.Elevation + vy * tangent;
@@ -76,8 +76,10 @@ namespace LightningNexGen
             double delta = ang2 - ang1;
             while (delta <= -Math.PI) delta += Math.PI * 2.0;
             while (delta > Math.PI) delta -= Math.PI * 2.0;
+            bool reversed = false;
             if (delta < 0)
             {
+                reversed = true;
                 var tmp = ang1;
                 ang1 = ang2;
                 ang2 = tmp;
@@ -89,7 +91,7 @@ namespace LightningNexGen
             for (int k = 0; k <= arcSamples; k++)
             {
                 double t = (double)k / arcSamples;
-                double ang = ang1 + t * delta;
+                double ang = reversed ? ang2 - t * delta : ang1 + t * delta;
                 double ax = centerx + radius * Math.Cos(ang);
                 double ay = centery + radius * Math.Sin(ang);
                 newPoints.Add(new SurfDef2() { Station = ax, Elevation = ay });
