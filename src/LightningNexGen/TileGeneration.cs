@@ -65,23 +65,23 @@ namespace LightningNexGen
                 bool bRedraw = bDraw;
 
                 double dScaleRatio = 12.0;
-                double lScale = iScale / 12;
+                double lScale = iScale / 12.0;
                 if (MyGroup.Unit == LinearUnit.Inches)
                 {
                     dScaleRatio = 12.0;
-                    lScale = iScale / 12;
+                    lScale = iScale / 12.0;
                     bUseFeet = false;
                 }
                 else if (MyGroup.Unit == LinearUnit.Centimeters)
                 {
                     dScaleRatio = 100.0;
-                    lScale = iScale / 100;
+                    lScale = iScale / 100.0;
                     bUseFeet = true;
                 }
                 else
                 {
                     dScaleRatio = 12.0;
-                    lScale = iScale / 12;
+                    lScale = iScale / 12.0;
                     bUseFeet = true;
                 }
 
@@ -264,8 +264,8 @@ namespace LightningNexGen
                                 ProximityResult pBeginProximityResult = GeometryEngine.Instance.NearestPoint(pPolylineDISTANCE, pPolylineDISTANCE.Points[0]);
                                 ProximityResult pEndProximityResult = GeometryEngine.Instance.NearestPoint(pPolylineDISTANCE, pPolylineDISTANCE.Points[pPolylineDISTANCE.PointCount - 1]);
 
-                                LineSegment pLSBegin = GetSegmentFromPolyline(MyGroup.pRouteHorizontal, pPolylineDISTANCE, (int)pBeginProximityResult.SegmentIndex);
-                                LineSegment pLSEnd = GetSegmentFromPolyline(MyGroup.pRouteHorizontal, pPolylineDISTANCE, (int)pEndProximityResult.SegmentIndex);
+                                LineSegment pLSBegin = GetSegmentFromPolyline(pPolylineDISTANCE, pPolylineDISTANCE, (int)pBeginProximityResult.SegmentIndex);
+                                LineSegment pLSEnd = GetSegmentFromPolyline(pPolylineDISTANCE, pPolylineDISTANCE, (int)pEndProximityResult.SegmentIndex);
 
                                 pTile.EntryAngle = pTile.dRotationAngle - Math.Round(RadiansToDegrees(pLSBegin.Angle), 2);
                                 pTile.ExitAngle = pTile.dRotationAngle - Math.Round(RadiansToDegrees(pLSEnd.Angle), 2);
@@ -1354,7 +1354,7 @@ namespace LightningNexGen
                             LineSegment pBeginSegment = GetSegmentFromPolyline(MyGroup.pRouteHorizontal, pPolylineTile, (int)pProximityBegin.SegmentIndex);
                             double dblBC = pTile.dRotationAngle - Math.Round(RadiansToDegrees(pBeginSegment.Angle), 5);
 
-                            pTile.EntryAngle = pTile.dRotationAngle - Math.Round(dblBC, 5);
+                            pTile.EntryAngle = Math.Round(dblBC, 5);
                         }
 
                         if (!(dRow["ExitAngle"] is DBNull))
@@ -1368,7 +1368,7 @@ namespace LightningNexGen
                             LineSegment pEndSegment = GetSegmentFromPolyline(MyGroup.pRouteHorizontal, pPolylineTile, (int)pProximityEnd.SegmentIndex);
                             double dblAB = pTile.dRotationAngle - Math.Round(RadiansToDegrees(pEndSegment.Angle), 5);
 
-                            pTile.ExitAngle = pTile.dRotationAngle - Math.Round(dblAB, 5);
+                            pTile.ExitAngle = Math.Round(dblAB, 5);
                         }
                     }
                     catch (Exception ex)
@@ -1531,21 +1531,21 @@ namespace LightningNexGen
                 Tile newTile = new Tile();
 
                 double dScaleRatio = 12;
-                double lScale = MyGroup.GroupScale / 12;
+                double lScale = MyGroup.GroupScale / 12.0;
                 if (MyGroup.Unit == LinearUnit.Inches)
                 {
                     dScaleRatio = 12.0;
-                    lScale = MyGroup.GroupScale / 12;
+                    lScale = MyGroup.GroupScale / 12.0;
                 }
                 else if (MyGroup.Unit == LinearUnit.Centimeters)
                 {
                     dScaleRatio = 100.0;
-                    lScale = MyGroup.GroupScale / 100;
+                    lScale = MyGroup.GroupScale / 100.0;
                 }
                 else
                 {
                     dScaleRatio = 12.0;
-                    lScale = MyGroup.GroupScale / 12;
+                    lScale = MyGroup.GroupScale / 12.0;
                 }
                 GetTileWidth(MyGroup.GroupScale, MyGroup.dMatchLineWidth, MyGroup.dDataFrameWidth, dScaleRatio);
                 double dHeightMargin = GetLineHeight(MyGroup.GroupScale, MyGroup.dDataFrameHeight, dScaleRatio) * 0.5;
@@ -1589,6 +1589,14 @@ namespace LightningNexGen
 
                 if (pPolygon1 != null)
                 {
+                    newTile.pPolygon = pPolygon1;
+                    newTile.dBeginStation = GetMeasureAtPoint(pPolyline.Points[0], MyGroup.pRouteHorizontal);
+                    newTile.dEndStation = GetMeasureAtPoint(pPolyline.Points[pPolyline.PointCount - 1], MyGroup.pRouteHorizontal);
+                    newTile.dBeginSlopeStation = GetMeasureAtPoint(pPolyline.Points[0], MyGroup.pRouteSlope);
+                    newTile.dEndSlopeStation = GetMeasureAtPoint(pPolyline.Points[pPolyline.PointCount - 1], MyGroup.pRouteSlope);
+                    newTile.dBeginEquationStation = GetMeasureAtPoint(pPolyline.Points[0], MyGroup.pRouteEquation);
+                    newTile.dEndEquationStation = GetMeasureAtPoint(pPolyline.Points[pPolyline.PointCount - 1], MyGroup.pRouteEquation);
+
                     bool bCorridorUsed = false;
 
                     if (pPolygonCrr != null)
@@ -1702,8 +1710,8 @@ namespace LightningNexGen
                         ProximityResult pBeginProximityResult = GeometryEngine.Instance.NearestPoint(pPolyline, pPolyline.Points[0]);
                         ProximityResult pEndProximityResult = GeometryEngine.Instance.NearestPoint(pPolyline, pPolyline.Points[pPolyline.PointCount - 1]);
 
-                        LineSegment pLSBegin = GetSegmentFromPolyline(MyGroup.pRouteHorizontal, pPolyline, (int)pBeginProximityResult.SegmentIndex);
-                        LineSegment pLSEnd = GetSegmentFromPolyline(MyGroup.pRouteHorizontal, pPolyline, (int)pEndProximityResult.SegmentIndex);
+                        LineSegment pLSBegin = GetSegmentFromPolyline(pPolyline, pPolyline, (int)pBeginProximityResult.SegmentIndex);
+                        LineSegment pLSEnd = GetSegmentFromPolyline(pPolyline, pPolyline, (int)pEndProximityResult.SegmentIndex);
 
                         newTile.EntryAngle = newTile.dRotationAngle - Math.Round(RadiansToDegrees(pLSBegin.Angle), 5);
                         newTile.ExitAngle = newTile.dRotationAngle - Math.Round(RadiansToDegrees(pLSEnd.Angle), 5);
@@ -1841,6 +1849,7 @@ namespace LightningNexGen
                 else
                 {
                     dScaleRatio = 1;
+                    lScaleRatio = Conversion.Val(lScale) / dScaleRatio;
                 }
 
                 pLeftTile = new Tile();
@@ -1851,6 +1860,7 @@ namespace LightningNexGen
                 try
                 {
                     SplitTile(MyGroup.pTileToSplit, ref pLeftTile, ref pRightTile, MyGroup.pRouteLine, MyGroup.pTileToSplit.dRatio);
+                    distance = pLeftTile.dEndStation;
 
                     pLeftTile.dBeginStation = pTileToSplit.dBeginStation;
                     pLeftTile.dEndStation = distance;
