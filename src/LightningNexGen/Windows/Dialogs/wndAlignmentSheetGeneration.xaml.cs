@@ -112,6 +112,7 @@ namespace LightningNexGen
                                 {
                                     var pField = crRow.FindField(cl.lstDescriptionFields[i]);
                                     var strField = cl.lstDescriptionFields[i];
+                                    sDescription = string.Empty;
                                     if (crRow[pField] is not DBNull)
                                     {
                                         sAttributeValue = crRow[pField].ToString();
@@ -395,6 +396,8 @@ namespace LightningNexGen
                                 {
                                     if (!string.IsNullOrEmpty(cl.lstSuffixes[i]))
                                         sDescription = sSuffix;
+                                    else
+                                        sDescription = string.Empty;
                                 }
 
                                 if (!string.IsNullOrEmpty(cl.lstPrefixes[i]))
