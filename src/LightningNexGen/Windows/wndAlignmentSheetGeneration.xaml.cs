@@ -155,7 +155,7 @@ namespace LightningNexGen
                     try
                     {
                         var sp = (StackPanel)((StackPanel)((StackPanel)((ComboBoxEdit)e.OriginalSource).Parent).Parent).Parent;
-                        var settingsPanel = (StackPanel)((StackPanel)sp.Children[3]).Children[1];
+                        var settingsPanel = (StackPanel)((StackPanel)((StackPanel)sp.Parent).Children[3]).Children[1];
                         var lstbx = (ListBoxEdit)((StackPanel)sp.Children[3]).Children[1];
                         var graph_propsettings = (GroupBox)settingsPanel.Children[1];
                         if (lstbx.SelectedItems.Count > 0)
