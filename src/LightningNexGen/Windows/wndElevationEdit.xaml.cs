@@ -86,7 +86,7 @@ namespace LightningNexGen
 
             try
             {
-                foreach (DataRow dr in dtPoints.Rows)
+                foreach (DataRow dr in dtPoints.Rows.Cast<DataRow>().ToList())
                 {
                     if (dr.RowState == DataRowState.Deleted)
                     {
@@ -104,6 +104,7 @@ namespace LightningNexGen
                         GlobalFunctions.ExecuteCommand(FormattableString.Invariant(
                             $"UPDATE [{sTable}] SET [Station] = {Convert.ToDouble(dr["Station"])}, [{sElevationField}] = {Convert.ToDouble(dr[sElevationField])} WHERE [{sKey}] = {dr[sKey]}"), ConnString);
                     }
+                    dr.AcceptChanges();
                 }
             }
             catch (Exception ex)
