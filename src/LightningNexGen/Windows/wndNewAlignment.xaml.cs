@@ -134,6 +134,12 @@ namespace LightningNexGen
                     }
                 });
 
+                if (IsErr)
+                {
+                    MessageBox.Show("Please select an event ID field.", "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+
                 //Project polyline to the current map spatial reference
                 Polyline pPolylineProjected = null;
                 try
@@ -189,6 +195,7 @@ namespace LightningNexGen
                             }
                             catch (Exception ex)
                             {
+                                IsErr = true;
                                 if (IsErr)
                                 {
                                     System.Windows.MessageBox.Show("Error Writing Alignment:  " + ex.Message, "Lightning NexGen",MessageBoxButton.OK, MessageBoxImage.Error);
