@@ -95,7 +95,6 @@ namespace LightningNexGen
                     else
                     {
                         MessageBox.Show("You must select a layout and a map frame before proceeding to create a new project.", "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Information);
-                        DialogResult = false;
                     }
                 }
                 catch (Exception ex) { MessageBox.Show("There was an error gathering new project information to create a new project.\n\n " + ex.Message, "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Information); DialogResult = false; }
