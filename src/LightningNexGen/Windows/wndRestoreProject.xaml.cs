@@ -116,13 +116,15 @@ namespace LightningNexGen
             DataTable dtOwn = GlobalFunctions.QueryDataTable($"SELECT [ProjID] FROM [Project] WHERE [ProjID] = {iProjID}", projectConnection);
             if (dtOwn != null && dtOwn.Rows.Count == 0)
             {
-                // The seed has no row for this database: add its own row, the newest of its [Project] table.
+                // The database is not the selected project's: use its own row, the newest of its [Project] table, and add it when the seed has none.
                 dtOwn = GlobalFunctions.QueryDataTable("SELECT TOP 1 [ProjID] FROM [Project] ORDER BY [ProjID] DESC", projectConnection);
                 if (dtOwn != null && dtOwn.Rows.Count == 1)
                 {
                     iProjID = Convert.ToInt64(dtOwn.Rows[0]["ProjID"]);
-                    GlobalFunctions.ExecuteCommand($"INSERT INTO [Project] SELECT * FROM [Project] IN '{(folder + mdbFile).Replace("'", "''")}' WHERE [ProjID] = {iProjID}",
-                        Properties.Settings.Default.SeedConnectionString);
+                    DataTable dtSeed = GlobalFunctions.QueryDataTable($"SELECT [ProjID] FROM [Project] WHERE [ProjID] = {iProjID}", Properties.Settings.Default.SeedConnectionString);
+                    if (dtSeed != null && dtSeed.Rows.Count == 0)
+                        GlobalFunctions.ExecuteCommand($"INSERT INTO [Project] SELECT * FROM [Project] IN '{(folder + mdbFile).Replace("'", "''")}' WHERE [ProjID] = {iProjID}",
+                            Properties.Settings.Default.SeedConnectionString);
                 }
             }
 
