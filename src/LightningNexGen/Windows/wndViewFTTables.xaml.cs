@@ -58,6 +58,21 @@ namespace LightningNexGen
             return value?.Replace("'", "''");
         }
 
+        /// <summary>
+        /// Selects the current FT table again in the list view so the grid is reloaded.
+        /// </summary>
+        private void ReselectCurrentTable()
+        {
+            foreach (FTTableItem item in lstViewFTTables.Items)
+            {
+                if (item.Name == currentVEDSelection)
+                {
+                    lstViewFTTables.SelectedItem = item;
+                    break;
+                }
+            }
+        }
+
         private void grdFTTable_CurrentItemChanged(object sender, CurrentItemChangedEventArgs e)
         {
 
@@ -430,8 +445,8 @@ namespace LightningNexGen
             }
             finally
             {
-                lstVEDMainTable_SelectionChanged(null, null);
                 PopulateVEDandCVRTable();
+                ReselectCurrentTable();
             }
         }
 
@@ -612,6 +627,11 @@ namespace LightningNexGen
                 {
                     rstCategoryInformation.Close();
                 }
+
+                if (conn.State == (int)ObjectStateEnum.adStateOpen)
+                {
+                    conn.Close();
+                }
             }
         }
 
@@ -655,6 +675,7 @@ namespace LightningNexGen
 
                         //After the update it is necessary to update the count in the listbox (lstVEDMainTable)
                         PopulateVEDandCVRTable();
+                        ReselectCurrentTable();
                     }
                     else
                     {
@@ -724,11 +745,11 @@ namespace LightningNexGen
                             var objCbo = (ComboBoxEdit)row.Children[1];
                             if (ftTableAttribute.Fields["Dictionary"].Value.ToString().Substring(0, 4).ToLower() == "numb" | ftTableAttribute.Fields["Dictionary"].Value.ToString().Substring(0, 4).ToLower() == "long")
                             {
-                                ftTable.Fields[objCbo.Tag.ToString()].Value = double.Parse(objCbo.SelectedItem.ToString());
+                                if (objCbo.SelectedItem != null) ftTable.Fields[objCbo.Tag.ToString()].Value = double.Parse(objCbo.SelectedItem.ToString());
                             }
                             else
                             {
-                                ftTable.Fields[objCbo.Tag.ToString()].Value = objCbo.SelectedItem.ToString();
+                                if (objCbo.SelectedItem != null) ftTable.Fields[objCbo.Tag.ToString()].Value = objCbo.SelectedItem.ToString();
                             }
                         }
 
@@ -739,7 +760,7 @@ namespace LightningNexGen
                             var objText = (TextEdit)row.Children[1];
                             if (ftTableAttribute.Fields["Dictionary"].Value.ToString().Substring(0, 4).ToLower() == "numb" | ftTableAttribute.Fields["Dictionary"].Value.ToString().Substring(0, 4).ToLower() == "long")
                             {
-                                ftTable.Fields[objText.Tag.ToString()].Value = double.Parse(objText.Text.ToString());
+                                ftTable.Fields[objText.Tag.ToString()].Value = string.IsNullOrWhiteSpace(objText.Text) ? (object)DBNull.Value : double.Parse(objText.Text.ToString());
                             }
                             else
                             {
@@ -777,9 +798,9 @@ namespace LightningNexGen
                         MessageBox.Show("Updated Successfully!", "Update", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
 
-                    lstVEDMainTable_SelectionChanged(null, null);
                     //Update the count of the selected item in the list
                     PopulateVEDandCVRTable();
+                    ReselectCurrentTable();
                 }
                 else
                 {
@@ -856,12 +877,14 @@ namespace LightningNexGen
             AddVED.tbAID.Text = AID.ToString();
 
             ADODB.Connection conn = new ADODB.Connection();
+            ADODB.Recordset attributeInfo = new Recordset();
+            try
+            {
             if (conn.State == (int)ObjectStateEnum.adStateClosed)
             {
                 conn.Open(Properties.Settings.Default.ProjectConnectionString);
             }
 
-            ADODB.Recordset attributeInfo = new Recordset();
             string strSQL = "SELECT Attribute, Dictionary, Required FROM Attribute WHERE ([code] = '" + SqlEscape(currentVEDSelection) + "' AND [Column] > " + GeomDefColumnLength.ToString() + ")";
             attributeInfo.Open(strSQL, conn, CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic);
             if (attributeInfo.RecordCount > 0)
@@ -979,13 +1002,26 @@ namespace LightningNexGen
                 attributeInfo.MoveNext();
 
             }
+            }
+            finally
+            {
+                if (attributeInfo.State == (int)ObjectStateEnum.adStateOpen)
+                {
+                    attributeInfo.Close();
+                }
+
+                if (conn.State == (int)ObjectStateEnum.adStateOpen)
+                {
+                    conn.Close();
+                }
+            }
             //Only needs to be overlap function now.
             AddVED.Overlap = FTOverlap;
 
             AddVED.ShowDialog();
 
-            lstVEDMainTable_SelectionChanged(null, null);
             PopulateVEDandCVRTable();
+            ReselectCurrentTable();
         }
 
         private bool RequiredFieldIsEmpty()
