@@ -1113,7 +1113,7 @@ namespace LightningNexGen
             {
                 if (typename.ToLower() == "text255" || typename.ToLower() == "menu")
                 {
-                    return typename.ToLower().Replace("text255", "varchar(255)");
+                    return "varchar(255)";
                 }
                 else if (typename.ToLower() == "text50")
                 {

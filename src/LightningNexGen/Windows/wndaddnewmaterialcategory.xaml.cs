@@ -51,7 +51,7 @@ namespace LightningNexGen
 			MaterialCategory matCategory = (MaterialCategory)this.lstbxPointMaterialCategories.SelectedItem;
 			int pointMaterialsToBeRemovedCount = MaterialFunctions.MaterialList.Where<Material>((Material x) => (object)x.MaterialDescription.MaterialCategory == (object)matCategory).Count<Material>();
 			int pointMaterialDescriptionsToBeRemovedCount = MaterialFunctions.MaterialDescriptionList.Where<MaterialDescription>((MaterialDescription x) => (object)x.MaterialCategory == (object)matCategory).Count<MaterialDescription>();
-			if (pointMaterialDescriptionsToBeRemovedCount <= 0)
+			if (pointMaterialDescriptionsToBeRemovedCount < 0)
 			{
 				return;
 			}
@@ -267,7 +267,7 @@ namespace LightningNexGen
 				{
 					if (typename.ToLower() == "text255" | typename.ToLower() == "menu")
 					{
-						return typename.ToLower().Replace("text255", "varchar(255)");
+						return "varchar(255)";
 					}
 					if (typename.ToLower() == "text50")
 					{
