@@ -31,6 +31,7 @@ namespace LightningNexGen
 			this.cmdClose.Click += new System.Windows.RoutedEventHandler(this.cmdClose_Click);
 			base.Loaded += new System.Windows.RoutedEventHandler(this.wndAddNewMaterialType_Loaded);
 			this.txtNewDescription.EditValueChanged += new DevExpress.Xpf.Editors.EditValueChangedEventHandler(this.txtNewDescription_EditValueChanged);
+			this.cboMaterialCategory.EditValueChanged += new DevExpress.Xpf.Editors.EditValueChangedEventHandler(this.txtNewDescription_EditValueChanged);
 		}
 
 		public void LoadMatCategories()
@@ -68,10 +69,7 @@ namespace LightningNexGen
 		}
 		private void txtNewDescription_EditValueChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs e)
 		{
-			if (this.txtNewDescription.Text.Length > 0 & this.cboMaterialCategory.SelectedIndex > -1)
-			{
-				this.cmdContinue.IsEnabled = true;
-			}
+			this.cmdContinue.IsEnabled = this.txtNewDescription.Text.Length > 0 & this.cboMaterialCategory.SelectedIndex > -1;
 		}
 	}
 }
