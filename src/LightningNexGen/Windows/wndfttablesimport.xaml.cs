@@ -141,6 +141,7 @@ namespace LightningNexGen
             Recordset rsCat = new Recordset();
             Connection dbs = new Connection();
             var countOfRecords = 0;
+            bool importFailed = false;
 
             try
             {
@@ -314,6 +315,7 @@ namespace LightningNexGen
                                 }
                                 catch (Exception ex)
                                 {
+                                    throw;
                                 }
                             }
                         }
@@ -403,14 +405,12 @@ namespace LightningNexGen
                 }
                 catch (Exception ex)
                 {
+                    importFailed = true;
                     if (ex.Message.ToLower().Contains("type mismatch"))
                     {
                         RS.CancelUpdate();
                     }
-                    else
-                    {
-                        MessageBox.Show(ex.Message, "Import", MessageBoxButton.OK, MessageBoxImage.Error);
-                    }
+                    MessageBox.Show(ex.Message, "Import", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                 finally
                 {
@@ -430,7 +430,7 @@ namespace LightningNexGen
                     {
                         InsertRecordForTriggerEvent(false, dbs, FTTableName, fb, lb, AID, ProjID);
                     }
-                    if (!cps.CancellationTokenSource.IsCancellationRequested)
+                    if (!importFailed && !cps.CancellationTokenSource.IsCancellationRequested)
                     {
                         ArcGIS.Desktop.Framework.Dialogs.MessageBox.Show((ctr.ToString("###,###,###") + " Records Imported into " + FTTableName + " Table"), "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
