@@ -142,7 +142,7 @@ namespace LightningNexGen
                         if (cboEventBand.SelectedIndex == -1)
                         {
                             MessageBox.Show("You must select a band to save.");
-                            return;
+                            continue;
                         }
                         bool bOverrideVScaleOpt = false;
                         GroupBox grpObjectValues = (GroupBox)spObjects.Children[1];
