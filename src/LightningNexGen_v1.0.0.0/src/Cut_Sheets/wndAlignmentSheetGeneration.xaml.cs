@@ -374,7 +374,7 @@ namespace LightningNexGen
 
                     if (cboLeadersLinesSymbol.SelectedIndex == -1)
                     {
-                        if (chkHorizontalProfileLabels.IsChecked == true & Globals.SurfaceList.Count > 0)
+                        if (chkHorizontalProfileLabels.IsChecked == true && Globals.SurfaceList != null && Globals.SurfaceList.Count > 0)
                         {
                             foreach (Surface surfColl in Globals.SurfaceList)
                             {
