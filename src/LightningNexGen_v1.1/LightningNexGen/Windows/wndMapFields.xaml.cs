@@ -132,11 +132,11 @@ namespace LightningNexGen
                         {
                             txtdatatype = "";                            
                         }
-                        if (item.Contains("NUMBER"))
+                        if (item.Split(' ')[1].Contains("NUMBER"))
                         {
                             txtdatatype = "double";
                         }
-                        if (item.Contains("DateTime"))
+                        if (item.Split(' ')[1].Contains("DateTime"))
                         {
                             txtdatatype = "DateTime";
                         }
