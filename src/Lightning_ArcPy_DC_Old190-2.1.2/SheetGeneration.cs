@@ -58,7 +58,7 @@ namespace LightningNexGen
                                         inbetweenRow["EQStation1"] = Math.Round(Convert.ToDouble(newRow["EQStation2"]));
                                         inbetweenRow["EQStation2"] = Math.Round(Convert.ToDouble(row["EQStation1"]));
                                         inbetweenRow["EndMilePost"] = row["BeginMilePost"];
-                                        inbetweenRow["EndPlusFootage"] = row["EndPlusFootage"];
+                                        inbetweenRow["EndPlusFootage"] = row["BeginPlusFootage"];
                                         inbetweenRow["BeginMilePost"] = newRow["EndMilePost"];
                                         inbetweenRow["BeginPlusFootage"] = newRow["EndPlusFootage"];
                                         newdt.ImportRow(inbetweenRow);
@@ -97,7 +97,7 @@ namespace LightningNexGen
                                 inbetweenRow["EQStation2"] = Math.Round(Convert.ToDouble(row["EQStation1"]));
                                 inbetweenRow["EndMilePost"] = row["BeginMilePost"];
                                 inbetweenRow["BeginMilePost"] = newRow["EndMilePost"];
-                                inbetweenRow["EndPlusFootage"] = row["EndPlusFootage"];
+                                inbetweenRow["EndPlusFootage"] = row["BeginPlusFootage"];
                                 inbetweenRow["BeginPlusFootage"] = newRow["EndPlusFootage"];
                                 newdt.Rows.Add(inbetweenRow);
                             }
@@ -112,7 +112,7 @@ namespace LightningNexGen
                             inbetweenRow["BeginMilePost"] = tile.iBeginMP;
                             inbetweenRow["EndMilePost"] = row["BeginMilePost"];
                             inbetweenRow["BeginPlusFootage"] = tile.dBeginPlusFootage;
-                            inbetweenRow["EndPlusFootage"] = row["BeginMilePost"];
+                            inbetweenRow["EndPlusFootage"] = row["BeginPlusFootage"];
                             newdt.Rows.Add(inbetweenRow);
                         }
 
@@ -154,8 +154,6 @@ namespace LightningNexGen
                             {
                                 row["Station2"] = Math.Round(Convert.ToDouble(row["Station2"]));
                                 row["EQStation2"] = Math.Round(Convert.ToDouble(row["EQStation2"]));
-                                row["EndMilePost"] = tile.iEndMP;
-                                row["EndPlusFootage"] = tile.dEndPlusFootage;
                                 newdt.ImportRow(row);
                             }
                         }
@@ -266,7 +264,7 @@ namespace LightningNexGen
                                             inbetweenRow["EQStation1"] = Math.Round((double)newRow["EQStation2"]);
                                             inbetweenRow["EQStation2"] = Math.Round((double)row["EQStation1"]);
                                             inbetweenRow["EndMilePost"] = (int)row["BeginMilePost"];
-                                            inbetweenRow["EndPlusFootage"] = Math.Round((double)row["EndPlusFootage"]);
+                                            inbetweenRow["EndPlusFootage"] = Math.Round((double)row["BeginPlusFootage"]);
                                             inbetweenRow["BeginMilePost"] = (int)newRow["EndMilePost"];
                                             inbetweenRow["BeginPlusFootage"] = Math.Round((double)newRow["EndPlusFootage"]);
                                             newdt.ImportRow(inbetweenRow);
@@ -303,7 +301,7 @@ namespace LightningNexGen
                                 inbetweenRow["EQStation2"] = Math.Round((double)row["EQStation1"]);
                                 inbetweenRow["EndMilePost"] = row["BeginMilePost"];
                                 inbetweenRow["BeginMilePost"] = newRow["EndMilePost"];
-                                inbetweenRow["EndPlusFootage"] = row["EndPlusFootage"];
+                                inbetweenRow["EndPlusFootage"] = row["BeginPlusFootage"];
                                 inbetweenRow["BeginPlusFootage"] = newRow["EndPlusFootage"];
                                 newdt.Rows.Add(inbetweenRow);
                             }
@@ -318,7 +316,7 @@ namespace LightningNexGen
                             inbetweenRow["BeginMilePost"] = pTile.iBeginMP;
                             inbetweenRow["EndMilePost"] = row["BeginMilePost"];
                             inbetweenRow["BeginPlusFootage"] = pTile.dBeginPlusFootage;
-                            inbetweenRow["EndPlusFootage"] = row["BeginMilePost"];
+                            inbetweenRow["EndPlusFootage"] = row["BeginPlusFootage"];
                             newdt.Rows.Add(inbetweenRow);
                         }
 
@@ -360,8 +358,6 @@ namespace LightningNexGen
                             {
                                 row["Station2"] = Math.Round((double)row["Station2"]);
                                 row["EQStation2"] = Math.Round((double)row["EQStation2"]);
-                                row["EndMilePost"] = pTile.iEndMP;
-                                row["EndPlusFootage"] = pTile.dEndPlusFootage;
                                 newdt.ImportRow(row);
                             }
                         }
@@ -374,7 +370,7 @@ namespace LightningNexGen
                     if (row[sDescription].ToString().Contains("| -From Station To Station-"))
                     {
                         string description = row[sDescription].ToString();
-                        string reliefDescription = string.Format(row["EQStation1"].ToString(), sFormatStation) + " To " + string.Format(row["EQStation2"].ToString(), sFormatStation);
+                        string reliefDescription = Convert.ToDouble(row["EQStation1"]).ToString(sFormatStation) + " To " + Convert.ToDouble(row["EQStation2"]).ToString(sFormatStation);
                         description = description.Replace("| -From Station To Station-", reliefDescription);
                         description = description.ToUpper();
                         row[sDescription] = description;
