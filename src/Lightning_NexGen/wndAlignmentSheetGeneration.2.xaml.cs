@@ -515,6 +515,7 @@ namespace LightningNexGen
                     }
 
                     lstSheetGroups = GlobalFunctions.LoadGroups(AID);
+                    cboSheetGroup.ItemsSource = null;
                     cboSheetGroup.Items.Clear();
                     cboSheetGroup.ItemsSource = lstSheetGroups;
 

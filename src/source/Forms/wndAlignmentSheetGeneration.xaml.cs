@@ -385,6 +385,7 @@ namespace LightningNexGen {
         private void LoadTextStylesList() {
             try {
                 // Clear it
+                lstbxTextStylesList.ItemsSource = null;
                 lstbxTextStylesList.Items.Clear();
 
                 // Reload
