@@ -49,6 +49,9 @@ namespace LightningNexGen
 
                 FieldList.Sort();
 
+                cboTelecomAutomationTopField.Items.Clear();
+                cboTelecomAutomationBottomField.Items.Clear();
+                cboTelecomAutomationAttributeField.Items.Clear();
                 if (cboTelecomAutomationLayer.SelectedIndex > -1)
                 {
                     foreach (string field in FieldList)
@@ -595,8 +598,8 @@ namespace LightningNexGen
                         {
                             MessageBox.Show("Could not scan layer.  Make sure your selected Ownership Layer is in your active map.", msgTitleErr, MessageBoxButton.OK, MessageBoxImage.Error);
                             Globals.ProgressBox.WriteLine($"Could not scan layer.  Make sure your selected Ownership Layer is in your active map:  {ex.Message}");
+                            return;
                         }
-                        return;
                     }
                     catch (Exception ex2)
                     {
