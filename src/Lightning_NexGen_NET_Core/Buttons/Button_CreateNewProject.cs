@@ -98,8 +98,9 @@ namespace LightningNexGen
                             return;
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        MessageBox.Show(ex.Message);
                         GC.Collect();
                     }
                 }
