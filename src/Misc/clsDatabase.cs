@@ -45,16 +45,16 @@ namespace LightningNexGen
                 {
                     CustomTable ct = new()
                     {
-                        MapTableName = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboMapTables).SelectedItem.ToString(),
-                        LayoutTableName = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboTemplateTables).SelectedItem.ToString(),
-                        BeginMeasureField = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboFromStation).SelectedItem.ToString(),
-                        EndMeasureField = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboToStation).SelectedItem.ToString(),
+                        MapTableName = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboMapTables).SelectedItem?.ToString(),
+                        LayoutTableName = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboTemplateTables).SelectedItem?.ToString(),
+                        BeginMeasureField = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboFromStation).SelectedItem?.ToString(),
+                        EndMeasureField = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboToStation).SelectedItem?.ToString(),
                         AddKeyField = (bool)((ucCustomTable)item.Content).chkAddKeyField.IsChecked,
                         SortByField = (bool)((ucCustomTable)item.Content).chkSortField.IsChecked,
-                        SortFieldName = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboSortField).SelectedItem.ToString(),
+                        SortFieldName = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboSortField).SelectedItem?.ToString(),
                         UniqueRowsOnly = (bool)((ucCustomTable)item.Content).chkLabelField.IsChecked,
                         ProjID = MainForm.ProjID,
-                        RouteIDField = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboRouteID).SelectedItem.ToString(),
+                        RouteIDField = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboRouteID).SelectedItem?.ToString(),
                         Visible = true,
                         lstFieldMap = [],
                         RouteEventID = MainForm.PIPELINEID
@@ -65,7 +65,7 @@ namespace LightningNexGen
 
                     if ((bool)((ucCustomTable)item.Content).chkAddKeyField.IsChecked)
                     {
-                        ct.KeyFieldName = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboLayoutKeyField).SelectedItem.ToString();
+                        ct.KeyFieldName = ((DevExpress.Xpf.Editors.LookUpEditBase)((ucCustomTable)item.Content).cboLayoutKeyField).SelectedItem?.ToString();
                         if ((bool)((ucCustomTable)item.Content).radNumericKey.IsChecked)
                             ct.KeyFieldAlphabetic = false;
                         else if ((bool)((ucCustomTable)item.Content).radAlphabeticKey.IsChecked)
