@@ -102,7 +102,7 @@ namespace LightningNexGen
         {
             var niceSteps = new List<double> { 0.05, 0.1, 0.2, 0.25, 0.5, 1, 2, 5, 10, 20, 25, 50, 100 };
             double range = maxValue - minValue;
-            double step = niceSteps[0]; // Default smallest step
+            double step = niceSteps[niceSteps.Count - 1]; // Default largest step
 
             // Find the smallest nice step that results in fewer than or equal to desiredLabels
             foreach (var niceStep in niceSteps)
@@ -365,9 +365,9 @@ namespace LightningNexGen
 
                             lstLeftMatchLines.Add(textLeft);
                             lstRightMatchLines.Add(textRight);
-                            pPageLayout.GroupElements(lstLeftMatchLines).SetName("LeftMatchLines");
-                            pPageLayout.GroupElements(lstRightMatchLines).SetName("RightMatchLines");
                         }
+                        pPageLayout.GroupElements(lstLeftMatchLines).SetName("LeftMatchLines");
+                        pPageLayout.GroupElements(lstRightMatchLines).SetName("RightMatchLines");
                     }
                 }
                 catch (Exception e)
