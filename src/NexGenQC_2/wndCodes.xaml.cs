@@ -710,7 +710,7 @@ namespace LightningNexGen
                             {
                                 row.DictionaryName = "Text(50)";
                                 nexRs.Fields["Dictionary"].Value = "TEXT50";
-                                SQLcode = string.Format("ALTER TABLE {0} ADD {1} {2} NULL", SqlName(row.Code), SqlName(row.Attribute), "TEXT");
+                                SQLcode = string.Format("ALTER TABLE {0} ALTER COLUMN {1} {2} NULL", SqlName(row.Code), SqlName(row.Attribute), "TEXT");
                                 nexConn.Execute(SQLcode, out _, -1);
                             }
                             else if (row.DictionaryName == "TEXT255")
@@ -741,6 +741,7 @@ namespace LightningNexGen
                 }
                 catch (System.Exception ex)
                 {
+                    MessageBox.Show(ex.Message, "Update Attribute", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
                 if (nexConn.State == 1)
@@ -870,7 +871,10 @@ namespace LightningNexGen
                         iReq = 0;
                     }
 
-                    InsertNewAttSql(this.tbcode.Text, row.Column, row.Attribute, row.DictionaryName, "DEFAULT", row.DisplayNum, iReq, row.Suffix);
+                    if (ftmainform == null)
+                    {
+                        InsertNewAttSql(this.tbcode.Text, row.Column, row.Attribute, row.DictionaryName, "DEFAULT", row.DisplayNum, iReq, row.Suffix);
+                    }
 
                     if (row.DictionaryName.IndexOf("TEXT") >= 0)
                     {
@@ -1195,7 +1199,7 @@ namespace LightningNexGen
 
                 DataTable edt = GlobalFunctions.QueryDataTable(SQLcode, "");
 
-                iGetNextColumnNumber = (int)edt.Rows[0][0];
+                iGetNextColumnNumber = edt.Rows[0][0] is System.DBNull ? 0 : Convert.ToInt32(edt.Rows[0][0]);
 
 
                 if (whatreturn == 0)
@@ -1595,8 +1599,8 @@ namespace LightningNexGen
 
                     for (i = 0; i <= 4; i++)
                     {
-                        Idx = sstr.IndexOf(Sep);
-                        if (Idx == -1)
+                        Idx = sstr.IndexOf(Sep) + 1;
+                        if (Idx == 0)
                         {
                             Idx = sstr.Length + 1;
                         }
@@ -1708,7 +1712,7 @@ namespace LightningNexGen
                             }
                         }
 
-                        sstr = sstr.Substring(Idx + 1);
+                        sstr = Idx <= sstr.Length ? sstr.Substring(Idx) : "";
 
                     }
 
