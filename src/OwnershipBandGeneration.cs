@@ -76,9 +76,9 @@ namespace LightningNexGen
                 lstBreakLineElements.Add(ElementFactory.Instance.CreateGraphicElement(pPageLayout, pStartLine, pLineSymbol, "", true));
 
                 string sStationField = "Station";
-                DataRow[] drStartRows = dtProplocation.Select($"{sStationField}1 < {pTile.dBeginStation} AND {sStationField}2 > {pTile.dBeginStation}");
-                DataRow[] drInnerRows = dtProplocation.Select($"{sStationField}1 >= {pTile.dBeginStation} AND {sStationField}2 <= {pTile.dEndStation}");
-                DataRow[] drEndRows = dtProplocation.Select($"{sStationField}1 < {pTile.dEndStation} AND {sStationField}2 > {pTile.dEndStation}");
+                DataRow[] drStartRows = dtProplocation.Select(FormattableString.Invariant($"{sStationField}1 < {pTile.dBeginStation} AND {sStationField}2 > {pTile.dBeginStation}"));
+                DataRow[] drInnerRows = dtProplocation.Select(FormattableString.Invariant($"{sStationField}1 >= {pTile.dBeginStation} AND {sStationField}2 <= {pTile.dEndStation}"));
+                DataRow[] drEndRows = dtProplocation.Select(FormattableString.Invariant($"{sStationField}1 < {pTile.dEndStation} AND {sStationField}2 > {pTile.dEndStation}"));
                 string sPreviousText = "";
                 if (drStartRows != null && drStartRows.Length > 0)
                 {
@@ -256,9 +256,9 @@ namespace LightningNexGen
                     }
 
                     GroupElement pTextGroup = ElementFactory.Instance.CreateGroupElement(pPageLayout, lstTextElements, "", true);
-                    bool bOverlaps = GeometryEngine.Instance.Intersects(pTextBounds, pRightLine)
+                    bool bOverlaps = pTextBounds != null && (GeometryEngine.Instance.Intersects(pTextBounds, pRightLine)
                         || GeometryEngine.Instance.Intersects(pTextBounds, pLeftLine)
-                        || pTextBounds.Width >= dSegmentWidth - dStationLabelWidth;
+                        || pTextBounds.Width >= dSegmentWidth - dStationLabelWidth);
 
                     if (bOverlaps)
                     {
@@ -296,7 +296,7 @@ namespace LightningNexGen
                             System.Windows.MessageBox.Show("Error Creating Dog Leg: " + ex.Message);
                         }
                     }
-                    dNextMinX = pTextBounds.XMax + dPadding + dStationLabelWidth;
+                    if (pTextBounds != null) dNextMinX = pTextBounds.XMax + dPadding + dStationLabelWidth;
 
                     double dFromStation = Math.Round(Convert.ToDouble(drOwner[0]));
                     double dToStation = Math.Round(Convert.ToDouble(drOwner[1]));
@@ -508,9 +508,9 @@ namespace LightningNexGen
                 lstBreakLineElements.Add(ElementFactory.Instance.CreateGraphicElement(pPageLayout, pStartLine, pLineSymbol, "", true));
 
                 string sStationField = "Station";
-                DataRow[] drStartRows = dtProplocation.Select($"{sStationField}1 < {pTile.dBeginStation} AND {sStationField}2 > {pTile.dBeginStation}");
-                DataRow[] drInnerRows = dtProplocation.Select($"{sStationField}1 >= {pTile.dBeginStation} AND {sStationField}2 <= {pTile.dEndStation}");
-                DataRow[] drEndRows = dtProplocation.Select($"{sStationField}1 < {pTile.dEndStation} AND {sStationField}2 > {pTile.dEndStation}");
+                DataRow[] drStartRows = dtProplocation.Select(FormattableString.Invariant($"{sStationField}1 < {pTile.dBeginStation} AND {sStationField}2 > {pTile.dBeginStation}"));
+                DataRow[] drInnerRows = dtProplocation.Select(FormattableString.Invariant($"{sStationField}1 >= {pTile.dBeginStation} AND {sStationField}2 <= {pTile.dEndStation}"));
+                DataRow[] drEndRows = dtProplocation.Select(FormattableString.Invariant($"{sStationField}1 < {pTile.dEndStation} AND {sStationField}2 > {pTile.dEndStation}"));
                 string sPreviousText = "";
                 if (drStartRows != null && drStartRows.Length > 0)
                 {
@@ -681,9 +681,9 @@ namespace LightningNexGen
 
                     GroupElement pTextGroup = ElementFactory.Instance.CreateGroupElement(pPageLayout, lstTextElements, "", true);
                     bLastDogLegged = false;
-                    bool bOverlaps = GeometryEngine.Instance.Intersects(pTextBounds, pLeftLine)
+                    bool bOverlaps = pTextBounds != null && (GeometryEngine.Instance.Intersects(pTextBounds, pLeftLine)
                         || GeometryEngine.Instance.Intersects(pTextBounds, pRightLine)
-                        || pTextBounds.Width >= dSegmentWidth - dStationLabelWidth;
+                        || pTextBounds.Width >= dSegmentWidth - dStationLabelWidth);
 
                     if (bOverlaps)
                     {
@@ -715,7 +715,7 @@ namespace LightningNexGen
                             System.Windows.MessageBox.Show("Error Creating Dog Leg: " + ex.Message);
                         }
                     }
-                    dNextMaxX = pTextBounds.XMin - dStationLabelWidth;
+                    if (pTextBounds != null) dNextMaxX = pTextBounds.XMin - dStationLabelWidth;
 
                     double dFromStation = Math.Round(Convert.ToDouble(drOwner[0]));
                     double dToStation = Math.Round(Convert.ToDouble(drOwner[1]));
@@ -970,7 +970,7 @@ namespace LightningNexGen
                     string sFieldValue = "";
                     if (sField == "Width")
                     {
-                        sFieldValue = dLength.ToString("N" + decplaces, provider) + " FT";
+                        sFieldValue = dLength.ToString("N" + decplaces, provider) + (bMetric ? " M" : " FT");
                     }
                     else if (sField == "WidthRods")
                     {
@@ -995,9 +995,9 @@ namespace LightningNexGen
                 {
                     var lastOwnersRow = dt.Rows[dt.Rows.Count - 1];
                     dX1 = Math.Round(Convert.ToDouble(lastOwnersRow[2]));
-                    dXX1 = Math.Round(Convert.ToDouble(lastOwnersRow[5]));
-                    dXEQ1 = Math.Round(Convert.ToDouble(lastOwnersRow[7]));
-                    if (Convert.ToDouble(lastOwnersRow["ToStation"]) == Convert.ToDouble(drPropLocation["Station2"]))
+                    dXX1 = Math.Round(Convert.ToDouble(lastOwnersRow["FromStation"]));
+                    dXEQ1 = Math.Round(Convert.ToDouble(lastOwnersRow["EQFromStation"]));
+                    if (Convert.ToDouble(lastOwnersRow["ToStation"]) == Math.Round(Convert.ToDouble(drPropLocation["Station1"])))
                     {
                         dXEQ1 = Math.Round(Convert.ToDouble(lastOwnersRow["EQToStation"]));
                         dX1 = Math.Round(Convert.ToDouble(lastOwnersRow["ToXTop"]));
