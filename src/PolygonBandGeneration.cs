@@ -104,9 +104,9 @@ namespace LightningNexGen
 
                     double dFromX = BottomRight.X;
 
-                    string sOld = "[Station1] < " + pTile.dBeginStation + " AND [Station2] > " + pTile.dBeginStation;
-                    string sNew = "[Station1] >= " + pTile.dBeginStation + " AND [Station2] <= " + pTile.dEndStation;
-                    string sOld1 = "[Station1] < " + pTile.dEndStation + " AND [Station2] > " + pTile.dEndStation;
+                    string sOld = FormattableString.Invariant($"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}");
+                    string sNew = FormattableString.Invariant($"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}");
+                    string sOld1 = FormattableString.Invariant($"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}");
 
                     System.Data.DataRow[] foundRowsSTART = PolygonsTable.Select(sOld, "Station1 ASC");
                     System.Data.DataRow[] foundRows = PolygonsTable.Select(sNew);
@@ -204,8 +204,8 @@ namespace LightningNexGen
 
                         CIMColor cColorNow = GetLineSymbolFromCatField(flayer, sCatNum);
 
-                        CIMLineSymbol csBreakLine = BreakLinesSymbol;
-                        double dBreakLineSize = BreakLinesSymbol.GetSize();
+                        CIMLineSymbol csBreakLine = lineSymbolBreakLines;
+                        double dBreakLineSize = lineSymbolBreakLines.GetSize();
                         if (aCrossingLayer.ColorizeBreaklines)
                         {
                             csBreakLine = SymbolFactory.Instance.ConstructLineSymbol(cColorNow, dBreakLineSize, SimpleLineStyle.Solid);
@@ -611,9 +611,9 @@ namespace LightningNexGen
 
                     double dFromX = BottomLeft.X;
 
-                    string sOld = "[Station1] < " + pTile.dBeginStation + " AND [Station2] > " + pTile.dBeginStation;
-                    string sNew = "[Station1] >= " + pTile.dBeginStation + " AND [Station2] <= " + pTile.dEndStation;
-                    string sOld1 = "[Station1] < " + pTile.dEndStation + " AND [Station2] > " + pTile.dEndStation;
+                    string sOld = FormattableString.Invariant($"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}");
+                    string sNew = FormattableString.Invariant($"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}");
+                    string sOld1 = FormattableString.Invariant($"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}");
 
                     System.Data.DataRow[] foundRowsSTART = PolygonsTable.Select(sOld, "Station1 ASC");
                     System.Data.DataRow[] foundRows = PolygonsTable.Select(sNew);
@@ -704,8 +704,8 @@ namespace LightningNexGen
 
                         CIMColor cColorNow = GetLineSymbolFromCatField(flayer, sCatNumCol);
 
-                        CIMLineSymbol csBreakLine = BreakLinesSymbol;
-                        double dBreakLineSize = BreakLinesSymbol.GetSize();
+                        CIMLineSymbol csBreakLine = lineSymbolBreakLines;
+                        double dBreakLineSize = lineSymbolBreakLines.GetSize();
 
                         if (aCrossingLayer.ColorizeBreaklines)
                         {
@@ -1115,9 +1115,9 @@ namespace LightningNexGen
                     new Coordinate2D(){X = TopLeft.X,Y= ExtentPolygonBand.YMin}
                 };
 
-                string sOld = "[Station1] < " + pTile.dBeginStation + " AND [Station2] > " + pTile.dBeginStation;
-                string sNew = "[Station1] >= " + pTile.dBeginStation + " AND [Station2] <= " + pTile.dEndStation;
-                string sOld1 = "[Station1] < " + pTile.dEndStation + " AND [Station2] > " + pTile.dEndStation;
+                string sOld = FormattableString.Invariant($"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}");
+                string sNew = FormattableString.Invariant($"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}");
+                string sOld1 = FormattableString.Invariant($"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}");
 
                 System.Data.DataRow[] foundRowsSTART = PolygonsTable.Select(sOld, "Station1 ASC");
                 System.Data.DataRow[] foundRows = PolygonsTable.Select(sNew);
@@ -1217,15 +1217,15 @@ namespace LightningNexGen
 
                         try
                         {
-                            if (!(drEvent["BeginMilepost"] is System.DBNull) & !(drEvent["EndMilepost"] is System.DBNull) & !(drEvent["BeginPlusFootage"] is System.DBNull) & !(drEvent["EndPlusFootage"] is System.DBNull))
+                            if (!(drEvent["FromMPlocation"] is System.DBNull) & !(drEvent["ToMPlocation"] is System.DBNull) & !(drEvent["BeginPlusFootage"] is System.DBNull) & !(drEvent["EndPlusFootage"] is System.DBNull))
                             {
                                 if (bMilePosts)
                                 {
-                                    sFromFormattedStation = drEvent["BeginMilepost"].ToString() + "+" + string.Format(drEvent["BeginPlusFootage"].ToString(), "0000").ToString();
+                                    sFromFormattedStation = drEvent["FromMPlocation"].ToString() + "+" + Convert.ToDouble(drEvent["BeginPlusFootage"]).ToString("0000");
                                 }
                                 if (bMilePosts)
                                 {
-                                    sToFormattedStation = drEvent["EndMilepost"].ToString() + "+" + string.Format(drEvent["EndPlusFootage"].ToString(), "0000").ToString();
+                                    sToFormattedStation = drEvent["ToMPlocation"].ToString() + "+" + Convert.ToDouble(drEvent["EndPlusFootage"]).ToString("0000");
                                 }
                             }
                         }
@@ -1639,9 +1639,9 @@ namespace LightningNexGen
                 double dFromX = BottomLeft.X;
                 int iSectionLength = Convert.ToInt32(Math.Round((pTile.dEndStation - pTile.dBeginStation)));
 
-                string sOld = "[Station1] < " + pTile.dBeginStation + " AND [Station2] > " + pTile.dBeginStation;
-                string sNew = "[Station1] >= " + pTile.dBeginStation + " AND [Station2] <= " + pTile.dEndStation;
-                string sOld1 = "[Station1] < " + pTile.dEndStation + " AND [Station2] > " + pTile.dEndStation;
+                string sOld = FormattableString.Invariant($"[Station1] < {pTile.dBeginStation} AND [Station2] > {pTile.dBeginStation}");
+                string sNew = FormattableString.Invariant($"[Station1] >= {pTile.dBeginStation} AND [Station2] <= {pTile.dEndStation}");
+                string sOld1 = FormattableString.Invariant($"[Station1] < {pTile.dEndStation} AND [Station2] > {pTile.dEndStation}");
 
                 System.Data.DataRow[] foundRowsSTART = PolygonsTable.Select(sOld, "Station1 ASC");
                 System.Data.DataRow[] foundRows = PolygonsTable.Select(sNew);
@@ -1875,7 +1875,7 @@ namespace LightningNexGen
                         }
                         groupElement = ElementFactory.Instance.CreateGroupElement(pPageLayout, features1);
                         groupElement.SetAnchor(Anchor.BottomLeftCorner);
-                        groupElement.SetAnchorPoint(new Coordinate2D(dLabelX + sStationStartLabelWidth, descriptionGroupEnvelope.YMax - dTickSize));
+                        groupElement.SetAnchorPoint(new Coordinate2D(dLabelX + sStationStartLabelWidth, (descriptionGroupEnvelope ?? stationLabelEnv).YMax - dTickSize));
                         groupElement.SetX(dLabelX + sStationStartLabelWidth);
                         descriptionGroupEnvelope = groupElement.GetBounds();
                         if (descriptionGroupEnvelope.Height > sStationStartHeight)
@@ -2234,7 +2234,7 @@ namespace LightningNexGen
                 sThisText = sDescription;
 
                 DataRow dr;
-                if (sDescription == sPreviousText)
+                if (sDescription == sPreviousText && Math.Round(dBegin) <= Math.Round(dPreviousStation2))
                 {
                     if (dt.Rows.Count > 0)
                     {
@@ -2418,7 +2418,7 @@ namespace LightningNexGen
 
                 sThisText = sDescription;
 
-                if (sDescription == sLastText)
+                if (sDescription == sLastText && Math.Round(dBegin) <= Math.Round(dPreviousStation2))
                 {
                     if (dt.Rows.Count > 0)
                     {
