@@ -64,7 +64,7 @@ namespace LightningNexGen
     /// </summary>
     public partial class wndCustomInputBox : Window
     {
-        public bool DialogResultTrue { get; set; } = true;
+        public bool DialogResultTrue { get; set; } = false;
         public wndCustomInputBox()
         {
             InitializeComponent();
@@ -102,7 +102,6 @@ namespace LightningNexGen
         {
             if (e.Key == Key.Enter)
             {
-                DialogResultTrue = true;
                 cmdOK_Click(null, null);
             }
         }
