@@ -74,10 +74,10 @@ namespace LightningNexGen
 
 
                 string whereClause = $"{routeEventID}" + " And (" +
-                    $"({st.BeginMeasureField} <= {tile.dBeginStation} And {st.EndMeasureField} >= {tile.dBeginStation} And {st.EndMeasureField} <= {tile.dEndStation}) Or " +
-                    $"({st.BeginMeasureField} >= {tile.dBeginStation} And {st.BeginMeasureField} <= {tile.dEndStation} And {st.EndMeasureField} >= {tile.dEndStation}) Or " +
-                    $"({st.BeginMeasureField} >= {tile.dBeginStation} And {st.EndMeasureField} <= {tile.dEndStation}) Or " +
-                    $"({st.BeginMeasureField} <= {tile.dBeginStation} And {st.EndMeasureField} >= {tile.dEndStation}))";
+                    FormattableString.Invariant($"({st.BeginMeasureField} <= {tile.dBeginStation} And {st.EndMeasureField} >= {tile.dBeginStation} And {st.EndMeasureField} <= {tile.dEndStation}) Or ") +
+                    FormattableString.Invariant($"({st.BeginMeasureField} >= {tile.dBeginStation} And {st.BeginMeasureField} <= {tile.dEndStation} And {st.EndMeasureField} >= {tile.dEndStation}) Or ") +
+                    FormattableString.Invariant($"({st.BeginMeasureField} >= {tile.dBeginStation} And {st.EndMeasureField} <= {tile.dEndStation}) Or ") +
+                    FormattableString.Invariant($"({st.BeginMeasureField} <= {tile.dBeginStation} And {st.EndMeasureField} >= {tile.dEndStation}))");
 
                 ArcGIS.Core.Data.QueryFilter conditions = new ArcGIS.Core.Data.QueryFilter
                 {
@@ -175,7 +175,7 @@ namespace LightningNexGen
                     }
                     else
                     {
-                        dtbl = lstLayoutTable.AsEnumerable().CopyToDataTable();
+                        dtbl = lstLayoutTable.Copy();
                     }
                 }
                 catch (Exception ex)
