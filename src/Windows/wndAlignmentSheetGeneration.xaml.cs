@@ -411,7 +411,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
                             }
 
 
-                            for (double iLft = offsetDistance; iLft <= totalDistanceLeftAndRight * .5; iLft = iLft + offsetDistance)
+                            for (double iLft = offsetDistance; offsetDistance > 0 && iLft <= totalDistanceLeftAndRight * .5; iLft = iLft + offsetDistance)
                             {
                                 try
                                 {
@@ -458,7 +458,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
                                 }
                             }
 
-                            for (double iRt = offsetDistance; iRt <= totalDistanceLeftAndRight * .5; iRt = iRt + offsetDistance)
+                            for (double iRt = offsetDistance; offsetDistance > 0 && iRt <= totalDistanceLeftAndRight * .5; iRt = iRt + offsetDistance)
                             {
                                 try
                                 {
