@@ -119,7 +119,7 @@ namespace LightningNexGen
                     {
                         ftid = (int)rstCurrentState.Fields["FTID"].Value;
                         if (!(rstCurrentState.Fields["MID"].Value is DBNull)) lastFTMID = Convert.ToInt64(rstCurrentState.Fields["MID"].Value);
-                        if (MessageBox.Show("Station value exists more that once. Do you want to deactivate the old records and add the new record into " + lblTableName.Text + "?", "Confirm", MessageBoxButton.YesNoCancel, MessageBoxImage.Question) == MessageBoxResult.No)
+                        if (MessageBox.Show("Station value exists more that once. Do you want to deactivate the old records and add the new record into " + lblTableName.Text + "?", "Confirm", MessageBoxButton.YesNoCancel, MessageBoxImage.Question) != MessageBoxResult.Yes)
                         {
                             return;
                         }
@@ -139,16 +139,17 @@ namespace LightningNexGen
                 }
                 else
                     AddRecordIntoFTTableMatDescMaterial(ftid);
+
+                Close();
             }
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.Message, "Update Active", MessageBoxButton.OK, MessageBoxImage.Error);
+                Close();
             }
             finally
             {
                 if (dbs.State == 1) { dbs.Close(); }
-
-                Close();
             }
         }
 
@@ -356,13 +357,13 @@ namespace LightningNexGen
                         if (stackpanelOne.Children[1] is ComboBoxEdit)
                         {
                             ComboBoxEdit myComboBoxEdit = (ComboBoxEdit)stackpanelOne.Children[1];
-                            rstFT.Fields[myComboBoxEdit.Tag.ToString()].Value = myComboBoxEdit.SelectedItem.ToString();
+                            if (myComboBoxEdit.SelectedItem != null) rstFT.Fields[myComboBoxEdit.Tag.ToString()].Value = myComboBoxEdit.SelectedItem.ToString();
                         }
                         else
                         {
                             if (rstFT.Fields[myTextEdit.Tag.ToString()].Type == DataTypeEnum.adDouble | rstFT.Fields[myTextEdit.Tag.ToString()].Type == DataTypeEnum.adInteger | rstFT.Fields[myTextEdit.Tag].Type == DataTypeEnum.adNumeric | rstFT.Fields[myTextEdit.Tag.ToString()].Type == DataTypeEnum.adSmallInt | rstFT.Fields[myTextEdit.Tag.ToString()].Type == DataTypeEnum.adTinyInt)
                             {
-                                rstFT.Fields[myTextEdit.Tag].Value = double.Parse(myTextEdit.Text);
+                                if (!string.IsNullOrWhiteSpace(myTextEdit.Text)) rstFT.Fields[myTextEdit.Tag].Value = double.Parse(myTextEdit.Text);
                             }
                             else if (rstFT.Fields[myTextEdit.Tag.ToString()].Type == DataTypeEnum.adDate | rstFT.Fields[myTextEdit.Tag.ToString()].Type == DataTypeEnum.adDBTime | rstFT.Fields[myTextEdit.Tag.ToString()].Type == DataTypeEnum.adDBTimeStamp)
                             {
