@@ -286,7 +286,7 @@ namespace LightningNexGen
                         else
                         {
                             Globals.ProgressBox.WriteLine("No last used seed file found.");
-                            return;
+                            wndASG.txtSeedFile.Text = "";
                         }
 
                     }
