@@ -108,7 +108,6 @@ public partial class wndSelectFieldsForFT
                 if (((ObservableCollection<string>)lst2.ItemsSource).Contains(lstFields[i].Name))
                 {
                     if (lstFields[i].FieldType == ArcGIS.Core.Data.FieldType.Integer |
-                        lstFields[i].FieldType == ArcGIS.Core.Data.FieldType.Single |
                         lstFields[i].FieldType == ArcGIS.Core.Data.FieldType.SmallInteger |
                         lstFields[i].FieldType == ArcGIS.Core.Data.FieldType.BigInteger)
                     {
@@ -116,7 +115,8 @@ public partial class wndSelectFieldsForFT
                         lastCol += 1;
                         fieldsAdded += 1;
                     }
-                    else if (lstFields[i].FieldType == ArcGIS.Core.Data.FieldType.Double)
+                    else if (lstFields[i].FieldType == ArcGIS.Core.Data.FieldType.Double |
+                             lstFields[i].FieldType == ArcGIS.Core.Data.FieldType.Single)
                     {
                         AddField(FTTableName, lstFields[i].Name, "double", lastCol, "double");
                         lastCol += 1;
@@ -515,7 +515,7 @@ public partial class wndSelectFieldsForFT
                 return "Real";
 
             case "integer":
-                return "SmallInt";
+                return "Int";
 
             case "long":
                 return "BigInt";

@@ -805,8 +805,8 @@ namespace LightningNexGen
                            // Use the non-legacy "Real" datatype
               return "Real";
             case "integer": // Integer?
-              // Use the non-legacy "SmallInt" datatype
-              return "SmallInt";
+              // Use the non-legacy "Int" datatype
+              return "Int";
             case "long": // Long?
               return "BigInt";
             case "byte": // Byte?
