@@ -82,8 +82,7 @@ namespace LightningNexGen
                 if (txtSeedFile.Text.Length > 0)
                 {
                     txtConnectionString.Text =
-                        txtConnectionString.Text
-                            .Replace("??", txtSeedFile.Text ?? "");
+                        "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + txtSeedFile.Text;
                     cmdTestConnection.IsEnabled = true;
                 }
             }
@@ -200,6 +199,13 @@ namespace LightningNexGen
                     lstProjects = new List<Projects>();
                     foreach (DataRow dr in dtProject.Rows)
                     {
+                        sMXD = "";
+                        sAlias = "";
+                        sDescription = "";
+                        sProjectName = "";
+                        sProjectFolder = "";
+                        iProjectID = -1;
+                        bActive = false;
                         if (dr["MXD"] is DBNull == false) sMXD = dr["MXD"].ToString();
                         if (dr["Alias"] is DBNull == false) sAlias = dr["Alias"].ToString();
                         if (dr["Description"] is DBNull == false)
