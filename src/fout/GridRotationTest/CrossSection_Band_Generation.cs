@@ -424,7 +424,7 @@ namespace LightningNexGen
                     {
                         GraphicElement stationOnTopLast = null;
                         GraphicElement stationOnBottomLast = null;
-                        Coordinate2D coordToPlaceStationNumberOnTopOffsetLast = new Coordinate2D { };
+                        Coordinate2D coordToPlaceStationNumberOnTopOffsetLast = new Coordinate2D { X = dBegDrawPointX, Y = dTopLineVert };
                         if (!rightToLeft)
                         {
                             coordToPlaceStationNumberOnTopOffsetLast = new Coordinate2D
@@ -433,7 +433,7 @@ namespace LightningNexGen
                                 Y = dTopLineVert
                             };
                         }
-                        Coordinate2D coordToPlaceStationNumberOnBottomOffsetLast = new Coordinate2D { };
+                        Coordinate2D coordToPlaceStationNumberOnBottomOffsetLast = new Coordinate2D { X = dBegDrawPointX, Y = dLeftSide };
                         if (!rightToLeft)
                         {
                             coordToPlaceStationNumberOnBottomOffsetLast = new Coordinate2D
