@@ -506,6 +506,10 @@ namespace LightningNexGen
                 GetTables(ceSection10);
 
                 ceSection10.SelectedIndex = 0;
+                if (!string.IsNullOrEmpty(sBOMTable) && ceSection10.Items.Contains(sBOMTable))
+                {
+                    ceSection10.SelectedItem = sBOMTable;
+                }
 
 
                 spBOMTables222.Children.Add(lHeader2);
