@@ -46,6 +46,17 @@ namespace LightningNexGen.Tests
             Assert.Equal((0, 0, 10, 10), (profile[0].Station, profile[0].Elevation, profile[8].Station, profile[8].Elevation));
         }
 
+        [Fact]
+        public void FilletOfACornerTooTightForTheRadiusKeepsItsArcOnTheTangentPoints()
+        {
+            var profile = new ObservableCollection<SurfDef2> { new SurfDef2(0, 0), new SurfDef2(10, 0), new SurfDef2(10, 4) };
+
+            Assert.True(profile.FilletAt(1, 5, 4));
+
+            // The second leg is only 4 long, so the arc shrinks to radius 4 about (6, 4), from (6, 0) to (10, 4).
+            Assert.All(profile.Skip(1).Take(7), p => Assert.Equal(4, GlobalFunctions.Dis2D(6, 4, p.Station, p.Elevation), 9));
+        }
+
         [Theory]
         [InlineData(0, 10, 10)]  // an end point has no corner
         [InlineData(1, 10, 0)]   // a leg of no length
