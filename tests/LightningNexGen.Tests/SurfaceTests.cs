@@ -57,6 +57,17 @@ namespace LightningNexGen.Tests
             Assert.All(profile.Skip(1).Take(7), p => Assert.Equal(4, GlobalFunctions.Dis2D(6, 4, p.Station, p.Elevation), 9));
         }
 
+        [Fact]
+        public void FilletOfACornerTurningDownRunsForwardFromTheFirstTangentPoint()
+        {
+            var profile = new ObservableCollection<SurfDef2> { new SurfDef2(0, 0), new SurfDef2(10, 0), new SurfDef2(10, -10) };
+
+            Assert.True(profile.FilletAt(1, 2, 4));
+
+            // No zig-zag: the stations never go back along the profile.
+            Assert.All(profile.Zip(profile.Skip(1)), p => Assert.True(p.Second.Station >= p.First.Station - 1e-9));
+        }
+
         [Theory]
         [InlineData(0, 10, 10)]  // an end point has no corner
         [InlineData(1, 10, 0)]   // a leg of no length
