@@ -338,7 +338,7 @@ namespace LightningNexGen
                                 }
                                 finally
                                 {
-                                    if (recLayerAttr.State == 1)
+                                    if (recLayerAttr.State == (int)ObjectStateEnum.adStateOpen)
                                         recLayerAttr.Close();
                                 }
                             }
@@ -357,7 +357,7 @@ namespace LightningNexGen
                 }
                 finally
                 {
-                    if (recSet.State == 1)
+                    if (recSet.State == (int)ObjectStateEnum.adStateOpen)
                         recSet.Close();
                 }
             }
@@ -367,7 +367,7 @@ namespace LightningNexGen
             }
             finally
             {
-                if (cn.State == 1)
+                if (cn.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     cn.Close();
                 }
