@@ -785,7 +785,7 @@ public static partial class GlobalFunctions
                     sSurface.EqualInterval = false;
 
 
-                if (sSurface.Type == 15)
+                if (sSurface.Type == (int)Globals.SurfaceType.GraphFeature)
                 {
                     if (sSurface.FT_Table == "")
                     {

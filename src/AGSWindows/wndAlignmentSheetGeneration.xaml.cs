@@ -222,7 +222,7 @@ namespace LightningNexGen
                         WindowStartupLocation = WindowStartupLocation.CenterOwner
                     };
 
-                    if (selectedSurface.Type == 15)
+                    if (selectedSurface.Type == (int)Globals.SurfaceType.GraphFeature)
                     {
                         Wnd.TypeFT = true;
                         Wnd.sFTTable = selectedSurface.FT_Table;

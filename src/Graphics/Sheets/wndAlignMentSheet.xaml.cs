@@ -23,7 +23,7 @@ namespace LightningNexGen
         {
             try
             {
-                List<Surface> lstFTForThisGraph = (from x in Globals.SurfaceList where x.Type == 15 select x).ToList();
+                List<Surface> lstFTForThisGraph = (from x in Globals.SurfaceList where x.Type == (int)Globals.SurfaceType.GraphFeature select x).ToList();
                 if (lstFTForThisGraph.Count == 0)
                 {
                     Globals.ProgressBox.WriteLine("You have no attached FT Surfaces in your Database.", false);
@@ -128,7 +128,7 @@ namespace LightningNexGen
                 };
 
                 // Add items to the list box
-                foreach (Surface FTSurfaceInDatabase in (from x in Globals.SurfaceList where x.Type == 15 select x).ToList())
+                foreach (Surface FTSurfaceInDatabase in (from x in Globals.SurfaceList where x.Type == (int)Globals.SurfaceType.GraphFeature select x).ToList())
                 {
                     ListBoxEditItem lbi = new ListBoxEditItem
                     {
