@@ -73,7 +73,7 @@ namespace LightningNexGen
                             DataRow firstRow = RowsBAND.Rows[0];
                             if (!(firstRow["BName"] is DBNull))
                             {
-                                string sBName = (string)firstRow["BName"].ToString();
+                                string sBName = firstRow["BName"].ToString();
                                 GlobalFunctions.SelectItemInBandDropDownByName(cboGraphBand, sBName);
                             }
 
@@ -209,7 +209,7 @@ namespace LightningNexGen
                 StackPanel stkPageAndMap = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Height = 23, HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Bottom };
                 stkDScaleAndUnits.Children.Add(new TextBlock
                 {
-                    Text = "Scale: 1 " + ((System.Windows.Controls.Label)lblPageUnitsSingular).Content.ToString() + " =",
+                    Text = "Scale: 1 " + lblPageUnitsSingular.Content.ToString() + " =",
                     FontWeight = FontWeights.Bold,
                     FontSize = 14,
                     Foreground = new LinearGradientBrush { ColorInterpolationMode = ColorInterpolationMode.ScRgbLinearInterpolation, StartPoint = new Point(0, 0), EndPoint = new Point(0, 1.5), GradientStops = gscBlueGradient },
@@ -220,7 +220,7 @@ namespace LightningNexGen
                 stkPageAndMap.Children.Add(new System.Windows.Controls.Separator { Width = 5, Visibility = System.Windows.Visibility.Hidden });
                 stkPageAndMap.Children.Add(new TextBlock
                 {
-                    Text = ((System.Windows.Controls.Label)lblMapUnitsPlural).Content.ToString(),
+                    Text = lblMapUnitsPlural.Content.ToString(),
                     FontWeight = FontWeights.Bold,
                     FontSize = 14,
                     Foreground = new LinearGradientBrush { ColorInterpolationMode = ColorInterpolationMode.ScRgbLinearInterpolation, StartPoint = new Point(0, 0), EndPoint = new Point(0, 1.5), GradientStops = gscBlueGradient },
@@ -245,7 +245,7 @@ namespace LightningNexGen
                 DevExpress.Xpf.Editors.SpinEdit spnHorLines = new DevExpress.Xpf.Editors.SpinEdit { EditValue = dSpacingHorizontalLines, Width = 70, Increment = 0.01M, MinValue = 0.01M };
                 stkHorLines.Children.Add(spnHorLines);
                 spnHorLines.AddHandler(DevExpress.Xpf.Editors.SpinEdit.EditValueChangedEvent, new DevExpress.Xpf.Editors.EditValueChangedEventHandler(AnythingInSurfaces_From_SomeSpinEdit));
-                stkMapUnits1.Children.Add(new System.Windows.Controls.Label { Content = ((System.Windows.Controls.Label)lblMapUnitsPlural).Content.ToString(), FontSize = 11 });
+                stkMapUnits1.Children.Add(new System.Windows.Controls.Label { Content = lblMapUnitsPlural.Content.ToString(), FontSize = 11 });
 
                 // Minor
                 StackPanel stkSpMajHz = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Height = 23, HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = System.Windows.VerticalAlignment.Bottom };
@@ -263,7 +263,7 @@ namespace LightningNexGen
                 stkVerLines.Children.Add(new System.Windows.Controls.Separator { Width = 5, Visibility = System.Windows.Visibility.Hidden });
                 DevExpress.Xpf.Editors.SpinEdit spnVerticalLines = new DevExpress.Xpf.Editors.SpinEdit { EditValue = dSpacingVerticalLines, Width = 70 };
                 stkVerLines.Children.Add(spnVerticalLines);
-                stkMapUnits2.Children.Add(new System.Windows.Controls.Label { Content = ((System.Windows.Controls.Label)lblMapUnitsPlural).Content.ToString(), FontSize = 11 });
+                stkMapUnits2.Children.Add(new System.Windows.Controls.Label { Content = lblMapUnitsPlural.Content.ToString(), FontSize = 11 });
 
                 // Minor
                 StackPanel stkSpMajVz = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Height = 23, HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = System.Windows.VerticalAlignment.Bottom };
