@@ -27,7 +27,7 @@ namespace LightningNexGen
         private static ObservableCollection<SurfDef> LoadSurfDefData(DataTable dtSurfDef, string sElevationCol, Surface surface, bool loadDOC = false) 
         {
             ObservableCollection<SurfDef> surfDefData = new ObservableCollection<SurfDef>();
-            if (surface.Type != 15)
+            if (surface.Type != (int)Globals.SurfaceType.GraphFeature)
             {
                 foreach (DataRow dr in dtSurfDef.Rows)
                 {

@@ -115,7 +115,7 @@ namespace LightningNexGen
             {
                 double dblMinScale = GetMinimumVerticalScale(Convert.ToDouble(numProfSpacingMajorHorizontalLines.Value), Convert.ToDouble(numProfBottomValue.Value),
                     EnvBand, chkProfConstantRange.IsChecked!.Value, chkProfFlipData.IsChecked!.Value, Convert.ToDouble(numProfOffset.Value),
-                    Globals.SurfaceList.Where(x => x.Type != 15).ToList().Where(y => y.DrawInProfile).OrderBy(z => z.Priority).ToList());
+                    Globals.SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).ToList().Where(y => y.DrawInProfile).OrderBy(z => z.Priority).ToList());
 
                 if (!double.IsInfinity(dblMinScale))
                 {
@@ -168,7 +168,7 @@ namespace LightningNexGen
         {
             if (!chkProfOverrideOptimization.IsChecked!.Value)
             {
-                SetMinimumVerticalScale(Globals.SurfaceList.Where(x => x.Type != 15).ToList().Where(y => y.DrawInProfile).OrderBy(z => z.Priority).ToList());
+                SetMinimumVerticalScale(Globals.SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).ToList().Where(y => y.DrawInProfile).OrderBy(z => z.Priority).ToList());
             }
         }
 
@@ -176,7 +176,7 @@ namespace LightningNexGen
         {
             if (!chkProfOverrideOptimization.IsChecked!.Value)
             {
-                SetMinimumVerticalScale(Globals.SurfaceList.Where(x => x.Type != 15).ToList().Where(y => y.DrawInProfile).OrderBy(z => z.Priority).ToList());
+                SetMinimumVerticalScale(Globals.SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).ToList().Where(y => y.DrawInProfile).OrderBy(z => z.Priority).ToList());
             }
         }
 
@@ -184,7 +184,7 @@ namespace LightningNexGen
         {
             if (!chkProfOverrideOptimization.IsChecked!.Value)
             {
-                SetMinimumVerticalScale(Globals.SurfaceList.Where(x => x.Type != 15).ToList().Where(y => y.DrawInProfile).OrderBy(z => z.Priority).ToList());
+                SetMinimumVerticalScale(Globals.SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).ToList().Where(y => y.DrawInProfile).OrderBy(z => z.Priority).ToList());
             }
         }
     }
