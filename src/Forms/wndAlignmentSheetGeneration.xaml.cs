@@ -465,8 +465,8 @@ namespace LightningNexGen
                 bool hasHalo = (bool)chkHasHalo.IsChecked;
                 bool HasHotDog = (bool)chkHasHotDog.IsChecked;
 
-                TextStyle ThisTS = new TextStyle(ThisWindow.txtInput.Text, cboFontSelector.DisplayText, (double)(double)numSizeTextStyle.Value, (bool)chkIsBold.IsChecked, (bool)chkIsItalic.IsChecked,
-                    (bool)chkIsUnderlined.IsChecked, (double)HaloSize, (double)(double)numHotDogSizeTextStyle.Value, hc, fc, hgc, (bool)chkFillHotDog.IsChecked, hgcf,
+                TextStyle ThisTS = new TextStyle(ThisWindow.txtInput.Text, cboFontSelector.DisplayText, (double)numSizeTextStyle.Value, (bool)chkIsBold.IsChecked, (bool)chkIsItalic.IsChecked,
+                    (bool)chkIsUnderlined.IsChecked, HaloSize, (double)numHotDogSizeTextStyle.Value, hc, fc, hgc, (bool)chkFillHotDog.IsChecked, hgcf,
                     (bool)chkRoundingTextStyle.IsChecked, hasHalo, HasHotDog);
                 Globals.AllTextStyles.Add(ThisTS);
 
@@ -639,7 +639,7 @@ namespace LightningNexGen
                 if (lstbxTextStylesList.SelectedItem != null)
                 {
                     ((TextStyle)lstbxTextStylesList.SelectedItem).IsReadingFromDB = false;
-                    ((TextStyle)lstbxTextStylesList.SelectedItem).HaloSize = (double)(double)numHaloSizeTextStyle.Value;
+                    ((TextStyle)lstbxTextStylesList.SelectedItem).HaloSize = (double)numHaloSizeTextStyle.Value;
                 }
             }
             catch (Exception) { }
@@ -652,7 +652,7 @@ namespace LightningNexGen
                 if (lstbxTextStylesList.SelectedItem != null)
                 {
                     ((TextStyle)lstbxTextStylesList.SelectedItem).IsReadingFromDB = false;
-                    ((TextStyle)lstbxTextStylesList.SelectedItem).FontSize = (double)(double)numSizeTextStyle.Value;
+                    ((TextStyle)lstbxTextStylesList.SelectedItem).FontSize = (double)numSizeTextStyle.Value;
                 }
             }
             catch (Exception) { }
@@ -665,7 +665,7 @@ namespace LightningNexGen
                 if (lstbxTextStylesList.SelectedItem != null)
                 {
                     ((TextStyle)lstbxTextStylesList.SelectedItem).IsReadingFromDB = false;
-                    ((TextStyle)lstbxTextStylesList.SelectedItem).HotDogSize = (double)(double)numHotDogSizeTextStyle.Value;
+                    ((TextStyle)lstbxTextStylesList.SelectedItem).HotDogSize = (double)numHotDogSizeTextStyle.Value;
                 }
             }
             catch (Exception) { }
