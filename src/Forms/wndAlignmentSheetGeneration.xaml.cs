@@ -849,11 +849,11 @@ namespace LightningNexGen
                 }.ShowDialog();
             }
 
-            System.Data.DataTable dtShApi = GlobalFunctions.QueryDataTable($"SELECT * FROM [Sheet] WHERE [GroupID] = {GroupID}");
+            System.Data.DataTable dtSheets = GlobalFunctions.QueryDataTable($"SELECT * FROM [Sheet] WHERE [GroupID] = {GroupID}");
 
             try
             {
-                foreach (DataRow SheetDR in dtShApi.Rows)
+                foreach (DataRow SheetDR in dtSheets.Rows)
                 {
                     int SheetID = (int)SheetDR["SID"];
 
