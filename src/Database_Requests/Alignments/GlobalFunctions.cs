@@ -90,10 +90,10 @@ namespace LightningNexGen
                                     } // END - Segment is Curve
                                 else
                                     {
-                                        var dStartElev = ((Segment)v).StartPoint.Z;
-                                        var dEndElev = ((Segment)v).EndPoint.Z;
+                                        var dStartElev = v.StartPoint.Z;
+                                        var dEndElev = v.EndPoint.Z;
                                         var dDiffInElevs = Math.Abs(dStartElev - dEndElev);
-                                        var d2DLength = ((Segment)v).Length;
+                                        var d2DLength = v.Length;
                                         var d2DlengthSquared = Math.Pow(d2DLength, 2);
                                         var d3DlengthSquared = Math.Pow(dDiffInElevs, 2);
                                         var dCalc = Math.Sqrt(d2DlengthSquared + d3DlengthSquared);
