@@ -48,7 +48,7 @@ namespace LightningNexGen
             if (cboTemplatePane.SelectedIndex == -1) { Cursor = Cursors.Arrow; return; }
             try
             {
-                gv bandInfo = new gv();
+                BandInfo bandInfo = new BandInfo();
                 if (ShtGen.MyGroup == null) return;
                 if (Globals.SurfaceList == null) return;
                 if (Globals.SurfaceList.Count == 0) return;
@@ -75,7 +75,7 @@ namespace LightningNexGen
                 else return;
                 bandInfo.pBandElement = ThisLayout.FindElement(sVal);
                 bandInfo.EnvBand = null;
-                await QueuedTask.Run(bandInfo.aok);
+                await QueuedTask.Run(bandInfo.ReadBounds);
                 if (bandInfo.EnvBand.Height == 0.00) return;
 
                 int nDecimals = 0;

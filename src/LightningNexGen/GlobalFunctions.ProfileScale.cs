@@ -100,7 +100,7 @@ public static partial class GlobalFunctions
 /// <summary>
 /// Band information: the band element of the layout and its bounds.
 /// </summary>
-public class gv
+public class BandInfo
 {
     public Element pBandElement { get; set; }
     public Envelope EnvBand { get; set; }
@@ -108,7 +108,7 @@ public class gv
     /// <summary>
     /// Reads the bounds of the band element (run on the MCT).
     /// </summary>
-    public void aok()
+    public void ReadBounds()
     {
         EnvBand = pBandElement.GetBounds();
     }
