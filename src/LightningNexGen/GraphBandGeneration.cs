@@ -81,38 +81,38 @@ namespace LightningNexGen
                 else
                     dUnits = 1.0;
 
-                VerticalAlignment mysBooVerticalAlignmentRightTop = VerticalAlignment.Center;
-                VerticalAlignment mysBooVerticalAlignmentLeftTop = VerticalAlignment.Center;
-                HorizontalAlignment mysBooHorizontalAlignmentRightTop = HorizontalAlignment.Center;
-                HorizontalAlignment mysBooHorizontalAlignmentLeftTop = HorizontalAlignment.Center;
+                VerticalAlignment stationVerticalAlignmentRightTop = VerticalAlignment.Center;
+                VerticalAlignment stationVerticalAlignmentLeftTop = VerticalAlignment.Center;
+                HorizontalAlignment stationHorizontalAlignmentRightTop = HorizontalAlignment.Center;
+                HorizontalAlignment stationHorizontalAlignmentLeftTop = HorizontalAlignment.Center;
                 if (StationRotation > 0 & StationRotation < 75)
                 {
-                    mysBooVerticalAlignmentRightTop = VerticalAlignment.Bottom;
-                    mysBooVerticalAlignmentLeftTop = VerticalAlignment.Top;
-                    mysBooHorizontalAlignmentRightTop = HorizontalAlignment.Left;
-                    mysBooHorizontalAlignmentLeftTop = HorizontalAlignment.Right;
+                    stationVerticalAlignmentRightTop = VerticalAlignment.Bottom;
+                    stationVerticalAlignmentLeftTop = VerticalAlignment.Top;
+                    stationHorizontalAlignmentRightTop = HorizontalAlignment.Left;
+                    stationHorizontalAlignmentLeftTop = HorizontalAlignment.Right;
                 }
                 else if (StationRotation > 75)
                 {
-                    mysBooHorizontalAlignmentRightTop = HorizontalAlignment.Left;
-                    mysBooHorizontalAlignmentLeftTop = HorizontalAlignment.Right;
+                    stationHorizontalAlignmentRightTop = HorizontalAlignment.Left;
+                    stationHorizontalAlignmentLeftTop = HorizontalAlignment.Right;
                 }
                 else if (StationRotation < 0 & StationRotation >= -75)
                 {
-                    mysBooVerticalAlignmentRightTop = VerticalAlignment.Bottom;
-                    mysBooVerticalAlignmentLeftTop = VerticalAlignment.Top;
-                    mysBooHorizontalAlignmentRightTop = HorizontalAlignment.Right;
-                    mysBooHorizontalAlignmentLeftTop = HorizontalAlignment.Left;
+                    stationVerticalAlignmentRightTop = VerticalAlignment.Bottom;
+                    stationVerticalAlignmentLeftTop = VerticalAlignment.Top;
+                    stationHorizontalAlignmentRightTop = HorizontalAlignment.Right;
+                    stationHorizontalAlignmentLeftTop = HorizontalAlignment.Left;
                 }
                 else if (StationRotation < -75)
                 {
-                    mysBooHorizontalAlignmentRightTop = HorizontalAlignment.Right;
-                    mysBooHorizontalAlignmentLeftTop = HorizontalAlignment.Left;
+                    stationHorizontalAlignmentRightTop = HorizontalAlignment.Right;
+                    stationHorizontalAlignmentLeftTop = HorizontalAlignment.Left;
                 }
                 else if (StationRotation == 0)
                 {
-                    mysBooVerticalAlignmentRightTop = VerticalAlignment.Bottom;
-                    mysBooVerticalAlignmentLeftTop = VerticalAlignment.Top;
+                    stationVerticalAlignmentRightTop = VerticalAlignment.Bottom;
+                    stationVerticalAlignmentLeftTop = VerticalAlignment.Top;
                 }
 
                 Envelope env = this.BandRectangle.GetBounds(false);
@@ -379,8 +379,8 @@ namespace LightningNexGen
                                                                             eqNewString,
                                                                             this.StationsTS,
                                                                             this.StationRotation,
-                                                                            mysBooHorizontalAlignmentRightTop,
-                                                                            mysBooVerticalAlignmentRightTop);
+                                                                            stationHorizontalAlignmentRightTop,
+                                                                            stationVerticalAlignmentRightTop);
                             lstGraphicElementForTextElementsStations.Add(tmpTextLabel0);
                         }
 
@@ -391,8 +391,8 @@ namespace LightningNexGen
                                                                                 eqNewString,
                                                                                 this.StationsTS,
                                                                                 this.StationRotation,
-                                                                                mysBooHorizontalAlignmentLeftTop,
-                                                                                mysBooVerticalAlignmentLeftTop);
+                                                                                stationHorizontalAlignmentLeftTop,
+                                                                                stationVerticalAlignmentLeftTop);
                             lstGraphicElementForTextElementsStations.Add(tmpTextLabelFirst);
                         }
                     }
@@ -407,8 +407,8 @@ namespace LightningNexGen
                                                                             eqNewString,
                                                                             this.StationsTS,
                                                                             this.StationRotation,
-                                                                            mysBooHorizontalAlignmentRightTop,
-                                                                            mysBooVerticalAlignmentRightTop);
+                                                                            stationHorizontalAlignmentRightTop,
+                                                                            stationVerticalAlignmentRightTop);
                             lstGraphicElementForTextElementsStations.Add(tmpTextLabel0);
                         }
 
@@ -419,8 +419,8 @@ namespace LightningNexGen
                                                                                 eqNewString,
                                                                                 this.StationsTS,
                                                                                 this.StationRotation,
-                                                                                mysBooHorizontalAlignmentLeftTop,
-                                                                                mysBooVerticalAlignmentLeftTop);
+                                                                                stationHorizontalAlignmentLeftTop,
+                                                                                stationVerticalAlignmentLeftTop);
                             lstGraphicElementForTextElementsStations.Add(tmpTextLabelFirst);
                         }
                     }
@@ -521,8 +521,8 @@ namespace LightningNexGen
                                                                                         eqNewString,
                                                                                         this.StationsTS,
                                                                                         this.StationRotation,
-                                                                                        mysBooHorizontalAlignmentRightTop,
-                                                                                        mysBooVerticalAlignmentRightTop);
+                                                                                        stationHorizontalAlignmentRightTop,
+                                                                                        stationVerticalAlignmentRightTop);
                         lstGraphicElementForTextElementsStations.Add(tmpTextLabelGraphicTopElement);
                         label0Bounds = tmpTextLabelGraphicTopElement.GetBounds(true);
                     }
@@ -534,8 +534,8 @@ namespace LightningNexGen
                                                                                         eqNewString,
                                                                                         this.StationsTS,
                                                                                         this.StationRotation,
-                                                                                        mysBooHorizontalAlignmentLeftTop,
-                                                                                        mysBooVerticalAlignmentLeftTop);
+                                                                                        stationHorizontalAlignmentLeftTop,
+                                                                                        stationVerticalAlignmentLeftTop);
                         lstGraphicElementForTextElementsStations.Add(tmpTextLabelGraphicBottomElement);
                         Envelope envBottom = tmpTextLabelGraphicBottomElement.GetBounds(true);
                     }
