@@ -447,11 +447,11 @@ namespace LightningNexGen
             // nearly straight corner -> no usable fillet
             if (theta < 1e-12) return false;
 
-            double halfHat = theta * 0.5;
-            double sinHalf = Math.Sin(halfHat);
+            double halfTheta = theta * 0.5;
+            double sinHalf = Math.Sin(halfTheta);
             if (Math.Abs(sinHalf) < 1e-12) return false;
 
-            double tanHalf = Math.Tan(halfHat);
+            double tanHalf = Math.Tan(halfTheta);
             if (Math.Abs(tanHalf) < 1e-12) return false;
 
             // tangent length along each segment
