@@ -24,15 +24,15 @@ namespace LightningNexGen
 
             try
             {
-                bool lstChecked = (bool)parameters[0];
+                bool bProjectFeature = (bool)parameters[0];
                 FeatureLayer gl = (FeatureLayer)parameters[1];
                 Recordset WetRST = (Recordset)parameters[2];
                 Recordset WetTypeRST = (Recordset)parameters[3];
                 Recordset WetLocRST = (Recordset)parameters[4];
                 QueryFilter qf = (QueryFilter)parameters[5];
-                string SectionType = parameters[6].ToString();
+                string sStationFormat = parameters[6].ToString();
                 CrossingLayer p = (CrossingLayer)parameters[7];
-                bool isCrossingLayer = (bool)parameters[8];
+                bool bMetric = (bool)parameters[8];
 
                 ADODB.Connection m_cnADO;
                 m_cnADO = new ADODB.ConnectionClass();
