@@ -412,9 +412,7 @@ namespace LightningNexGen
                 DataRow firstRow = dtPoints.Rows[0];
 
 
-                DataTable dt = dtPoints;
-
-                DataRow[] dr = dt.Select("Station >= " + (tile.dBeginStation - 0.1).ToString(System.Globalization.CultureInfo.InvariantCulture) + 
+                DataRow[] dr = dtPoints.Select("Station >= " + (tile.dBeginStation - 0.1).ToString(System.Globalization.CultureInfo.InvariantCulture) + 
                     " AND Station <= " + (tile.dEndStation + 0.1).ToString(System.Globalization.CultureInfo.InvariantCulture), "Station " + ascending);
                 DataRow lastRow = dtPoints.Rows[dtPoints.Rows.Count - 1];
                 
