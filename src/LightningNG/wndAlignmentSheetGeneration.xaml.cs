@@ -410,7 +410,7 @@ namespace LightningNexGen
                         else if(ShtGen.MyGroup.GTYPE == Globals.GroupType.HorizontalGroup) polygon.Symbol = hptSymbol.MakeSymbolReference();
                         else if(ShtGen.MyGroup.GTYPE == Globals.GroupType.EquationGroup) polygon.Symbol = hpeSymbol.MakeSymbolReference();
 
-                        Tile myTile = t as Tile;
+                        Tile myTile = t;
                         IOrderedEnumerable<PropertyInfo> properties = from p in myTile.GetType().GetProperties() orderby p.Name select p;
                         ElementInfo elm = new ElementInfo();
                         IList<CIMStringMap> props = new List<CIMStringMap>();
