@@ -44,10 +44,10 @@ namespace LightningNexGen
                 double spxx = 0;
                 double dasq = 0;
 
-                if ((double)dDataFrameWidth > 0)
+                if (dDataFrameWidth > 0)
                 {
 
-                    dDataFrameUnits = (double)dDataFrameWidth;
+                    dDataFrameUnits = dDataFrameWidth;
 
 
                     ilinearUnits = oTS.Scale;
@@ -67,7 +67,7 @@ namespace LightningNexGen
                     Total = (linearUnitsSheet / (double)ilinearUnits);
                       double uppc = Conversion.Val(Total);
                     //...THIS IS WHERE THE ROUNDING HAS AN AFFECT!!!!
-                    dasq = ((double)dDataFrameUnits - (double)(double)uppc) * 0.5;
+                    dasq = (dDataFrameUnits - uppc) * 0.5;
 
 
 
@@ -93,12 +93,12 @@ namespace LightningNexGen
                             double igrid = ilinearUnits * dDataFrameHeight; ;
 
 
-                            if ((double)dDataFrameHeight > 0)
+                            if (dDataFrameHeight > 0)
                             {
                                 numCorridorBuffer.MaxValue =  (decimal)(igrid * 0.35);
 
 
-                                if ((decimal)numCorridorBuffer.Value > (decimal)numCorridorBuffer.MaxValue)
+                                if (numCorridorBuffer.Value > (decimal)numCorridorBuffer.MaxValue)
                                 {
                                     numCorridorBuffer.Value = (decimal)(igrid *= 0.25);
                                 }
