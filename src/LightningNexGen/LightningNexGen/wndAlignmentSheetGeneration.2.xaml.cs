@@ -38,11 +38,11 @@ namespace LightningNexGen
                 double dDataFrameUnits = 0;
                 double Total = 0;
                 int linearUnitsSheet = 0;
-                const double ft2mf = 12.0;
-                const double en = 0.01;
-                double stt = 0;
-                double spxx = 0;
-                double dasq = 0;
+                const double inchesPerFoot = 12.0;
+                const double minMatchLineWidth = 0.01;
+                double dMinMatchLineWidth = 0;
+                double dMaxMatchLineWidth = 0;
+                double dMatchLineWidth = 0;
 
                 if (dDataFrameWidth > 0)
                 {
@@ -56,7 +56,7 @@ namespace LightningNexGen
                     if (!bMetricProjectUnits) // Project CS is U.S. Foot/Survey Foot
                     {
                         // set match units to Feet            
-                        ilinearUnits = (int)Math.Round(ilinearUnits / ft2mf);
+                        ilinearUnits = (int)Math.Round(ilinearUnits / inchesPerFoot);
                     }
                     else
                     {
@@ -65,19 +65,19 @@ namespace LightningNexGen
                         ilinearUnits = (int)Math.Round(ilinearUnits / 100.0);
                     }
                     Total = (linearUnitsSheet / (double)ilinearUnits);
-                      double uppc = Conversion.Val(Total);
+                      double dPageUnitsUsed = Conversion.Val(Total);
                     //...THIS IS WHERE THE ROUNDING HAS AN AFFECT!!!!
-                    dasq = (dDataFrameUnits - uppc) * 0.5;
+                    dMatchLineWidth = (dDataFrameUnits - dPageUnitsUsed) * 0.5;
 
 
 
-                    numSetMatchLineWidth.Value = (decimal)Math.Round(dasq, 2);
+                    numSetMatchLineWidth.Value = (decimal)Math.Round(dMatchLineWidth, 2);
                     numPageUnitsUsed.Value = (decimal)Math.Round(Total, 2);
-                    stt  = en;
-                    spxx  = dDataFrameUnits * 0.49;
-                    object[] args = { stt, spxx};
-                    AnimationInOutDelegate oDAL2 = new AnimationInOutDelegate(this.AnimateInOrOut);
-                    oDAL2.DynamicInvoke(args);
+                    dMinMatchLineWidth  = minMatchLineWidth;
+                    dMaxMatchLineWidth  = dDataFrameUnits * 0.49;
+                    object[] args = { dMinMatchLineWidth, dMaxMatchLineWidth};
+                    AnimationInOutDelegate animateInOut = new AnimationInOutDelegate(this.AnimateInOrOut);
+                    animateInOut.DynamicInvoke(args);
                     if(lblUnacceptableNotice.Visibility == Visibility.Hidden)
                     {
                         cmdGenerateTiles.IsEnabled = true;
@@ -153,19 +153,19 @@ namespace LightningNexGen
 
                             iLinearUnits /= 100 ;
                         }
-                       double PagesUsedPerCentersKm = (dDataFrameWidth - (double)numSetMatchLineWidth.Value * 2); // Setmatchline
-                        PagesUsedPerCentersKm *= iLinearUnits;
-                        double upkm = Conversion.Val(PagesUsedPerCentersKm / iLinearUnits);  // Pagesusedpercenterskm
-                        numPageUnitsUsed.Value = (decimal)Math.Round(upkm, 2);
-                        numLinearUnitsPerSheet.Value = (decimal)Math.Round(PagesUsedPerCentersKm);
-                        double stt = dDataFrameWidth;
-                        double spxx = dDataFrameWidth;
+                       double dLinearUnitsPerSheet = (dDataFrameWidth - (double)numSetMatchLineWidth.Value * 2); // Setmatchline
+                        dLinearUnitsPerSheet *= iLinearUnits;
+                        double dPageUnitsUsed = Conversion.Val(dLinearUnitsPerSheet / iLinearUnits);
+                        numPageUnitsUsed.Value = (decimal)Math.Round(dPageUnitsUsed, 2);
+                        numLinearUnitsPerSheet.Value = (decimal)Math.Round(dLinearUnitsPerSheet);
+                        double dMinMatchLineWidth = dDataFrameWidth;
+                        double dMaxMatchLineWidth = dDataFrameWidth;
 
-                        stt = 0.01;
-                        spxx  = dDataFrameWidth * 0.49;
-                        object[] args = { stt, spxx };
-                        AnimationInOutDelegate oDAL2 = new AnimationInOutDelegate(this.AnimateInOrOut);
-                        oDAL2.DynamicInvoke(args);
+                        dMinMatchLineWidth = 0.01;
+                        dMaxMatchLineWidth  = dDataFrameWidth * 0.49;
+                        object[] args = { dMinMatchLineWidth, dMaxMatchLineWidth };
+                        AnimationInOutDelegate animateInOut = new AnimationInOutDelegate(this.AnimateInOrOut);
+                        animateInOut.DynamicInvoke(args);
                         if (lblUnacceptableNotice.Visibility == Visibility.Hidden)
                         {
                             if (cboSheetGroup.SelectedIndex <= 1)
