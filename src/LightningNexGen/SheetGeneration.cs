@@ -579,7 +579,7 @@ namespace LightningNexGen
                         
                         bool bDrawStationLeaderToBandBottomPIs = (bool)MainForm.chkStationLeadersToBandBottom.IsChecked;
                         bool bDrawStationLeaderMaterialsBand = (bool)MainForm.chkStationLeader.IsChecked;
-                        int iHorizontalAlignmentStations = (int)MainForm.cboMaterialAlignmentStations.SelectedIndex;
+                        int iHorizontalAlignmentStations = MainForm.cboMaterialAlignmentStations.SelectedIndex;
                         TextStyle ElevationTS = (TextStyle)MainForm.cboTextStyleElevations.SelectedItem;
                         TextStyle StationTS = (TextStyle)MainForm.cboTextStyleStations.SelectedItem;
                         
@@ -738,7 +738,7 @@ namespace LightningNexGen
                             sHorizontalScale = $"1\" = {lScale/12.0}'";
                             if (profileIsInches)
                             {
-                                sVerticalScale = "1\" = " + Math.Round((double)dProfVertScale * 12) + "\"";
+                                sVerticalScale = "1\" = " + Math.Round(dProfVertScale * 12) + "\"";
                             }
                             else
                             {
@@ -750,7 +750,7 @@ namespace LightningNexGen
                             sHorizontalScale = $"1 cm = {lScale/100.0} m";
                             if (profileIsInches)
                             {
-                                sVerticalScale = "1 cm = " + Math.Round((double)dProfVertScale * 100) + " cm";
+                                sVerticalScale = "1 cm = " + Math.Round(dProfVertScale * 100) + " cm";
                             }
                             else
                             {
