@@ -260,7 +260,7 @@ namespace LightningNexGen
                         {
                             if (!string.IsNullOrEmpty(eachMeasureLabel))
                             {
-                                int strcount = (int)eachMeasureLabel.Length;
+                                int strcount = eachMeasureLabel.Length;
                                 string sTest = "";
                                 do
                                 {
