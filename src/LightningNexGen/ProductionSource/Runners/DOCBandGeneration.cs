@@ -343,8 +343,7 @@ namespace LightningNexGen
 
                 if (double.IsNaN(dGroundElevation) == false & double.IsNaN(dPipeElevation) == false)
                 {
-                    double dLocalDOC = dGroundElevation - dPipeElevation;
-                    dHoldResult = dLocalDOC;
+                    dHoldResult = dGroundElevation - dPipeElevation;
                 }
                 return dHoldResult;
             }
