@@ -167,12 +167,12 @@ namespace LightningNexGen
                     horzAlignStationTextSecondary = HorizontalAlignment.Left;
                 }
 
-                double fltPercentToLabels = (double)pCoordLL.Y + (double)fltTotalYDimensionOfMatArea * ((double)iPointMaterialTextOffset * 0.01);
-                double fltPercentToMapScaleLabels = (double)pCoordLL.Y + (double)fltTotalYDimensionOfMatArea * ((double)iLinearMaterialTextOffset * 0.01);
-                double fltPercentToLabelsBubbles = (double)pCoordLL.Y + (double)fltTotalYDimensionOfMatArea * ((double)iPointMaterialOffset * 0.01);
-                double fltPercentToMapScaleLabelsBubbles = (double)pCoordLL.Y + (double)fltTotalYDimensionOfMatArea * ((double)iLineMaterialOffset * 0.01);
-                double fltStationLabelYCoordPercent1 = (double)pCoordLL.Y + (double)fltTotalYDimensionOfMatArea * ((double)iStationLabelPlacementY * 0.01);
-                double fltStationLabelYCoordPercent2 = (double)pCoordLL.Y + (double)fltTotalYDimensionOfMatArea * ((100.0 - (double)iStationLabelPlacementY) * 0.01);
+                double fltPercentToLabels = pCoordLL.Y + fltTotalYDimensionOfMatArea * ((double)iPointMaterialTextOffset * 0.01);
+                double fltPercentToMapScaleLabels = pCoordLL.Y + fltTotalYDimensionOfMatArea * ((double)iLinearMaterialTextOffset * 0.01);
+                double fltPercentToLabelsBubbles = pCoordLL.Y + fltTotalYDimensionOfMatArea * ((double)iPointMaterialOffset * 0.01);
+                double fltPercentToMapScaleLabelsBubbles = pCoordLL.Y + fltTotalYDimensionOfMatArea * ((double)iLineMaterialOffset * 0.01);
+                double fltStationLabelYCoordPercent1 = pCoordLL.Y + fltTotalYDimensionOfMatArea * ((double)iStationLabelPlacementY * 0.01);
+                double fltStationLabelYCoordPercent2 = pCoordLL.Y + fltTotalYDimensionOfMatArea * ((100.0 - (double)iStationLabelPlacementY) * 0.01);
 
                 ArcGIS.Core.CIM.CIMLineSymbol sLineSymbol = SymbolFactory.Instance.ConstructLineSymbol(ArcGIS.Core.CIM.CIMColor.CreateRGBColor(0, 0, 0, 100), 0.5, SimpleLineStyle.Solid);
                 ArcGIS.Core.CIM.CIMLineSymbol sLineSymbolThin = SymbolFactory.Instance.ConstructLineSymbol(ArcGIS.Core.CIM.CIMColor.CreateRGBColor(0, 0, 0, 100), 0.25, SimpleLineStyle.Solid);
@@ -308,7 +308,7 @@ namespace LightningNexGen
 
                         if (pObjLine.MaterialDescription.IsLabel)
                         {
-                            if ((bool)pObjLine.MaterialDescription.Secondary && FlipSecondary)
+                            if (pObjLine.MaterialDescription.Secondary && FlipSecondary)
                             {
                                 fltPercentLabel = pCoordLL.Y + fltTotalYDimensionOfMatArea * ((100 - iLinearMaterialTextOffset) * 0.01);
                             }
@@ -416,9 +416,9 @@ namespace LightningNexGen
 
                         //Draw dimension line
                         double fltPercentDimension = 50;
-                        if ((int)pObjLine.MaterialDescription.DimPlacement > 0)
+                        if (pObjLine.MaterialDescription.DimPlacement > 0)
                         {
-                            fltPercentDimension = (int)pObjLine.MaterialDescription.DimPlacement;
+                            fltPercentDimension = pObjLine.MaterialDescription.DimPlacement;
                         }
                         else
                         {
@@ -453,13 +453,13 @@ namespace LightningNexGen
                         //Draw Beaklines
                         var pPointList1 = new List<Coordinate2D>
                         {
-                            new Coordinate2D(fltXCoordBeginFeature, (double)pEnvBand.YMax),
+                            new Coordinate2D(fltXCoordBeginFeature, pEnvBand.YMax),
                             new Coordinate2D(fltXCoordBeginFeature, fltPercentToMapScaleLabelsBubbles)
                         };
 
                         var pPointList2 = new List<Coordinate2D>
                         {
-                            new Coordinate2D(fltXCoordEndFeature, (double)pEnvBand.YMax),
+                            new Coordinate2D(fltXCoordEndFeature, pEnvBand.YMax),
                             new Coordinate2D(fltXCoordEndFeature, fltPercentToMapScaleLabelsBubbles)
                         };
                         //Create line
@@ -498,7 +498,7 @@ namespace LightningNexGen
                     {
                         if (pObjLine != null)
                         {
-                            if ((int)pObjLine.MID == -1)
+                            if (pObjLine.MID == -1)
                             {
                                 Globals.ProgressBox.WriteLine("MID -1 Material did not draw.  " + ex.Message + ", " + ex.StackTrace);
                             }
@@ -563,7 +563,7 @@ namespace LightningNexGen
 
                         if (pObjLine.MaterialDescription.IsLabel)
                         {
-                            if ((bool)pObjLine.MaterialDescription.Secondary && FlipSecondary)
+                            if (pObjLine.MaterialDescription.Secondary && FlipSecondary)
                             {
                                 fltPercentLabel = pCoordLL.Y + fltTotalYDimensionOfMatArea * ((100 - iLinearMaterialTextOffset) * 0.01);
                             }
@@ -653,9 +653,9 @@ namespace LightningNexGen
 
                         //Draw dimension line
                         double fltPercentDimension = 50;
-                        if ((int)pObjLine.MaterialDescription.DimPlacement > 0)
+                        if (pObjLine.MaterialDescription.DimPlacement > 0)
                         {
-                            fltPercentDimension = (int)pObjLine.MaterialDescription.DimPlacement;
+                            fltPercentDimension = pObjLine.MaterialDescription.DimPlacement;
                         }
                         else
                         {
@@ -689,13 +689,13 @@ namespace LightningNexGen
                         //Draw Beaklines
                         var pPointList1 = new List<Coordinate2D>
                         {
-                            new Coordinate2D(fltXCoordBeginFeature, (double)pEnvBand.YMax),
+                            new Coordinate2D(fltXCoordBeginFeature, pEnvBand.YMax),
                             new Coordinate2D(fltXCoordBeginFeature, fltPercentToMapScaleLabelsBubbles)
                         };
 
                         var pPointList2 = new List<Coordinate2D>
                         {
-                            new Coordinate2D(fltXCoordEndFeature, (double)pEnvBand.YMax),
+                            new Coordinate2D(fltXCoordEndFeature, pEnvBand.YMax),
                             new Coordinate2D(fltXCoordEndFeature, fltPercentToMapScaleLabelsBubbles)
                         };
                         //Create line
@@ -716,14 +716,14 @@ namespace LightningNexGen
                                 Station = (int)Math.Round(pObjLine.BegSta),
                                 EQStation = (int)Math.Round(pObjLine.BegEquationSta),
                                 SlopeStation = (int)Math.Round(pObjLine.BegSlopeSta),
-                                flip = FlipSecondaryStations && (bool)pObjLine.MaterialDescription.Secondary
+                                flip = FlipSecondaryStations && pObjLine.MaterialDescription.Secondary
                             });
                             lstSlopeStaSec.Add(new StaEqSlopeClr()
                             {
                                 Station = (int)Math.Round(pObjLine.EndSta),
                                 EQStation = (int)Math.Round(pObjLine.EndEquationSta),
                                 SlopeStation = (int)Math.Round(pObjLine.EndSlopeSta),
-                                flip = FlipSecondaryStations && (bool)pObjLine.MaterialDescription.Secondary
+                                flip = FlipSecondaryStations && pObjLine.MaterialDescription.Secondary
                             });
                         }
                         else
@@ -767,8 +767,8 @@ namespace LightningNexGen
                     {
                         //Draw Points
                         double fltPointBeginStation = Math.Round(pObjPoint.BegSta, 4) - pTile.dBeginStation;
-                        double fltXCoordPoint = fltXCoord + ((double)fltPointBeginStation / fltTileTotalStationDistance) * fltTotalXDimensionOfMatArea;
-                        if (rightToLeft) { fltXCoordPoint = fltXCoord - ((double)fltPointBeginStation / fltTileTotalStationDistance) * fltTotalXDimensionOfMatArea; }
+                        double fltXCoordPoint = fltXCoord + (fltPointBeginStation / fltTileTotalStationDistance) * fltTotalXDimensionOfMatArea;
+                        if (rightToLeft) { fltXCoordPoint = fltXCoord - (fltPointBeginStation / fltTileTotalStationDistance) * fltTotalXDimensionOfMatArea; }
 
                         //Create coordinate
                         var vCoor = new Coordinate2D(fltXCoordPoint, fltPercentToLabelsBubbles);
@@ -870,7 +870,7 @@ namespace LightningNexGen
                             Station = (int)Math.Round(pObjPoint.BegSta),
                             EQStation = (int)Math.Round(pObjPoint.BegEquationSta),
                             SlopeStation = (int)Math.Round(pObjPoint.BegSlopeSta),
-                            flip = FlipSecondaryStations && (bool)pObjPoint.MaterialDescription.Secondary,
+                            flip = FlipSecondaryStations && pObjPoint.MaterialDescription.Secondary,
                             color = pObjPoint.MaterialDescription.StationColor
                         });
                     }
