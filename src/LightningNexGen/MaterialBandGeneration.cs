@@ -290,8 +290,7 @@ namespace LightningNexGen
                         { Globals.ProgressBox.WriteLine("Material location warning on tile " + pTile.iPage + ".  MID: " + pObjLine.MID + ", " + fltXCoordBeginFeature.ToString("##") + ", " + fltXCoordEndFeature.ToString("##")); continue; }
 
                         //Get color/weight
-                        var v = GlobalFunctions.GetMyLinearSymbolFromLSYMS(pObjLine.MaterialDescription.SymbolKey);
-                        CIMSymbol linearSymb = v.Symbol;
+                        CIMSymbol linearSymb = GlobalFunctions.GetMyLinearSymbolFromLSYMS(pObjLine.MaterialDescription.SymbolKey).Symbol;
 
                         List<Coordinate2D> pCoordinates = new List<Coordinate2D>()
                         {
@@ -1365,9 +1364,7 @@ namespace LightningNexGen
                     var stationP2 = ArcGIS.Desktop.Layouts.ElementFactory.Instance.CreateGraphicElement(pPageLayout, p2, sLineSymbolDim, "");
 
                     System.Collections.Generic.IList<Element> pGroupEls = new System.Collections.Generic.List<Element>() { stationDimension, stationP1, stationP2 };
-                    var pGroupEl = ArcGIS.Desktop.Layouts.ElementFactory.Instance.CreateGroupElement(pPageLayout, pGroupEls);
-
-                    return pGroupEl;
+                    return ArcGIS.Desktop.Layouts.ElementFactory.Instance.CreateGroupElement(pPageLayout, pGroupEls);
                 }
             }
             catch (Exception ex)
