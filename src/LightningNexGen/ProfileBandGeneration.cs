@@ -830,7 +830,7 @@ namespace LightningNexGen
 
                                         if (bFlipData == true)
                                             dElevPercentage = 100 - dElevPercentage;
-                                        double dyelevation = (((double)topLeft.Y - (double)bottomLeft.Y) * (.01) * dElevPercentage) + bottomLeft.Y;
+                                        double dyelevation = ((topLeft.Y - bottomLeft.Y) * (.01) * dElevPercentage) + bottomLeft.Y;
 
                                         double dxlocation = ((sp.Station - tile.dBeginStation) / dFileLength) * dXaxisLength;
 
@@ -1029,7 +1029,7 @@ namespace LightningNexGen
 
                                         if (bFlipData == true)
                                             dElevPercentage = 100 - dElevPercentage;
-                                        double dyelevation = (((double)topLeft.Y - (double)bottomLeft.Y) * (.01) * dElevPercentage) + bottomLeft.Y;
+                                        double dyelevation = ((topLeft.Y - bottomLeft.Y) * (.01) * dElevPercentage) + bottomLeft.Y;
 
                                         var dstaadjust = s.Station - tile.dBeginStation;
                                         var x_loc = (dstaadjust / dFileLength) * dXaxisLength;
