@@ -621,9 +621,7 @@ namespace LightningNexGen
                             case LNXGraphType.Point:
                                 if (!string.IsNullOrEmpty(surf.SymbolKey))
                                 {
-                                    var SingleSymbolFieldValue = surf.SymbolKey;
-
-                                    pSymbol = (CIMPointSymbol)GlobalFunctions.GetMyPointSymbolFromPSYMS(SingleSymbolFieldValue).Symbol;
+                                    pSymbol = (CIMPointSymbol)GlobalFunctions.GetMyPointSymbolFromPSYMS(surf.SymbolKey).Symbol;
                                 }
 
                                 break;
@@ -1399,8 +1397,7 @@ namespace LightningNexGen
 
                     Polygon myBar = PolygonBuilderEx.CreatePolygon(
                         EnvelopeBuilderEx.CreateEnvelope(min, max), null);
-                    var bPolygon = ElementFactory.Instance.CreateGraphicElement(pageLayout, myBar, pPolygonSymbol);
-                    return bPolygon;
+                    return ElementFactory.Instance.CreateGraphicElement(pageLayout, myBar, pPolygonSymbol);
                 }
             }
             catch (System.Exception)
@@ -1417,8 +1414,7 @@ namespace LightningNexGen
                 var myarrowheadLineSym = new CIMLineSymbol();
                 CIMStroke outline = new CIMSolidStroke { Color = ColorFactory.Instance.BlackRGB, Enable = true, ColorLocked = true, CapStyle = LineCapStyle.Round, JoinStyle = LineJoinStyle.Round, MiterLimit = 10, Width = .5 };
                 myarrowheadLineSym.SymbolLayers = new CIMSymbolLayer[1] { outline };
-                var le = ElementFactory.Instance.CreateGraphicElement(pPageLayout, mainline, myarrowheadLineSym);
-                return le;
+                return ElementFactory.Instance.CreateGraphicElement(pPageLayout, mainline, myarrowheadLineSym);
             }
             catch (System.Exception)
             {
