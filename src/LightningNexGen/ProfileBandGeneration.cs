@@ -190,8 +190,8 @@ namespace LightningNexGen
                     lstMajorGridLineElements.Add(pGridLinesGE);
 
                     dMinorGridLineTopBottomY = pBeginPoint.Y;
-                    ArcGIS.Desktop.Layouts.Element ageElevationTextLabel = null;
-                    ArcGIS.Desktop.Layouts.Element rageElevationTextLabel = null;
+                    ArcGIS.Desktop.Layouts.Element leftElevationTextLabel = null;
+                    ArcGIS.Desktop.Layouts.Element rightElevationTextLabel = null;
 
                     Coordinate2D pLabelPtBeginPoint = new Coordinate2D()
                     {
@@ -234,34 +234,34 @@ namespace LightningNexGen
 
                     if (bLabelsOnLeft == true)
                     {
-                        ageElevationTextLabel = GlobalFunctions.MakeTextElement(pLabelPtBeginPoint, pageLayout, sElevationLabelText.ToString(),
+                        leftElevationTextLabel = GlobalFunctions.MakeTextElement(pLabelPtBeginPoint, pageLayout, sElevationLabelText.ToString(),
                             ElevationTS, ElevationRotation, HorizontalAlignment.Right, VerticalAlignment.Top, null, Anchor.BottomLeftCorner);
 
 
-                        ageElevationTextLabel.SetAnchor(Anchor.RightMidPoint);
-                        ageElevationTextLabel.SetX(pLabelPtBeginPoint.X);
-                        ageElevationTextLabel.SetY(pLabelPtBeginPoint.Y);
+                        leftElevationTextLabel.SetAnchor(Anchor.RightMidPoint);
+                        leftElevationTextLabel.SetX(pLabelPtBeginPoint.X);
+                        leftElevationTextLabel.SetY(pLabelPtBeginPoint.Y);
 
                     }
                     if (bLabelsOnRight == true)
                     {
-                        rageElevationTextLabel = GlobalFunctions.MakeTextElement(pLabelPtEndPoint, pageLayout, sElevationLabelText.ToString(),
+                        rightElevationTextLabel = GlobalFunctions.MakeTextElement(pLabelPtEndPoint, pageLayout, sElevationLabelText.ToString(),
                             ElevationTS, ElevationRotation, HorizontalAlignment.Left, VerticalAlignment.Top, null, Anchor.BottomLeftCorner);
 
 
-                        rageElevationTextLabel.SetAnchor(Anchor.LeftMidPoint);
-                        rageElevationTextLabel.SetX(pLabelPtEndPoint.X);
-                        rageElevationTextLabel.SetY(pLabelPtEndPoint.Y);
+                        rightElevationTextLabel.SetAnchor(Anchor.LeftMidPoint);
+                        rightElevationTextLabel.SetX(pLabelPtEndPoint.X);
+                        rightElevationTextLabel.SetY(pLabelPtEndPoint.Y);
                     }
 
 
-                    if (ageElevationTextLabel != null)
+                    if (leftElevationTextLabel != null)
                     {
-                        lstMajorGridLabelElements.Add(ageElevationTextLabel);
+                        lstMajorGridLabelElements.Add(leftElevationTextLabel);
                     }
-                    if (rageElevationTextLabel != null)
+                    if (rightElevationTextLabel != null)
                     {
-                        lstMajorGridLabelElements.Add(rageElevationTextLabel);
+                        lstMajorGridLabelElements.Add(rightElevationTextLabel);
                     }
 
 
