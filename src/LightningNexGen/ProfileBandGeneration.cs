@@ -537,14 +537,14 @@ namespace LightningNexGen
                 bottomLeft.Y = dMinorGridLineTopBottomY;
                 bottomRight.Y = dMinorGridLineTopBottomY;
 
-                Polyline dGraphicAreaBottomBorder = ArcGIS.Core.Internal.Geometry.PolylineBuilder.CreatePolyline(new List<Coordinate2D> { topLeft, topRight });
-                Polyline dGraphicAreaTopBorder = ArcGIS.Core.Internal.Geometry.PolylineBuilder.CreatePolyline(new List<Coordinate2D> { bottomLeft, bottomRight });
+                Polyline dGraphicAreaTopBorder = ArcGIS.Core.Internal.Geometry.PolylineBuilder.CreatePolyline(new List<Coordinate2D> { topLeft, topRight });
+                Polyline dGraphicAreaBottomBorder = ArcGIS.Core.Internal.Geometry.PolylineBuilder.CreatePolyline(new List<Coordinate2D> { bottomLeft, bottomRight });
                 Polyline dGraphicAreaLeftBorder = ArcGIS.Core.Internal.Geometry.PolylineBuilder.CreatePolyline(new List<Coordinate2D> { topLeft, bottomLeft });
                 Polyline dGraphicAreaRightBorder = ArcGIS.Core.Internal.Geometry.PolylineBuilder.CreatePolyline(new List<Coordinate2D> { topRight, bottomRight });
                 Polygon pGraphicArea = ArcGIS.Core.Internal.Geometry.PolygonBuilder.CreatePolygon(new List<Coordinate2D> { topLeft, topRight, bottomRight, bottomLeft, topLeft });
 
-                ArcGIS.Desktop.Layouts.GraphicElement ge_topLine = ElementFactory.Instance.CreateGraphicElement(pageLayout, dGraphicAreaBottomBorder, MajorLines);
-                ArcGIS.Desktop.Layouts.GraphicElement ge_bottomLine = ElementFactory.Instance.CreateGraphicElement(pageLayout, dGraphicAreaTopBorder, MajorLines);
+                ArcGIS.Desktop.Layouts.GraphicElement ge_topLine = ElementFactory.Instance.CreateGraphicElement(pageLayout, dGraphicAreaTopBorder, MajorLines);
+                ArcGIS.Desktop.Layouts.GraphicElement ge_bottomLine = ElementFactory.Instance.CreateGraphicElement(pageLayout, dGraphicAreaBottomBorder, MajorLines);
                 ArcGIS.Desktop.Layouts.GraphicElement ge_leftLine = ElementFactory.Instance.CreateGraphicElement(pageLayout, dGraphicAreaLeftBorder, MajorLines);
                 ArcGIS.Desktop.Layouts.GraphicElement ge_rightLine = ElementFactory.Instance.CreateGraphicElement(pageLayout, dGraphicAreaRightBorder, MajorLines);
 
