@@ -1007,14 +1007,14 @@ namespace LightningNexGen
                         {
 
                             ArcGIS.Desktop.Layouts.TextElement textPointElement = null;
-                            var lstK = surf.SurfaceFeatures.Where(x => x.Station >= tile.dBeginStation && x.Station <= tile.dEndStation).ToList();
+                            var lstSurfaceFeatures = surf.SurfaceFeatures.Where(x => x.Station >= tile.dBeginStation && x.Station <= tile.dEndStation).ToList();
                             if (rightToLeft == true)
                             {
-                                lstK.Reverse();
+                                lstSurfaceFeatures.Reverse();
                             }
-                            Globals.ProgressBox.WriteLine($"Drawing Surface Features. {lstK.Count()} Surface Features");
+                            Globals.ProgressBox.WriteLine($"Drawing Surface Features. {lstSurfaceFeatures.Count()} Surface Features");
 
-                            foreach (var s in lstK)
+                            foreach (var s in lstSurfaceFeatures)
                             {
 
                                 if ((s.Station >= tile.dBeginStation) & s.Station <= tile.dEndStation)
