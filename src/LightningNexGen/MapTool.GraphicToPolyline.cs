@@ -488,11 +488,9 @@ namespace LightningNexGen
                     {
                         foreach (var cls in renderer.Groups[0].Classes)
                         {
-                            var values = cls.Values;
-                            if (values[0].FieldValues[0] == sUniqueCatName)
+                            if (cls.Values[0].FieldValues[0] == sUniqueCatName)
                             {
-                                CIMSymbol cimSymbol = cls.Symbol.Symbol;
-                                return GlobalFunctions.RenderPointSymbol(cimSymbol, pt, pPageLayout);
+                                return GlobalFunctions.RenderPointSymbol(cls.Symbol.Symbol, pt, pPageLayout);
                             }
                         }
                     }
