@@ -35,20 +35,20 @@ namespace LightningNexGen
 
             try
             {
-                double d = 1.0;
+                double dUnitMultiplier = 1.0;
                 if (Units != "US")
-                    d = 2.54;
+                    dUnitMultiplier = 2.54;
 
-                double toleranceDistance = 0.018 * d;
+                double toleranceDistance = 0.018 * dUnitMultiplier;
                 double StationWidthMoveDistance = 0.019;
                 string stationWidthMoveDirection = string.Empty;
 
                 if (Units.ToUpper() == "US")
-                    d = 1.0;
+                    dUnitMultiplier = 1.0;
                 else if (Units.ToUpper() == "METRIC")
-                    d = 2.54;
+                    dUnitMultiplier = 2.54;
                 else
-                    d = 1.0;
+                    dUnitMultiplier = 1.0;
 
                 //Base band no-longer has to be within black bars, band BandRectangle is the base band and safe zone
                 Envelope BandRect = BandRectangle.GetBounds(false);
