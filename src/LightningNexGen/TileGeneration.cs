@@ -182,7 +182,7 @@ namespace LightningNexGen
 
                                     try
                                     {
-                                        if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => (int)x.Type != 15).Where(y => y.DrawInProfile).ToList(), pTile, ref dMinimumZ, ref dMaximumZ))
+                                        if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15).Where(y => y.DrawInProfile).ToList(), pTile, ref dMinimumZ, ref dMaximumZ))
                                         {
                                             pTile.dMaximumZ = dMaximumZ;
                                             pTile.dMinimumZ = dMinimumZ;
@@ -1364,7 +1364,7 @@ namespace LightningNexGen
                         else
                         {
                             //get nearest point
-                            ProximityResult pProximityEnd = GeometryEngine.Instance.NearestPoint(MyGroup.pRouteHorizontal, (MapPoint)pPolylineTile.Points[(pPolylineTile.PointCount - 1)]);
+                            ProximityResult pProximityEnd = GeometryEngine.Instance.NearestPoint(MyGroup.pRouteHorizontal, pPolylineTile.Points[(pPolylineTile.PointCount - 1)]);
                             LineSegment pEndSegment = GetSegmentFromPolyline(MyGroup.pRouteHorizontal, pPolylineTile, (int)pProximityEnd.SegmentIndex);
                             double dblAB = pTile.dRotationAngle - Math.Round(RadiansToDegrees(pEndSegment.Angle), 5);
 
@@ -1399,7 +1399,7 @@ namespace LightningNexGen
                         {
                             try
                             {
-                                GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => (int)x.Type != 15 && x.DrawInProfile).ToList(), pTile, ref dMinimumZ, ref dMaximumZ);
+                                GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15 && x.DrawInProfile).ToList(), pTile, ref dMinimumZ, ref dMaximumZ);
 
                                 if (!double.IsNaN(dMinimumZ))
                                 {
@@ -1672,7 +1672,7 @@ namespace LightningNexGen
 
                             try
                             {
-                                if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => (int)x.Type != 15).Where(y => y.DrawInProfile).ToList(), newTile, ref dMinimumZ, ref dMaximumZ))
+                                if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15).Where(y => y.DrawInProfile).ToList(), newTile, ref dMinimumZ, ref dMaximumZ))
                                 {
                                     newTile.dMaximumZ = dMaximumZ;
                                     newTile.dMinimumZ = dMinimumZ;
@@ -2020,7 +2020,7 @@ namespace LightningNexGen
 
                                         try
                                         {
-                                            if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => (int)x.Type != 15).Where(y => y.DrawInProfile).ToList(), pLeftTile, ref dMinimumZ, ref dMaximumZ))
+                                            if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15).Where(y => y.DrawInProfile).ToList(), pLeftTile, ref dMinimumZ, ref dMaximumZ))
                                             {
                                                 pLeftTile.dMaximumZ = dMaximumZ;
                                                 pLeftTile.dMinimumZ = dMinimumZ;
@@ -2130,7 +2130,7 @@ namespace LightningNexGen
 
                                         try
                                         {
-                                            if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => (int)x.Type != 15).Where(y => y.DrawInProfile).ToList(), pRightTile, ref dMinimumZ, ref dMaximumZ))
+                                            if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15).Where(y => y.DrawInProfile).ToList(), pRightTile, ref dMinimumZ, ref dMaximumZ))
                                             {
                                                 pRightTile.dMaximumZ = dMaximumZ;
                                                 pRightTile.dMinimumZ = dMinimumZ;

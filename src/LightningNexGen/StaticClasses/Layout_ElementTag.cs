@@ -53,7 +53,7 @@ internal class Layout_ElementTag : LayoutTool
                     foreach (var thisElem in pElems)
                         if (thisElem is not TextElement)
                         {
-                            lstElem.Add((Element)thisElem);
+                            lstElem.Add(thisElem);
                             isText = false;
                         }
 

@@ -98,8 +98,8 @@ namespace LightningNexGen
                     eventIDfield = cboEventID.SelectedItem.ToString();
                 }
 
-                string aname= (string)txtAlignmentName.Text;
-                string adesc= (string)txtAlignmentDescription.Text;
+                string aname= txtAlignmentName.Text;
+                string adesc= txtAlignmentDescription.Text;
                 
                 string PIPELINEID = "";
                 int oid = 0;

@@ -201,14 +201,14 @@ namespace LightningNexGen
                 var itemsLayouts = Project.Current.GetItems<LayoutProjectItem>();
                 foreach (var ltPrj in itemsLayouts)
                 {
-                    if (((LayoutProjectItem)ltPrj) != null)
+                    if (ltPrj != null)
                     {
                         MyLayoutPrjItem myLayout = new MyLayoutPrjItem
                         {
                             Name = ltPrj.Name,
                             Url = ltPrj.Path,
                             ID = ltPrj.ID,
-                            LayoutProjectItem = ((LayoutProjectItem)ltPrj)
+                            LayoutProjectItem = ltPrj
                         };
                         myLPI.Add(myLayout);
                     }
@@ -232,7 +232,7 @@ namespace LightningNexGen
                     {
                         Name = mpPrj.Name,
                         ID = mpPrj.ID,
-                        MapProjectItem = ((ArcGIS.Desktop.Mapping.MapProjectItem)mpPrj)
+                        MapProjectItem = mpPrj
                     };
                     myLPI.Add(myMap);
                 }
@@ -251,13 +251,13 @@ namespace LightningNexGen
 
                 foreach (var StylPrj in itemsStyles)
                 {
-                    if (((ArcGIS.Desktop.Mapping.StyleProjectItem)StylPrj) != null)
+                    if (StylPrj != null)
                     {
                         MyStylePrjItem myStyle = new MyStylePrjItem
                         {
                             Name = StylPrj.Name,
                             ID = StylPrj.ID,
-                            StyleProjectItem = ((ArcGIS.Desktop.Mapping.StyleProjectItem)StylPrj)
+                            StyleProjectItem = StylPrj
                         };
                         myLPI.Add(myStyle);
                     }
