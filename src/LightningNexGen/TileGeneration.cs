@@ -182,7 +182,7 @@ namespace LightningNexGen
 
                                     try
                                     {
-                                        if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15).Where(y => y.DrawInProfile).ToList(), pTile, ref dMinimumZ, ref dMaximumZ))
+                                        if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).Where(y => y.DrawInProfile).ToList(), pTile, ref dMinimumZ, ref dMaximumZ))
                                         {
                                             pTile.dMaximumZ = dMaximumZ;
                                             pTile.dMinimumZ = dMinimumZ;
@@ -1399,7 +1399,7 @@ namespace LightningNexGen
                         {
                             try
                             {
-                                GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15 && x.DrawInProfile).ToList(), pTile, ref dMinimumZ, ref dMaximumZ);
+                                GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature && x.DrawInProfile).ToList(), pTile, ref dMinimumZ, ref dMaximumZ);
 
                                 if (!double.IsNaN(dMinimumZ))
                                 {
@@ -1672,7 +1672,7 @@ namespace LightningNexGen
 
                             try
                             {
-                                if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15).Where(y => y.DrawInProfile).ToList(), newTile, ref dMinimumZ, ref dMaximumZ))
+                                if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).Where(y => y.DrawInProfile).ToList(), newTile, ref dMinimumZ, ref dMaximumZ))
                                 {
                                     newTile.dMaximumZ = dMaximumZ;
                                     newTile.dMinimumZ = dMinimumZ;
@@ -2020,7 +2020,7 @@ namespace LightningNexGen
 
                                         try
                                         {
-                                            if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15).Where(y => y.DrawInProfile).ToList(), pLeftTile, ref dMinimumZ, ref dMaximumZ))
+                                            if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).Where(y => y.DrawInProfile).ToList(), pLeftTile, ref dMinimumZ, ref dMaximumZ))
                                             {
                                                 pLeftTile.dMaximumZ = dMaximumZ;
                                                 pLeftTile.dMinimumZ = dMinimumZ;
@@ -2130,7 +2130,7 @@ namespace LightningNexGen
 
                                         try
                                         {
-                                            if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != 15).Where(y => y.DrawInProfile).ToList(), pRightTile, ref dMinimumZ, ref dMaximumZ))
+                                            if (GetMinMaxZfromMultipleSurfacesInTile(SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).Where(y => y.DrawInProfile).ToList(), pRightTile, ref dMinimumZ, ref dMaximumZ))
                                             {
                                                 pRightTile.dMaximumZ = dMaximumZ;
                                                 pRightTile.dMinimumZ = dMinimumZ;

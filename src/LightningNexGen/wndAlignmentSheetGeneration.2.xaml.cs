@@ -33,7 +33,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow,
     {
         var hwnd = new WindowInteropHelper(this).Handle;
         var extendedStyle = GlobalFunctions.GetWindowLongPtr(hwnd, GWL_STYLE);
-        GlobalFunctions.SetWindowLongPtr(hwnd, GWL_STYLE, extendedStyle & ~(524288));
+        GlobalFunctions.SetWindowLongPtr(hwnd, GWL_STYLE, extendedStyle & ~WS_SYSMENU);
 
         this.Title = sAlignmentName + " - Lightning NexGen " + Properties.Settings.Default.VersionString + Globals.sRevisonString +
                      " © Contoso Geospatial, LLC, 2019-" + Globals.thisYear;

@@ -143,7 +143,7 @@ namespace LightningNexGen
                 rst.AddNew();
                 rst.Fields["AID"].Value = MainForm.AID;
                 rst.Fields["Name"].Value = sName;
-                rst.Fields["Type"].Value = bFT ? 15 : 0;
+                rst.Fields["Type"].Value = bFT ? (int)Globals.SurfaceType.GraphFeature : 0;
                 rst.Fields["Priority"].Value = (Globals.SurfaceList?.Count ?? 0) + 1;
                 rst.Fields["GenLine"].Value = true;
                 rst.Fields["FT_Table"].Value = bFT ? sSource : "";
