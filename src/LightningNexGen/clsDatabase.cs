@@ -211,10 +211,10 @@ namespace LightningNexGen
                                 Globals.ProgressBox.WriteLine($"Error preparing to save event band information: '{ex.Message}'", false);
                             }
                         }
-                        if (rstADO.State == 1)
+                        if (rstADO.State == (int)ObjectStateEnum.adStateOpen)
                             rstADO.Close();
                     }
-                    if (rstADO.State == 1)
+                    if (rstADO.State == (int)ObjectStateEnum.adStateOpen)
                         rstADO.Close();
                 }
                 return;
@@ -225,10 +225,10 @@ namespace LightningNexGen
             }
             finally
             {
-                if (rstADO.State == 1)
+                if (rstADO.State == (int)ObjectStateEnum.adStateOpen)
                     rstADO.Close();
 
-                if (cnADO.State == 1)
+                if (cnADO.State == (int)ObjectStateEnum.adStateOpen)
                     cnADO.Close();
             }
         }
@@ -370,7 +370,7 @@ namespace LightningNexGen
                             Globals.ProgressBox.WriteLine($"Error preparing to save event band information: '{ex.Message}'", false);
                         }
                     }
-                    if (rstADO.State == 1)
+                    if (rstADO.State == (int)ObjectStateEnum.adStateOpen)
                         rstADO.Close();
                 }
             }
@@ -380,10 +380,10 @@ namespace LightningNexGen
             }
             finally
             {
-                if (rstADO.State == 1)
+                if (rstADO.State == (int)ObjectStateEnum.adStateOpen)
                     rstADO.Close();
 
-                if (cnADO.State == 1)
+                if (cnADO.State == (int)ObjectStateEnum.adStateOpen)
                     cnADO.Close();
             }
 

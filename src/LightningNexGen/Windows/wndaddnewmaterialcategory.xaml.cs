@@ -166,7 +166,7 @@ namespace LightningNexGen
 			string str = "Select CODE From CODE Where CODE='" + code?.Replace("'", "''") + "'";
 			try
 			{
-				if (connection.State == 0)
+				if (connection.State == (int)ObjectStateEnum.adStateClosed)
 				{
 					connection.Open(LightningNexGen.Properties.Settings.Default.ProjectConnectionString, "", "", -1);
 				}
@@ -181,7 +181,7 @@ namespace LightningNexGen
 			}
 			finally
 			{
-				if (connection.State == 1)
+				if (connection.State == (int)ObjectStateEnum.adStateOpen)
 				{
 					connection.Close();
 				}
@@ -192,12 +192,12 @@ namespace LightningNexGen
 		{
 			Connection connection = new ConnectionClass();
 			Recordset recordset = new RecordsetClass();
-			if (connection.State == 0)
+			if (connection.State == (int)ObjectStateEnum.adStateClosed)
 			{
 				connection.Open(LightningNexGen.Properties.Settings.Default.ProjectConnectionString, "", "", -1);
 			}
 			recordset.Open("Select * from Code", connection, CursorTypeEnum.adOpenKeyset, LockTypeEnum.adLockOptimistic, -1);
-			if (recordset.State == 1)
+			if (recordset.State == (int)ObjectStateEnum.adStateOpen)
 			{
 				recordset.AddNew(Type.Missing, Type.Missing);
 				recordset.Fields["SymId"].Value = 1;
@@ -306,7 +306,7 @@ namespace LightningNexGen
 			Recordset recordset = new RecordsetClass();
 			try
 			{
-				if (connection.State == 0)
+				if (connection.State == (int)ObjectStateEnum.adStateClosed)
 				{
 					connection.Open(LightningNexGen.Properties.Settings.Default.ProjectConnectionString, "", "", -1);
 				}
@@ -322,7 +322,7 @@ namespace LightningNexGen
 			}
 			finally
 			{
-				if (connection.State == 1)
+				if (connection.State == (int)ObjectStateEnum.adStateOpen)
 				{
 					connection.Close();
 				}

@@ -145,7 +145,7 @@ namespace LightningNexGen
 
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Settings.Default.ProjectConnectionString);
                 }
@@ -232,7 +232,7 @@ namespace LightningNexGen
                             return;
                         }
                     }
-                    if (dbs.State == 0)
+                    if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                     {
                         dbs.Open(Settings.Default.ProjectConnectionString);
                     }
@@ -414,12 +414,12 @@ namespace LightningNexGen
                 }
                 finally
                 {
-                    if (RS.State == 1)
+                    if (RS.State == (int)ObjectStateEnum.adStateOpen)
                     {
                         RS.Close();
                     }
 
-                    if (dbs.State == 1)
+                    if (dbs.State == (int)ObjectStateEnum.adStateOpen)
                     {
                         dbs.Close();
                     }
@@ -444,7 +444,7 @@ namespace LightningNexGen
                     this.GridImport.ItemsSource = null;
                 }
                 ReadAtts();
-                if (dbs.State == 1)
+                if (dbs.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     dbs.Close();
                 }
@@ -454,7 +454,7 @@ namespace LightningNexGen
             {
                 Cursor = System.Windows.Input.Cursors.Arrow;
                 MessageBox.Show(ex.Message ?? "", "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Error);
-                if (dbs.State == 1)
+                if (dbs.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     dbs.Close();
                 }
@@ -467,7 +467,7 @@ namespace LightningNexGen
             Recordset recordset = new Recordset();
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Settings.Default.ProjectConnectionString);
                 }
@@ -512,7 +512,7 @@ namespace LightningNexGen
             int matkey = 0;
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Settings.Default.ProjectConnectionString);
                 }
@@ -543,7 +543,7 @@ namespace LightningNexGen
         {
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Settings.Default.ProjectConnectionString);
                 }
@@ -565,7 +565,7 @@ namespace LightningNexGen
             Recordset recordset = new Recordset();
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Settings.Default.ProjectConnectionString);
                 }
@@ -579,7 +579,7 @@ namespace LightningNexGen
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Retrieve MID", MessageBoxButton.OK, MessageBoxImage.Error);
-                if (dbs.State == 1)
+                if (dbs.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     dbs.Close();
                 }
@@ -591,7 +591,7 @@ namespace LightningNexGen
             string sql = "";
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Settings.Default.ProjectConnectionString);
                 }
@@ -612,7 +612,7 @@ namespace LightningNexGen
         {
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Settings.Default.ProjectConnectionString);
                 }
