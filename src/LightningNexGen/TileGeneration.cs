@@ -1000,7 +1000,7 @@ namespace LightningNexGen
             }
         }
 
-        public static LineSegment GetSegmentFromPolyline(Polyline polyline, Polyline pPolylineDISTANCE, int partndex)
+        public static LineSegment GetSegmentFromPolyline(Polyline polyline, Polyline pPolylineDISTANCE, int segmentIndex)
         {
             try
             {
@@ -1010,14 +1010,14 @@ namespace LightningNexGen
                     throw new ArgumentNullException(nameof(polyline));
                 }
 
-                if (partndex < 0)
+                if (segmentIndex < 0)
                 {
                     throw new ArgumentOutOfRangeException($"Indexes must be >= 0.");
                 }
                 #endregion
 
                 var resultPolyline = new PolylineBuilderEx(polyline).ToGeometry();
-                var returnSegment = ((ArcGIS.Core.Geometry.LineSegment)polyline.Parts[0][partndex]);
+                var returnSegment = ((ArcGIS.Core.Geometry.LineSegment)polyline.Parts[0][segmentIndex]);
 
                 if (returnSegment != null)
                 {

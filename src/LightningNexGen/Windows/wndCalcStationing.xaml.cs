@@ -449,7 +449,7 @@ namespace LightningNexGen
         {
             RowCursor pc = null;
             long featureCount = 0;
-            long rowcount = 0;
+            long objectId = 0;
             var pProgress = new ProgressDialog("Calculating stations for layer " + flayer.Name + ". Please Wait...", "Cancelling...", (uint)featureCount, false);
             var cps = new CancelableProgressorSource(pProgress);
             using (var fc = flayer.GetFeatureClass())
@@ -489,7 +489,7 @@ namespace LightningNexGen
                                 using (Feature feat = (Feature)row)
                                 {
 
-                                    rowcount = row.GetObjectID();
+                                    objectId = row.GetObjectID();
 
                                     Polyline plinePT = (Polyline)feat.GetShape();
                                     Polyline newPlineGeo = (Polyline)GeometryEngine.Instance.Project(plinePT, pRouteHorizontal.SpatialReference);
@@ -557,8 +557,8 @@ namespace LightningNexGen
                     }
                     catch (Exception exrow)
                     {
-                        Globals.ProgressBox.WriteLine($"Error calculating stations for {flayer.Name}  (OID: {rowcount}).  {exrow.Message}", false);
-                        MessageBox.Show($"Error calculating stations for {flayer.Name} (OID: {rowcount}).  {exrow.Message}");
+                        Globals.ProgressBox.WriteLine($"Error calculating stations for {flayer.Name}  (OID: {objectId}).  {exrow.Message}", false);
+                        MessageBox.Show($"Error calculating stations for {flayer.Name} (OID: {objectId}).  {exrow.Message}");
                     }
 
                 }
@@ -726,7 +726,7 @@ namespace LightningNexGen
         {
             RowCursor pc = null;
             long featureCount = 0;
-            long rowcount = -1;
+            long objectId = -1;
             var pProgress = new ProgressDialog("Calculating stations for layer " + flayer.Name + ". Please Wait...", "Cancelling...", (uint)featureCount, false);
             var cps = new CancelableProgressorSource(pProgress);
             using (var fc = flayer.GetFeatureClass())
@@ -765,7 +765,7 @@ namespace LightningNexGen
                                 double offset2 = 0;
                                 using (Feature feat = (Feature)row)
                                 {
-                                    rowcount = row.GetObjectID();
+                                    objectId = row.GetObjectID();
 
                                     Polyline pPolyline = (Polyline)feat.GetShape();
                                     if (pPolyline.PointCount <= 1)
@@ -819,7 +819,7 @@ namespace LightningNexGen
                                     }
                                     catch (Exception exrow)
                                     {
-                                        Globals.ProgressBox.WriteLine($"Error updating row with OID {rowcount}: {exrow.Message}.", false);
+                                        Globals.ProgressBox.WriteLine($"Error updating row with OID {objectId}: {exrow.Message}.", false);
                                         continue;
                                     }
                                 }
@@ -839,8 +839,8 @@ namespace LightningNexGen
                     }
                     catch (Exception exrow)
                     {
-                        Globals.ProgressBox.WriteLine($"Error calculating stations for {flayer.Name}  (OID: {rowcount}).  {exrow.Message}", false);
-                        MessageBox.Show($"Error calculating stations for {flayer.Name} (OID: {rowcount}).  {exrow.Message}");
+                        Globals.ProgressBox.WriteLine($"Error calculating stations for {flayer.Name}  (OID: {objectId}).  {exrow.Message}", false);
+                        MessageBox.Show($"Error calculating stations for {flayer.Name} (OID: {objectId}).  {exrow.Message}");
                     }
 
                 }

@@ -161,8 +161,8 @@ namespace LightningNexGen
                     cboLayoutTableColumns.IsTextEditable = false;
                     cboLayoutTableColumns.IsReadOnly = false;
 
-                    List<string> tables = await GetTableFieldNames(cboTemplateTables.SelectedItem.ToString());
-                    foreach (String s in tables)
+                    List<string> fieldNames = await GetTableFieldNames(cboTemplateTables.SelectedItem.ToString());
+                    foreach (String s in fieldNames)
                     {
                         cboTableColumns.Items.Add(s);
                     }
