@@ -273,8 +273,7 @@ namespace LightningNexGen
 					{
 						return typename.ToLower().Replace("text50", "varchar(50)");
 					}
-					string lowerTypeName = typename.ToLower();
-					switch (lowerTypeName)
+					switch (typename.ToLower())
 					{
 						case "text50":
 							return "VARCHAR(50)";
@@ -330,8 +329,7 @@ namespace LightningNexGen
 		}
 		public static bool TableExists(string tblName, string cnnStr = "")
 		{
-			string text = "";
-			if (GlobalFunctions.QuerySchema(text).Contains(tblName))
+			if (GlobalFunctions.QuerySchema("").Contains(tblName))
 			{
 				return true;
 			}
