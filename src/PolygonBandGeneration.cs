@@ -1291,15 +1291,15 @@ namespace LightningNexGen
                             new Coordinate2D(){X = dLastLocationX,Y= ExtentPolygonBand.YMin}
                         });
                         GraphicElement gSeparatorFrom = ElementFactory.Instance.CreateGraphicElement(pPageLayout, pTopSeparatorBottom, lineSymbolBreakLines, "");
-                        gSeparatorFrom.SetName((string)$"{aCrossingLayer.BandName}.SeparatorBottom.From.{iRow}");
+                        gSeparatorFrom.SetName($"{aCrossingLayer.BandName}.SeparatorBottom.From.{iRow}");
                         separatorsBottom.Add(gSeparatorFrom);
                         GraphicElement gSeparatorTo = ElementFactory.Instance.CreateGraphicElement(pPageLayout, pBottomSeparatorBottom, lineSymbolBreakLines, "");
-                        gSeparatorTo.SetName((string)$"{aCrossingLayer.BandName}.SeparatorBottom.To.{iRow}");
+                        gSeparatorTo.SetName($"{aCrossingLayer.BandName}.SeparatorBottom.To.{iRow}");
                         separatorsBottom.Add(gSeparatorTo);
 
                         fromStationLabel = GlobalFunctions.MakeTextElement(new Coordinate2D() { X = previousBreakline, Y = TopLeft.Y }, pPageLayout, sFromFormattedStation, tsStationsTextStyle, 90, HorizontalAlignment.Right, VerticalAlignment.Top, null, Anchor.BottomLeftCorner, null);
                         fromStationEnv = fromStationLabel.GetBounds(true);
-                        fromStationLabel.SetName((string)$"{aCrossingLayer.BandName}.Station1.{iRow}");
+                        fromStationLabel.SetName($"{aCrossingLayer.BandName}.Station1.{iRow}");
                         stationLabels.Add(fromStationLabel);
                         previousBreakline = fromStationEnv.XMax;
 
@@ -1362,7 +1362,7 @@ namespace LightningNexGen
                                 cgTS.Shape = MapPointBuilderEx.CreateMapPoint(fromStationEnv.XMax + dMaxDescripAreaWidth * 0.5, ExtentPolygonBand.YMax);
                                 labelDescription.SetGraphic(cgTS);
 
-                                labelDescription.SetName((string)$"{aCrossingLayer.BandName}.Label.{iRow}");
+                                labelDescription.SetName($"{aCrossingLayer.BandName}.Label.{iRow}");
                                 labelDescription.SetVisible(bIsVisible);
 
                                 labels.Add(labelDescription);
@@ -1376,7 +1376,7 @@ namespace LightningNexGen
                         {
                             toStationLabel = GlobalFunctions.MakeTextElement(toStationPosition, pPageLayout, sToFormattedStation, tsStationsTextStyle, 90, HorizontalAlignment.Right, VerticalAlignment.Bottom, null, Anchor.BottomRightCorner, null);
                             toStationEnv = toStationLabel.GetBounds(true);
-                            toStationLabel.SetName((string)$"{aCrossingLayer.BandName}.Station2.{iRow}");
+                            toStationLabel.SetName($"{aCrossingLayer.BandName}.Station2.{iRow}");
                             stationLabels.Add(toStationLabel);
                         }
                         catch (Exception)
@@ -1408,7 +1408,7 @@ namespace LightningNexGen
                             CIMLineGraphic topGraphic = (CIMLineGraphic)pTopLineLine.GetGraphic();
                             topGraphic.Line = pFromSeparatorTop;
                             pTopLineLine.SetGraphic(topGraphic);
-                            pTopLineLine.SetName((string)$"{aCrossingLayer.BandName}.SeparatorTop.From.{iRow}");
+                            pTopLineLine.SetName($"{aCrossingLayer.BandName}.SeparatorTop.From.{iRow}");
                             separatorsTop.Add(pTopLineLine);
                         }
                         catch (Exception)
@@ -1419,7 +1419,7 @@ namespace LightningNexGen
                             CIMLineGraphic bottomGraphic = (CIMLineGraphic)pBottomLineLine.GetGraphic();
                             bottomGraphic.Line = pToSeparatorTop;
                             pBottomLineLine.SetGraphic(bottomGraphic);
-                            pBottomLineLine.SetName((string)$"{aCrossingLayer.BandName}.SeparatorTop.To.{iRow}");
+                            pBottomLineLine.SetName($"{aCrossingLayer.BandName}.SeparatorTop.To.{iRow}");
                             separatorsTop.Add(pBottomLineLine);
                         }
                         catch (Exception)
@@ -1554,8 +1554,8 @@ namespace LightningNexGen
 
                         pbe7.SetGraphic(glE7);
                         pbe8.SetGraphic(glE8);
-                        pbe7.SetName((string)$"{aCrossingLayer.BandName}.Separator.Linked.From.{i}");
-                        pbe8.SetName((string)$"{aCrossingLayer.BandName}.Separator.Linked.To.{i}");
+                        pbe7.SetName($"{aCrossingLayer.BandName}.Separator.Linked.From.{i}");
+                        pbe8.SetName($"{aCrossingLayer.BandName}.Separator.Linked.To.{i}");
                     }
                 }
 

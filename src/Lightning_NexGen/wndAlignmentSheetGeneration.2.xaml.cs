@@ -399,7 +399,7 @@ namespace LightningNexGen
                                 }
 
                                 sFileName2 = sFileName2.Replace(" ", "_");
-                                if (pTile.iPage.ToString().ToString().Length == 1)
+                                if (pTile.iPage.ToString().Length == 1)
                                 {
                                     sFileName2 += "-" + "00" + pTile.iPage.ToString();
                                 }

@@ -554,7 +554,7 @@ namespace LightningNexGen
                     double dTileHeight = oBandEnvelope.Height;
                     double dOffsetPercent = gen.dOffsetPercentage;
 
-                    iMajorHorizLines = (int)GlobalFunctions.GetHorizontalLineCount(dTileHeight, gen.dHorizSpacing, gen.dVerticalScale, dOffsetPercent);
+                    iMajorHorizLines = GlobalFunctions.GetHorizontalLineCount(dTileHeight, gen.dHorizSpacing, gen.dVerticalScale, dOffsetPercent);
                 }
                 catch (Exception oEx)
                 {
@@ -815,7 +815,7 @@ namespace LightningNexGen
                 int iMajorHorizLines = 1;
                 try
                 {
-                    iMajorHorizLines = (int)GlobalFunctions.GetHorizontalLineCount(genProfileBand.EnvBand.Height, dHorizSpacing, dVerticalScale, offsetGapPercentage);
+                    iMajorHorizLines = GlobalFunctions.GetHorizontalLineCount(genProfileBand.EnvBand.Height, dHorizSpacing, dVerticalScale, offsetGapPercentage);
                 }
                 catch (Exception oEx)
                 {

@@ -301,10 +301,10 @@ namespace LightningNexGen
 
 
                 //get any ownerships that overlap the view
-                DataRow[] beginowners = oData.Select ((string) FormattableString.Invariant($"Station1 < {tile.dBeginStation} AND Station2 > {tile.dBeginStation}"));
-                DataRow[] truebegineowners = oData.Select((string)FormattableString.Invariant($"Station1 >= {tile.dBeginStation} AND Station2 <= {tile.dEndStation}"));
+                DataRow[] beginowners = oData.Select (FormattableString.Invariant($"Station1 < {tile.dBeginStation} AND Station2 > {tile.dBeginStation}"));
+                DataRow[] truebegineowners = oData.Select(FormattableString.Invariant($"Station1 >= {tile.dBeginStation} AND Station2 <= {tile.dEndStation}"));
                 ////get any ownerships that overlap the view
-                DataRow[] endowners = oData.Select((string)FormattableString.Invariant($"Station1 < {tile.dEndStation} AND Station2 > {tile.dEndStation}"));
+                DataRow[] endowners = oData.Select(FormattableString.Invariant($"Station1 < {tile.dEndStation} AND Station2 > {tile.dEndStation}"));
 
                 DataTable dtOwnershipsInRange = oData.Clone();
                 dtOwnershipsInRange.Clear();
