@@ -613,27 +613,27 @@ namespace LightningNexGen
             }
             finally
             {
-                if (proprst.State == 1)
+                if (proprst.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     proprst.Close();
                 }
-                if (proplocrst.State == 1)
+                if (proplocrst.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     proplocrst.Close();
                 }
-                if (entityrst.State == 1)
+                if (entityrst.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     entityrst.Close();
                 }
-                if (entdefrst.State == 1)
+                if (entdefrst.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     entdefrst.Close();
                 }
-                if (eventcrossingrst.State == 1)
+                if (eventcrossingrst.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     eventcrossingrst.Close();
                 }
-                if (ProjectDBC.State == 1)
+                if (ProjectDBC.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     ProjectDBC.Close();
                 }

@@ -744,12 +744,12 @@ namespace LightningNexGen
                     MessageBox.Show(ex.Message, "Update Attribute", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                if (nexConn.State == 1)
+                if (nexConn.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     nexConn.Close();
                 }
 
-                if (nexRs.State == 1)
+                if (nexRs.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     nexRs.Close();
                 }
@@ -791,12 +791,12 @@ namespace LightningNexGen
                                 MessageBox.Show("Attribute already exists!", "FT Table Attributes", MessageBoxButton.OK, MessageBoxImage.Warning);
                             }
 
-                            if (adoRs.State == 1)
+                            if (adoRs.State == (int)ObjectStateEnum.adStateOpen)
                             {
                                 adoRs.Close();
                             }
 
-                            if (nexConn.State == 1)
+                            if (nexConn.State == (int)ObjectStateEnum.adStateOpen)
                             {
                                 nexConn.Close();
                             }
@@ -839,12 +839,12 @@ namespace LightningNexGen
                     }
                     catch (System.Exception ex)
                     {
-                        if (adoRs.State == 1)
+                        if (adoRs.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             adoRs.Close();
                         }
 
-                        if (nexConn.State == 1)
+                        if (nexConn.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             nexConn.Close();
                         }
@@ -909,7 +909,7 @@ namespace LightningNexGen
                                 }
                                 finally
                                 {
-                                    if (nexConn.State == 1)
+                                    if (nexConn.State == (int)ObjectStateEnum.adStateOpen)
                                     {
                                         nexConn.Close();
                                     }
@@ -1022,7 +1022,7 @@ namespace LightningNexGen
                     bool? frm2 = fileDialog.ShowDialog();
                     if (frm2 == false)
                     {
-                        if (c.State == 1)
+                        if (c.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             c.Close();
                         }
@@ -1040,7 +1040,7 @@ namespace LightningNexGen
                     {
                         cmd = "Opening Database";
                    
-                        if (c.State == 0)
+                        if (c.State == (int)ObjectStateEnum.adStateClosed)
                         {
                             c.Open(Properties.Settings.Default.ProjectConnectionString);
                         }
@@ -1049,13 +1049,13 @@ namespace LightningNexGen
                         cmd = "Deleting Code and Attributes.";
                         c.Execute(sql, out _, -1);
 
-                        if (c.State == 1)
+                        if (c.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             c.Close();
                         }
 
                         cmd = "Deleting Table";
-                        if (c.State == 0)
+                        if (c.State == (int)ObjectStateEnum.adStateClosed)
                         {
                             c.Open(Properties.Settings.Default.ProjectConnectionString);
                         }
@@ -1073,7 +1073,7 @@ namespace LightningNexGen
                     }
 
                 }
-                else if (c.State == 1)
+                else if (c.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     c.Close();
                 }
@@ -1093,7 +1093,7 @@ namespace LightningNexGen
                     MessageBox.Show("Unable to Complete Action: " + cmd, "Delete Table", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                if (c.State == 1)
+                if (c.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     c.Close();
                 }
@@ -1578,7 +1578,7 @@ namespace LightningNexGen
 
                 for (int rowloop = 1; rowloop < csvrows.Length; rowloop++)
                 {
-                    if (nexConn.State == 0)
+                    if (nexConn.State == (int)ObjectStateEnum.adStateClosed)
                     {
                         nexConn.Open(Properties.Settings.Default.ProjectConnectionString);
                     }
@@ -1760,7 +1760,7 @@ namespace LightningNexGen
             }
             catch (Exception ex)
             {
-                if (nexConn.State == 1)
+                if (nexConn.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     nexConn.Close();
                 }
@@ -2134,12 +2134,12 @@ namespace LightningNexGen
                     }
                     finally
                     {
-                        if (nexConn.State == 1)
+                        if (nexConn.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             nexConn.Close();
                         }
 
-                        if (nexRs.State == 1)
+                        if (nexRs.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             nexRs.Close();
                         }
