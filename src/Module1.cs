@@ -179,8 +179,7 @@ namespace LightningNexGen
 
                 var pStroke1 = SymbolFactory.Instance.ConstructStroke(ColorFactory.Instance.BlackRGB, 0.5, SimpleLineStyle.Solid);
                 var pStroke2 = SymbolFactory.Instance.ConstructStroke(ColorFactory.Instance.WhiteRGB, 1.5, SimpleLineStyle.Solid);
-                CIMLineSymbol pSymZart = new CIMLineSymbol { SymbolLayers = new CIMSymbolLayer[] { pStroke1, pStroke2 } };
-                CIMLineSymbol useMatchlineSymbology = pSymZart;
+                CIMLineSymbol useMatchlineSymbology = new CIMLineSymbol { SymbolLayers = new CIMSymbolLayer[] { pStroke1, pStroke2 } };
                 if (MatchLineSymbol != null)
                 {
                     useMatchlineSymbology = MatchLineSymbol;
