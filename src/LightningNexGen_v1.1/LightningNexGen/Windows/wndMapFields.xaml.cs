@@ -124,8 +124,8 @@ namespace LightningNexGen
                         {
                             if (item.Contains("TEXT["))
                             {
-                                string foo = item.Split('[')[1].Split(']')[0];
-                                txtdatatype = int.TryParse(foo, NumberStyles.None, CultureInfo.InvariantCulture, out int textlen) ? $"TEXT({textlen})" : "";
+                                string sTextLength = item.Split('[')[1].Split(']')[0];
+                                txtdatatype = int.TryParse(sTextLength, NumberStyles.None, CultureInfo.InvariantCulture, out int textlen) ? $"TEXT({textlen})" : "";
                             }
                         }
                         catch (Exception)
@@ -149,9 +149,9 @@ namespace LightningNexGen
                         }
                         if (item.Contains(","))
                         {
-                            var bar = item.Split(',');
+                            var entryParts = item.Split(',');
 
-                            datatype = bar[1].Trim().Replace("DEFAULT = ","").Replace(",", "");
+                            datatype = entryParts[1].Trim().Replace("DEFAULT = ","").Replace(",", "");
                             if (datatype.Trim().Length > 0)
                             {
                                 datatype = DefaultLiteral(datatype, txtdatatype);
