@@ -83,7 +83,7 @@ namespace LightningNexGen
 
         private void PopulateMenuitems()
         {
-            ObservableCollection<Menudata> persons = new ObservableCollection<Menudata>();
+            ObservableCollection<Menudata> lstMenuItems = new ObservableCollection<Menudata>();
             GridMenuitems.ItemsSource = null;
 
              if (dataSet.Tables["MenuItems"] != null)
@@ -134,9 +134,9 @@ namespace LightningNexGen
                     Menudata menuitems = new Menudata();
                     menuitems.ID = (int)dscid.Rows[i]["id"];
                     menuitems.Value = (string)dscid.Rows[i]["value"];
-                    persons.Add(menuitems);
+                    lstMenuItems.Add(menuitems);
                 }
-                GridMenuitems.ItemsSource = persons;
+                GridMenuitems.ItemsSource = lstMenuItems;
                 Gridmenuview.IsRowCellMenuEnabled = true;
             }
         }
