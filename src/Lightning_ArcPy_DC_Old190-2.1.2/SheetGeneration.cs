@@ -519,8 +519,8 @@ namespace LightningNexGen
 
                         if (begsta < endsta)
                         {
-                            double sortofempty = Math.Round(endsta) - Math.Round(begsta);
-                            mylstQty[ii] = mylstQty[ii] + sortofempty;
+                            double length_round = Math.Round(endsta) - Math.Round(begsta);
+                            mylstQty[ii] = mylstQty[ii] + length_round;
                         }
                         else if (begsta == endsta)
                         {
