@@ -4,7 +4,7 @@ using Xunit;
 namespace LightningNexGen.Tests
 {
     /// <summary>
-    ///     L6: GlobalFunctions.EncryptionHelper, AES over the JSON of an object.
+    ///     GlobalFunctions.EncryptionHelper, AES over the JSON of an object.
     /// </summary>
     public class EncryptionTests
     {

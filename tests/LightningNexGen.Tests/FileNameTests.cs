@@ -3,7 +3,7 @@ using Xunit;
 namespace LightningNexGen.Tests
 {
     /// <summary>
-    ///     L6: the merged PDF's name is checked and mended before the merge (SheetGeneration.BeginExportAsync).
+    ///     The merged PDF's name is checked and mended before the merge (SheetGeneration.BeginExportAsync).
     /// </summary>
     public class FileNameTests
     {

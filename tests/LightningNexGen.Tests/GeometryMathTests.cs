@@ -7,7 +7,7 @@ using Xunit;
 namespace LightningNexGen.Tests
 {
     /// <summary>
-    ///     L3: the angle, distance and rounding helpers of GlobalFunctions that the alignment and profile code use.
+    ///     The angle, distance and rounding helpers of GlobalFunctions that the alignment and profile code use.
     /// </summary>
     public class GeometryMathTests
     {

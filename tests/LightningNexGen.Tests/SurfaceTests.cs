@@ -6,7 +6,7 @@ using Xunit;
 namespace LightningNexGen.Tests
 {
     /// <summary>
-    ///     L1 and L3: elevations on a profile surface (its SurfDef points by station) and the fillet of a profile corner.
+    ///     Elevations on a profile surface (its SurfDef points by station) and the fillet of a profile corner.
     ///     Interpolation between two points (ElevationAt of two SurfDef, getOrCreateSurfDefBetween, GetSurfDefBetween)
     ///     writes to the progress window in its error path, so it needs WPF and is not run here.
     /// </summary>
