@@ -10,7 +10,6 @@ using Exception = System.Exception;
 using GroupBox = System.Windows.Controls.GroupBox;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using Label = System.Windows.Controls.Label;
-using NumberBoxEdit = DevExpress.Xpf.Editors.SpinEdit;
 using Separator = System.Windows.Controls.Separator;
 using StackPanel = System.Windows.Controls.StackPanel;
 
@@ -219,7 +218,7 @@ namespace LightningNexGen
 
                 label28.HorizontalAlignment = HorizontalAlignment.Center;
 
-                NumberBoxEdit nbLinearEventOffset = new NumberBoxEdit();
+                SpinEdit nbLinearEventOffset = new SpinEdit();
                 nbLinearEventOffset.Width = 50;
                 nbLinearEventOffset.Height = 23;
                 nbLinearEventOffset.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -236,7 +235,7 @@ namespace LightningNexGen
                 label29.Padding = new Thickness(15, 3, 3, 3);
 
                 label29.HorizontalAlignment = HorizontalAlignment.Center;
-                NumberBoxEdit nbPointEventOffset = new NumberBoxEdit();
+                SpinEdit nbPointEventOffset = new SpinEdit();
                 nbPointEventOffset.Width = 50;
                 nbPointEventOffset.Height = 23;
                 nbPointEventOffset.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -254,7 +253,7 @@ namespace LightningNexGen
 
                 label27.HorizontalAlignment = HorizontalAlignment.Center;
 
-                NumberBoxEdit nbLinearEventPlacement = new NumberBoxEdit();
+                SpinEdit nbLinearEventPlacement = new SpinEdit();
                 nbLinearEventPlacement.Width = 50;
                 nbLinearEventPlacement.Height = 23;
                 nbLinearEventPlacement.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -274,7 +273,7 @@ namespace LightningNexGen
 
                 label30.HorizontalAlignment = HorizontalAlignment.Center;
 
-                NumberBoxEdit nbPointEventPlacement = new NumberBoxEdit();
+                SpinEdit nbPointEventPlacement = new SpinEdit();
                 nbPointEventPlacement.Width = 50;
                 nbPointEventPlacement.Height = 23;
                 nbPointEventPlacement.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -298,7 +297,7 @@ namespace LightningNexGen
 
                 label17.HorizontalAlignment = HorizontalAlignment.Center;
 
-                NumberBoxEdit nbSection004 = new NumberBoxEdit() { Width = 50, Height = 23, EditValue =iStationPlacement, VerticalAlignment = System.Windows.VerticalAlignment.Center, FontSize = 11, Padding = new Thickness(3) };
+                SpinEdit nbSection004 = new SpinEdit() { Width = 50, Height = 23, EditValue =iStationPlacement, VerticalAlignment = System.Windows.VerticalAlignment.Center, FontSize = 11, Padding = new Thickness(3) };
 
 
                 Label label16 = new Label();
