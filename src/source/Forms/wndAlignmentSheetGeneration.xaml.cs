@@ -304,7 +304,7 @@ namespace LightningNexGen {
                             // Get the FT Surface, we'll need the surface here to get the the min elevation of the surface with the interval we want
                             ftSurfaces = LoadFTSurfaces_From_lstbxSurfaces(lstbx);
                             // Need the range for the 2D graph to start
-                            double minRange = GetMinimumVerticalScale((double)(double)spnEditHorizSpacing.Value, (double)(double)spnEditBottomValue.Value, EnvBand, (bool)chkEditConstantRange.IsChecked, (bool)(bool)chkInvertYAxis.IsChecked, (double)(double)spnEditOffsetPercentage.Value, ftSurfaces);
+                            double minRange = GetMinimumVerticalScale((double)spnEditHorizSpacing.Value, (double)spnEditBottomValue.Value, EnvBand, (bool)chkEditConstantRange.IsChecked, (bool)chkInvertYAxis.IsChecked, (double)spnEditOffsetPercentage.Value, ftSurfaces);
                             spnEditVScale.Value = (decimal)minRange;
                         }
                     }
@@ -340,7 +340,7 @@ namespace LightningNexGen {
                     foreach (object oControl in ((StackPanel)((StackPanel)lstbxItem.Content).Children[2]).Children) {
                         if (oControl is ComboBoxEdit) {
                             ComboBoxEdit oCboTextStyles = (ComboBoxEdit)oControl;
-                            if (((object)oCboTextStyles.Tag).ToString().ToLower() == "textstyle") {
+                            if (oCboTextStyles.Tag.ToString().ToLower() == "textstyle") {
                                 oCboTextStyles.ItemsSource = Globals.AllTextStyles;
                             }
                         }
@@ -353,7 +353,7 @@ namespace LightningNexGen {
                     StackPanel oStackPaneling = (StackPanel)oStackPanel4.Children[0];
                     StackPanel oStackPaneling2 = (StackPanel)oStackPanel4.Children[2];
                     ComboBoxEdit oceControl = (ComboBoxEdit)oStackPaneling2.Children[1];
-                    if (((object)oceControl.Tag).ToString().ToLower() == "textstyle") {
+                    if (oceControl.Tag.ToString().ToLower() == "textstyle") {
                         oceControl.ItemsSource = Globals.AllTextStyles;
                     }
                 }
