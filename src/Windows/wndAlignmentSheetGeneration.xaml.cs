@@ -34,11 +34,9 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
 
             if (MatCat != null)
             {
-                var gridFilter = CriteriaOperator.Parse("MaterialDescription.MaterialCategory.MatCategory = ?", MatCat.MatCategory);
-                gridMaterials.FilterCriteria = gridFilter;
+                gridMaterials.FilterCriteria = CriteriaOperator.Parse("MaterialDescription.MaterialCategory.MatCategory = ?", MatCat.MatCategory);
 
-                var matFilter = CriteriaOperator.Parse("MaterialCategory.MatCategory = ?", MatCat.MatCategory);
-                cboMaterialDescription.FilterCriteria = matFilter;
+                cboMaterialDescription.FilterCriteria = CriteriaOperator.Parse("MaterialCategory.MatCategory = ?", MatCat.MatCategory);
             }
         }
         catch (Exception EX)
@@ -109,8 +107,7 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
                 }
                 else
                 {
-                    var ex = MaterialFunctions.MaterialList[0].MaterialDescription.MaterialCategory;
-                    cboMaterialCategory.SelectedItem = ex;
+                    cboMaterialCategory.SelectedItem = MaterialFunctions.MaterialList[0].MaterialDescription.MaterialCategory;
                 }
             }
         }
