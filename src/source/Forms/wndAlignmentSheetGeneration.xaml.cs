@@ -196,8 +196,7 @@ namespace LightningNexGen {
         // Sub to get the combobox edit control of the editbandelement from the surface list box combox drop down control
         public ComboBoxEdit GetComboBoxEdit_From_lstbxSurfaces(ListBoxEdit lstbx) {
             try {
-                ComboBoxEdit oCmb = (ComboBoxEdit)((StackPanel)((StackPanel)((StackPanel)((StackPanel)((System.Windows.Controls.ScrollViewer)((StackPanel)((StackPanel)((StackPanel)lstbx.Parent).Parent).Parent).Parent).Content).Children[2]).Children[1]).Children[0]).Children[1];
-                return oCmb;
+                return (ComboBoxEdit)((StackPanel)((StackPanel)((StackPanel)((StackPanel)((System.Windows.Controls.ScrollViewer)((StackPanel)((StackPanel)((StackPanel)lstbx.Parent).Parent).Parent).Parent).Content).Children[2]).Children[1]).Children[0]).Children[1];
             }
             catch (Exception ex) { }
             return null;
