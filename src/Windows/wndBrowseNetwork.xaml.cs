@@ -83,7 +83,7 @@ namespace LightningNexGen
                 }
                 else
                 {
-                    MessageBox.Show("There is nothing input for Database!", (System.String)"Lightning NexGen",
+                    MessageBox.Show("There is nothing input for Database!", "Lightning NexGen",
                         MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }
@@ -201,7 +201,7 @@ namespace LightningNexGen
                 oConn.Close();
 
                 System.Windows.MessageBox.Show($"Connected to SQL Server Successfully.",
-                    (System.String)"Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Information);
+                    "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Information);
 
                 Properties.Settings.Default.SeedConnectionString = sConnection;
                 Properties.Settings.Default.ProjectConnectionString = sConnection;
@@ -215,7 +215,7 @@ namespace LightningNexGen
             catch (Exception)
             {
                 System.Windows.MessageBox.Show($"Could not Connect to SQL Server.",
-                    (System.String)"Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Error);
+                    "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 this.cmdContinue.IsEnabled = false;
             }
@@ -399,7 +399,7 @@ namespace LightningNexGen
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show($"Error Getting Database Names:  " + ex.Message,
-                    (System.String)"Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Error);
+                    "Lightning NexGen", MessageBoxButton.OK, MessageBoxImage.Error);
                 Globals.ProgressBox.WriteLine("Error Getting Database Names:  " + ex.Message, false);
             }
         }
