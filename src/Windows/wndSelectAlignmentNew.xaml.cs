@@ -566,8 +566,7 @@ namespace LightningNexGen
                     {
                         try
                         {
-                            int x = dtA.Rows.IndexOf(matches[0]);
-                            this.cboAlignment.SelectedIndex = x;
+                            this.cboAlignment.SelectedIndex = dtA.Rows.IndexOf(matches[0]);
                         }
                         catch (Exception) { }
                     }
