@@ -188,8 +188,7 @@ public partial class wndSelectFieldsForFT
             var lstTables = oMap.FindStandaloneTables(sTableName);
             if (lstTables.Count > 0)
             {
-                var sFields = await GlobalFunctions.getfieldnamesStandaloneTable(lstTables[0]);
-                lst1.ItemsSource = sFields;
+                lst1.ItemsSource = await GlobalFunctions.getfieldnamesStandaloneTable(lstTables[0]);
             }
             else switch (lstTables.Count)
             {
