@@ -144,7 +144,7 @@ namespace LightningNexGen
             Properties.Settings.Default.DBTypeSQL = false;
             Properties.Settings.Default.Save();
             
-            DialogResultTrue = 1 == 1;
+            DialogResultTrue = true;
             Close();
         }
 
