@@ -385,8 +385,7 @@ namespace LightningNexGen
                         };
                         if (iCount == 0)
                         {
-                            double beginEquation = pTile.dBeginEquationStation;
-                            string strStationNumber = beginEquation.ToString(formatStation).Replace("·", ".");
+                            string strStationNumber = pTile.dBeginEquationStation.ToString(formatStation).Replace("·", ".");
                             if (bStationsOnTop)
                             {
                                 stationOnTop = GlobalFunctions.MakeTextElement(coordToPlaceStationNumberOnTopOffset, pageLayout, strStationNumber, StationsTS,
@@ -442,8 +441,7 @@ namespace LightningNexGen
                                 Y = dLeftSide
                             };
                         }
-                        double tile = pTile.dEndEquationStation;
-                        string validMeasure = tile.ToString(formatStation).Replace("·", ".");
+                        string validMeasure = pTile.dEndEquationStation.ToString(formatStation).Replace("·", ".");
                         if (bStationsOnTop)
                         {
                             stationOnTopLast = GlobalFunctions.MakeTextElement(coordToPlaceStationNumberOnTopOffsetLast, pageLayout, validMeasure, StationsTS,
