@@ -126,9 +126,7 @@ namespace LightningNexGen
                         cboProject.ItemsSource = lstProjects;
                         var activeItems = CriteriaOperator.FromLambda<LightningProject>(x => x.Active == true);
 
-                        var criteriaOperator = CriteriaOperator.Parse("Active=True");
-
-                        cboProject.FilterCriteria = criteriaOperator;
+                        cboProject.FilterCriteria = CriteriaOperator.Parse("Active=True");
 
                         cboProject.DisplayMember = "ProjectName";
                         cboProject.ValueMember = "ProjID";
@@ -621,8 +619,7 @@ Settings.Default.SeedConnectionString);
                 if (lstProjects != null)
                 {
                     cboProject.ItemsSource = lstProjects;
-                    var criteriaOperator = CriteriaOperator.Parse("Active=True");
-                    cboProject.FilterCriteria = criteriaOperator;
+                    cboProject.FilterCriteria = CriteriaOperator.Parse("Active=True");
                     cboProject.DisplayMember = "ProjectName";
                     cboProject.ValueMember = "ProjID";
                     cboProject.AutoComplete = true;
