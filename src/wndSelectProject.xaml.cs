@@ -285,7 +285,7 @@ Settings.Default.SeedConnectionString);
                 {
                     DataRow rw = rs.Rows[0];
 
-                    int dr = -1;
+                    int iProjID = -1;
                     string sName = "";
                     string sDescription = "";
                     bool bActive = true;
@@ -308,7 +308,7 @@ Settings.Default.SeedConnectionString);
                     string sMapFrame = "";
                     string sStationFormat = "###0+00";
 
-                    if (!(rw["ProjID"] is System.DBNull)) dr = (int)rw["ProjID"];
+                    if (!(rw["ProjID"] is System.DBNull)) iProjID = (int)rw["ProjID"];
                     if (!(rw["Name"] is System.DBNull)) sName = Convert.ToString(rw["Name"]);
                     if (!(rw["Description"] is System.DBNull)) sDescription = Convert.ToString(rw["Description"]);
                     if (!(rw["Active"] is System.DBNull)) bActive = (bool)rw["Active"];
@@ -334,7 +334,7 @@ Settings.Default.SeedConnectionString);
 
                     if (!(rw["StationFormat"] is System.DBNull)) sStationFormat = Convert.ToString(rw["StationFormat"]);
 
-                    project.ProjID = dr;
+                    project.ProjID = iProjID;
                     project.ProjectName = sName;
                     project.ProjectDescription = sDescription;
                     project.Active = bActive;
