@@ -319,7 +319,7 @@ namespace LightningNexGen
                     , "Lightning NexGen", Environment.UserName, "TEXT", false, MainForm.ProjID, bIsSeed);
                 if (MainForm.cboMatchLinesSymbol.SelectedIndex > -1)
                 {
-                    GlobalFunctions.InsertDefault(rs, "MatchLineOptions", "MatchLinesSymbol", ((StyleItem)(SymbolStyleItem)MainForm.cboMatchLinesSymbol.SelectedItem).Key
+                    GlobalFunctions.InsertDefault(rs, "MatchLineOptions", "MatchLinesSymbol", ((SymbolStyleItem)MainForm.cboMatchLinesSymbol.SelectedItem).Key
                         , "Lightning NexGen", Environment.UserName, "TEXT", true, MainForm.ProjID, bIsSeed);
                 }
 
