@@ -509,17 +509,17 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
                             }
                         }
 
-                        if (rstCrossDef.State == 1)
+                        if (rstCrossDef.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             rstCrossDef.Close();
                         }
 
-                        if (rstCrossSect.State == 1)
+                        if (rstCrossSect.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             rstCrossSect.Close();
                         }
 
-                        if (dbs.State == 1)
+                        if (dbs.State == (int)ObjectStateEnum.adStateOpen)
                         {
                             dbs.Close();
                         }
@@ -557,17 +557,17 @@ public partial class wndAlignmentSheetGeneration : ThemedWindow
                 ArcGIS.Desktop.Framework.Dialogs.MessageBox.Show("There was an issue scanning the data:  " + ex.Message, "Lightning NexGen", MessageBoxButton.OKCancel, MessageBoxImage.None);
             }
 
-            if (rstCrossDef.State == 1)
+            if (rstCrossDef.State == (int)ObjectStateEnum.adStateOpen)
             {
                 rstCrossDef.Close();
             }
 
-            if (rstCrossSect.State == 1)
+            if (rstCrossSect.State == (int)ObjectStateEnum.adStateOpen)
             {
                 rstCrossSect.Close();
             }
 
-            if (dbs.State == 1)
+            if (dbs.State == (int)ObjectStateEnum.adStateOpen)
             {
                 dbs.Close();
             }

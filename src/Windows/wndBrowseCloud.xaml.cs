@@ -159,7 +159,7 @@ namespace LightningNexGen
                 ConnectionString = Properties.Settings.Default.SeedConnectionString;
                 try
                 {
-                    if (oCon.State == 0) { (oCon).Open(ConnectionString, "", "", -1); }
+                    if (oCon.State == (int)ObjectStateEnum.adStateClosed) { (oCon).Open(ConnectionString, "", "", -1); }
                     Application.Current.MainWindow.Cursor = Cursors.Arrow;
                 }
                 catch (Exception exp)
@@ -216,7 +216,7 @@ namespace LightningNexGen
                 {
                     MessageBox.Show("Either username and/or password is wrong Or access is denied.", "Authentication", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
-                if (oCon.State == 1) { oCon.Close(); }
+                if (oCon.State == (int)ObjectStateEnum.adStateOpen) { oCon.Close(); }
             }
             catch (Exception ex)
             {
@@ -231,7 +231,7 @@ namespace LightningNexGen
                 string hostName = Dns.GetHostName();
                 string IPAddress = Dns.GetHostByName((hostName)).AddressList[0].ToString();
 
-                if (oCon.State == 1) { oCon.Close(); }
+                if (oCon.State == (int)ObjectStateEnum.adStateOpen) { oCon.Close(); }
                 string ConnectionString = string.Empty;
                 if((bool)this.radUSA.IsChecked)
                 {
@@ -243,7 +243,7 @@ namespace LightningNexGen
                     ConnectionString = "Provider=SQLNCLI11;Data Source=203.0.113.10;Initial Catalog=DBUserManagement;User ID=<user-id>;Password=<password>;";
                 }
 
-                if (oCon.State == 0) { oCon.Open(ConnectionString, "", "", -1); }
+                if (oCon.State == (int)ObjectStateEnum.adStateClosed) { oCon.Open(ConnectionString, "", "", -1); }
                 string strSQL = "INSERT INTO UsageLog (CompanyId, DatabaseId, UserId, LoggedInBy, ApplicationName, IPAddress, [LogInDT]) ";
                 strSQL += "SELECT cudbdc.CompanyId, cudbdc.DatabaseId, cudbdc.UserId, ?, 'Lightning', ?, ? ";
                 strSQL += "FROM Users u INNER JOIN CUDBConfiguration cudbdc ON cudbdc.UserId = u.UserId ";
@@ -263,12 +263,12 @@ namespace LightningNexGen
                 object oParameters = Type.Missing;
                 oCmd.Execute(out RecordsAffected, ref oParameters, -1);
 
-                if (oCon.State == 1) { oCon.Close(); }
+                if (oCon.State == (int)ObjectStateEnum.adStateOpen) { oCon.Close(); }
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Log insert fail", MessageBoxButton.OK, MessageBoxImage.Warning);
-                if (oCon.State == 1) { oCon.Close(); }
+                if (oCon.State == (int)ObjectStateEnum.adStateOpen) { oCon.Close(); }
             }
         }
     }

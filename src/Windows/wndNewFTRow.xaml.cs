@@ -81,7 +81,7 @@ namespace LightningNexGen
                 if (Overlap == false)
                 {
 
-                    if (dbs.State == 0)
+                    if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                     {
                         dbs.Open(Properties.Settings.Default.ProjectConnectionString);
                     }
@@ -149,7 +149,7 @@ namespace LightningNexGen
             }
             finally
             {
-                if (dbs.State == 1) { dbs.Close(); }
+                if (dbs.State == (int)ObjectStateEnum.adStateOpen) { dbs.Close(); }
             }
         }
 
@@ -226,7 +226,7 @@ namespace LightningNexGen
             {
                 SQL = $"select [Value] FROM [MenuItems] where ([Code] = '{lblTableName.Text?.Replace("'", "''")}' AND [Attribute] = '{attribute?.Replace("'", "''")}')";
 
-                if (conn.State == 0)
+                if (conn.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     conn.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -254,7 +254,7 @@ namespace LightningNexGen
             {
                 rst.Close();
                 MessageBox.Show(ex.Message);
-                if (conn.State == 1) { conn.Close(); }
+                if (conn.State == (int)ObjectStateEnum.adStateOpen) { conn.Close(); }
             }
         }
 
@@ -277,7 +277,7 @@ namespace LightningNexGen
                 string strSQLattribute = "SELECT [Attribute], [Suffix] FROM [Attribute] WHERE (([Attribute].[Display] > 0) AND ([Attribute].[Code] ='" + lblTableName.Text?.Replace("'", "''") + "')) ORDER BY [Attribute].[Display]";
 
                 //check if database connection is open
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -476,7 +476,7 @@ namespace LightningNexGen
             }
             finally
             {
-                if (dbs.State == 1) { dbs.Close(); }
+                if (dbs.State == (int)ObjectStateEnum.adStateOpen) { dbs.Close(); }
             }
 
         }
@@ -489,7 +489,7 @@ namespace LightningNexGen
 
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -534,7 +534,7 @@ namespace LightningNexGen
                 MessageBox.Show(ex.Message, "MatDesc Insert", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
 
-            if (dbs.State == 1) { dbs.Close(); }
+            if (dbs.State == (int)ObjectStateEnum.adStateOpen) { dbs.Close(); }
         }
 
         //Retrieve the MatKey from the duplicate MatDesc
@@ -548,7 +548,7 @@ namespace LightningNexGen
 
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -585,7 +585,7 @@ namespace LightningNexGen
         {
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -611,7 +611,7 @@ namespace LightningNexGen
 
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -632,7 +632,7 @@ namespace LightningNexGen
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Retrieve MID", MessageBoxButton.OK, MessageBoxImage.Error);
-                if (dbs.State == 1) { dbs.Close(); }
+                if (dbs.State == (int)ObjectStateEnum.adStateOpen) { dbs.Close(); }
 
             }
         }
@@ -643,7 +643,7 @@ namespace LightningNexGen
             string Sql = "";
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -670,7 +670,7 @@ namespace LightningNexGen
 
             try
             {
-                if (dbs.State == 0)
+                if (dbs.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     dbs.Open(Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -694,7 +694,7 @@ namespace LightningNexGen
                 MessageBox.Show(ex.Message, "TriggerEventTable entry", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
-            if (dbs.State == 1) { dbs.Close(); }
+            if (dbs.State == (int)ObjectStateEnum.adStateOpen) { dbs.Close(); }
         }
 
 

@@ -438,7 +438,7 @@ public partial class wndSelectFieldsForFT
         var rs = new Recordset();
         try
         {
-            if (cn.State == 0)
+            if (cn.State == (int)ObjectStateEnum.adStateClosed)
             {
                 cn.Open(Settings.Default.ProjectConnectionString);
             }
@@ -463,7 +463,7 @@ public partial class wndSelectFieldsForFT
                 rs.Fields["Suffix"].Value = " ";
                 rs.Fields["Required"].Value = 0;
                 rs.Update();
-                if (rs.State == 1)
+                if (rs.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     rs.Close();
                 }
@@ -481,12 +481,12 @@ public partial class wndSelectFieldsForFT
         }
         finally
         {
-            if (rs.State == 1)
+            if (rs.State == (int)ObjectStateEnum.adStateOpen)
             {
                 rs.Close();
             }
 
-            if (cn.State == 1)
+            if (cn.State == (int)ObjectStateEnum.adStateOpen)
             {
                 cn.Close();
             }

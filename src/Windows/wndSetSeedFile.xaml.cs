@@ -129,7 +129,7 @@ namespace LightningNexGen
             }
             finally
             {
-                if (cnn.State == 1)
+                if (cnn.State == (int)ObjectStateEnum.adStateOpen)
                     cnn.Close();
             }
 

@@ -505,7 +505,7 @@ namespace LightningNexGen
                 return;
             }
 
-            if (oCon.State == 0)
+            if (oCon.State == (int)ObjectStateEnum.adStateClosed)
             {
                 oCon.Open(LightningNexGen.Properties.Settings.Default.ProjectConnectionString);
             }
@@ -558,12 +558,12 @@ namespace LightningNexGen
 
                 oCon.CommitTrans();
 
-                if (rsSF.State == 1)
+                if (rsSF.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     rsSF.Close();
                 }
 
-                if (oCon.State == 1)
+                if (oCon.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     oCon.Close();
                 }
@@ -579,12 +579,12 @@ namespace LightningNexGen
             {
                 oCon.RollbackTrans();
 
-                if (rsSF.State == 1)
+                if (rsSF.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     rsSF.Close();
                 }
 
-                if (oCon.State == 1)
+                if (oCon.State == (int)ObjectStateEnum.adStateOpen)
                 {
                     oCon.Close();
                 }
@@ -648,7 +648,7 @@ namespace LightningNexGen
             {
                 System.Data.DataTable dt = GlobalFunctions.QueryDataTable($"SELECT * FROM [Point] WHERE [AID] = {AID} And [CODE] = '{cl.LayerName.Replace("'", "''")}'", Properties.Settings.Default.ProjectConnectionString);
 
-                if (oCon.State == 0)
+                if (oCon.State == (int)ObjectStateEnum.adStateClosed)
                 {
                     oCon.Open(LightningNexGen.Properties.Settings.Default.ProjectConnectionString);
                 }
@@ -686,12 +686,12 @@ namespace LightningNexGen
 
                     oCon.CommitTrans();
 
-                    if (rsSF.State == 1)
+                    if (rsSF.State == (int)ObjectStateEnum.adStateOpen)
                     {
                         rsSF.Close();
                     }
 
-                    if (oCon.State == 1)
+                    if (oCon.State == (int)ObjectStateEnum.adStateOpen)
                     {
                         oCon.Close();
                     }
@@ -706,12 +706,12 @@ namespace LightningNexGen
                 {
                     oCon.RollbackTrans();
 
-                    if (rsSF.State == 1)
+                    if (rsSF.State == (int)ObjectStateEnum.adStateOpen)
                     {
                         rsSF.Close();
                     }
 
-                    if (oCon.State == 1)
+                    if (oCon.State == (int)ObjectStateEnum.adStateOpen)
                     {
                         oCon.Close();
                     }
