@@ -218,7 +218,7 @@ namespace LightningNexGen
                
                 try
                 {
-                    SetMinimumVerticalScale(Globals.SurfaceList.Where(x => x.Type != 15).ToList().Where(y => y.DrawInProfile == true).OrderBy(z => z.Priority).ToList());
+                    SetMinimumVerticalScale(Globals.SurfaceList.Where(x => x.Type != (int)Globals.SurfaceType.GraphFeature).ToList().Where(y => y.DrawInProfile == true).OrderBy(z => z.Priority).ToList());
                 }
                 catch (Exception ex)
                 {
