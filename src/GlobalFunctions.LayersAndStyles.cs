@@ -81,6 +81,9 @@ namespace LightningNexGen
                 foreach (ListBoxItem item in ucCL.lstbxDescriptionFields.Items)
                 {
                     StackPanel sp = (StackPanel)item.Content;
+                    //a row without a field keeps none of its prefix, suffix and new line, so the lists stay in step
+                    if (sp.Children.OfType<StackPanel>().SelectMany(c => c.Children.OfType<ComboBoxEdit>()).Any(c => c.Tag.ToString().ToLower() == "field" && c.SelectedIndex == -1))
+                        continue;
                     foreach (StackPanel child in sp.Children)
                     {
                         foreach (UIElement ele in child.Children)
