@@ -241,9 +241,9 @@ namespace LightningNexGen
 
                 int iCounterSecondary = 0;
 
-                System.Linq.Enumerable.OrderBy(lstPipeLineMaterials, x => x.BegSta);
-                System.Linq.Enumerable.OrderBy(lstNonPipeLineMaterials, x => x.BegSta);
-                System.Linq.Enumerable.OrderBy(lstPointMaterials, x => x.BegSta);
+                lstPipeLineMaterials = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(lstPipeLineMaterials, x => x.BegSta));
+                lstNonPipeLineMaterials = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(lstNonPipeLineMaterials, x => x.BegSta));
+                lstPointMaterials = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(lstPointMaterials, x => x.BegSta));
                 var lstListPipeLineMaterials = lstPipeLineMaterials;
                 var lstListNonPipeLineMaterials = lstNonPipeLineMaterials;
                 var lstListStationMaterials = lstPointMaterials;
@@ -369,7 +369,7 @@ namespace LightningNexGen
                                                 {
                                                     //If it does, move the label
                                                     double fltX2 = element.GetBounds(true).XMin - 0.0075;
-                                                    pMatBubble.SetAnchor(ArcGIS.Core.CIM.Anchor.TopMidPoint);
+                                                    pMatBubble.SetAnchor(ArcGIS.Core.CIM.Anchor.RightMidPoint);
                                                     pMatBubble.SetAnchorPoint(new Coordinate2D(fltX2, pEnvThisBubble.YMax));
                                                     pMatBubble.SetX(fltX2);
                                                     pEnvThisBubble = pMatBubble.GetBounds(false);
@@ -429,8 +429,8 @@ namespace LightningNexGen
                         Coordinate2D endpoint = new Coordinate2D(fltXCoordEndFeature, fltPercentDimensionLine);
 
                         Element pDimSymbol = CreateDimensionLine(startpoint, endpoint, pPageLayout);
-                        Envelope pEnvDim = pDimSymbol.GetBounds();
-                        DimSymbols.Add(pDimSymbol);
+                        Envelope pEnvDim = pDimSymbol?.GetBounds();
+                        if (pDimSymbol != null) { DimSymbols.Add(pDimSymbol); }
                         double fltDimensionLength = fltEndStation - fltBeginStation;
 
                         //Draw dimension text
@@ -666,8 +666,8 @@ namespace LightningNexGen
                         Coordinate2D endpoint = new Coordinate2D(fltXCoordEndFeature, fltPercentDimensionLine);
 
                         Element pDimSymbol = CreateDimensionLine(startpoint, endpoint, pPageLayout);
-                        Envelope pEnvDim = pDimSymbol.GetBounds();
-                        DimSymbols.Add(pDimSymbol);
+                        Envelope pEnvDim = pDimSymbol?.GetBounds();
+                        if (pDimSymbol != null) { DimSymbols.Add(pDimSymbol); }
 
                         double fltDimensionLength = fltEndStation - fltBeginStation;
 
@@ -815,12 +815,12 @@ namespace LightningNexGen
                                             {
                                                 if (GeometryEngine.Instance.Intersects(pEnvThisBubble, element.GetBounds(false)))
                                                 {
-                                                    double fltX2 = pEnvLastChecked.XMax + 0.0075;
+                                                    double fltX2 = element.GetBounds(false).XMax + 0.0075;
                                                     pMatPointBubble.SetAnchor(ArcGIS.Core.CIM.Anchor.LeftMidPoint);
                                                     if (rightToLeft)
                                                     {
-                                                        fltX2 = pEnvLastChecked.XMin - 0.0075;
-                                                        pMatPointBubble.SetAnchor(ArcGIS.Core.CIM.Anchor.TopMidPoint);
+                                                        fltX2 = element.GetBounds(false).XMin - 0.0075;
+                                                        pMatPointBubble.SetAnchor(ArcGIS.Core.CIM.Anchor.RightMidPoint);
                                                     }
                                                     pMatPointBubble.SetAnchorPoint(new Coordinate2D(fltX2, pEnvLastChecked.YMax));
                                                     pMatPointBubble.SetX(fltX2);
@@ -948,8 +948,7 @@ namespace LightningNexGen
                                     {
                                         fltXCoordStationPercent = element.GetBounds(true).XMax + pOutlineSta.Width + (pOutlineSta.Width * 0.5);
                                         if (rightToLeft) { fltXCoordStationPercent = element.GetBounds(true).XMin - pOutlineSta.Width; }
-                                        vCoor = new Coordinate2D(fltXCoordStationPercent, fltStationLabelYCoordPercent1);
-                                        pGrhStationBuffered.SetAnchorPoint(vCoor);
+                                        pGrhStationBuffered.SetAnchorPoint(new Coordinate2D(fltXCoordStationPercent, fltStationLabelYCoordPercent1));
                                         pGrhStationBuffered.SetX(fltXCoordStationPercent);
                                         break;
                                     }
@@ -1039,8 +1038,7 @@ namespace LightningNexGen
                                         {
                                             fltXCoordStationPercent = element.GetBounds(true).XMax + pOutlineSta.Width + (pOutlineSta.Width * 0.5);
                                             if (rightToLeft) { fltXCoordStationPercent = element.GetBounds(true).XMin - pOutlineSta.Width; }
-                                            vCoor = new Coordinate2D(fltXCoordStationPercent, fltStationLabelYCoordPercent2);
-                                            pGrhStationBuffered.SetAnchorPoint(vCoor);
+                                            pGrhStationBuffered.SetAnchorPoint(new Coordinate2D(fltXCoordStationPercent, fltStationLabelYCoordPercent2));
                                             pGrhStationBuffered.SetX(fltXCoordStationPercent);
                                             break;
                                         }
@@ -1055,7 +1053,7 @@ namespace LightningNexGen
                             if (bDrawLeadersToStations)
                             {
                                 Coordinate2D pCoordBubbleToUse = new Coordinate2D(pOutlineSta.CenterCoordinate.X, pOutlineSta.YMin);
-                                Coordinate2D pOrigPoint = new Coordinate2D(fltXCoordStationPercent, fltPercentToMapScaleLabelsBubbles);
+                                Coordinate2D pOrigPoint = new Coordinate2D(vCoor.X, fltPercentToMapScaleLabelsBubbles);
                                 var pBubblePolyList = new List<Coordinate2D>
                             {
                                     pCoordBubbleToUse ,
@@ -1158,7 +1156,7 @@ namespace LightningNexGen
 
                 if (oListStationElements.Count > 0)
                 {
-                    var stationBubbles = ArcGIS.Desktop.Layouts.ElementFactory.Instance.CreateGroupElement(pPageLayout, oListStationElements, "");
+                    var stationBubbles = ArcGIS.Desktop.Layouts.ElementFactory.Instance.CreateGroupElement(eleLineBubbleGroup, oListStationElements, "");
                 }
 
                 //add BOM table entries based on lists of materials
