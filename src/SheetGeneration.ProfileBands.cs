@@ -665,14 +665,14 @@ namespace LightningNexGen
                     if (dMinimumZ < dNewBottomOfRange)
                     {
                         //move down by one...
-                        dNewTopOfRange = dNewTopOfRange + dHorizSpacing;
-                        dNewBottomOfRange = dNewBottomOfRange + dHorizSpacing;
+                        dNewTopOfRange = dNewTopOfRange - dHorizSpacing;
+                        dNewBottomOfRange = dNewBottomOfRange - dHorizSpacing;
                     }
                     else if (dMaximumZ > dNewTopOfRange)
                     {
                         //move up by one...
-                        dNewTopOfRange = dNewTopOfRange - dHorizSpacing;
-                        dNewBottomOfRange = dNewBottomOfRange - dHorizSpacing;
+                        dNewTopOfRange = dNewTopOfRange + dHorizSpacing;
+                        dNewBottomOfRange = dNewBottomOfRange + dHorizSpacing;
                     }
                 }
                 else//it's constant...
@@ -902,14 +902,14 @@ namespace LightningNexGen
                     if (dMinimumZ < dBottom)
                     {
                         //move down by one...
-                        dTop += dHorizSpacing;
-                        dBottom += dHorizSpacing;
+                        dTop -= dHorizSpacing;
+                        dBottom -= dHorizSpacing;
                     }
                     else if (dMaximumZ > dTop)
                     {
                         //move up by one...
-                        dTop -= dHorizSpacing;
-                        dBottom -= dHorizSpacing;
+                        dTop += dHorizSpacing;
+                        dBottom += dHorizSpacing;
                     }
                 }
                 else//it's constant...
