@@ -395,7 +395,7 @@ namespace LightningNexGen
 
             if (ProjID == 0)
             {
-                SQLcode = string.Format("Delete from [MenuItems] Where [Code] = '{0}'", SqlText(selrow.Code));
+                SQLcode = string.Format("Delete from [MenuItems] Where [Code] = '{0}' and [Attribute] = '{1}'", SqlText(selrow.Code), SqlText(selrow.Attribute));
                 FTConn.Execute(SQLcode, out _, -1);
 
                 nexRs.Open(string.Format("SELECT * FROM [Attribute] where [Code] = '{0}' and [Column] > {1} order by [Column]", SqlText(selrow.Code), SCCol), nexConn, ADODB.CursorTypeEnum.adOpenKeyset, ADODB.LockTypeEnum.adLockPessimistic);
