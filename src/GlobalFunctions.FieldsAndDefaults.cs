@@ -595,7 +595,7 @@ namespace LightningNexGen
                 {
                     using (Row row = rows.Current)
                     {
-                        strList = row[fieldName].ToString();
+                        strList += (strList.Length > 0 ? ", " : "") + row[fieldName].ToString();
                     }
 
                 }
