@@ -1036,7 +1036,7 @@ namespace LightningNexGen
                     tform1.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                     tform1.lblCommand.Content = "Please Enter the Password to Delete the Configuration:";
                     tform1.ShowDialog();
-                    if (tform1.txtPassword.Text == "<configuration-password>")
+                    if (tform1.txtPassword.Text == Properties.Settings.Default.CodeConfigurationPassword)
                     {
                         cmd = "Opening Database";
                    

@@ -368,7 +368,7 @@ namespace LightningNexGen
 
                         if (pwd.DialogResultTrue)
                         {
-                            if (pwd.txtPassword.Text == "NexGen")
+                            if (pwd.txtPassword.Text == Properties.Settings.Default.ConfigurationPassword)
                             {
                                 if (conn.State == (int)ObjectStateEnum.adStateClosed)
                                 {

@@ -1,7 +1,7 @@
 namespace LightningNexGen.Properties
 {
     /// <summary>
-    ///     The add-in's user settings (data source, licence mode, route layer, progress log), kept between sessions.
+    ///     The add-in's user settings (data source, licence mode, route layer, progress log), kept between sessions, and the passwords that guard deleting a configuration.
     /// </summary>
     internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
     {
@@ -186,6 +186,20 @@ namespace LightningNexGen.Properties
         {
             get { return ((double)(this["LogFontSize"])); }
             set { this["LogFontSize"] = value; }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("NexGen")]
+        public string ConfigurationPassword
+        {
+            get { return ((string)(this["ConfigurationPassword"])); }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<configuration-password>")]
+        public string CodeConfigurationPassword
+        {
+            get { return ((string)(this["CodeConfigurationPassword"])); }
         }
     }
 }
